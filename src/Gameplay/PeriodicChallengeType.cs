@@ -1,0 +1,10 @@
+namespace SelviNia.Gameplay
+{
+    /// <summary>
+    /// Only weekly challenges are defined.
+    /// </summary>
+    public enum PeriodicChallengeType
+    {
+        Weekly,
+    }
+}

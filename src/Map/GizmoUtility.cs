@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace SelviNia.Map
+{
+    public class GizmoUtility : MonoBehaviour
+    {
+    }
+}

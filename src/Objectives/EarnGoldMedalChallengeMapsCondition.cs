@@ -1,0 +1,19 @@
+using SelviNia.Configs;
+using SelviNia.GameEvents;
+using UnityEngine;
+
+namespace SelviNia.Objectives
+{
+    /// <summary>
+    /// Allows creation at the configured count of gold-medal challenge maps; the default of 0
+    /// always passes.
+    /// </summary>
+    public class EarnGoldMedalChallengeMapsCondition : MonoBehaviour, ICanCreateGameEvent
+    {
+        [SerializeField] int requiredAmount;
+        public bool CanCreate()
+        {
+            return GlobalStatsTracker.GetValue(GlobalStatType.GoldMedalChallengeModeTerras) >= requiredAmount;
+        }
+    }
+}

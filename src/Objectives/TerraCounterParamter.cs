@@ -1,0 +1,42 @@
+using SelviNia.Configs;
+using UnityEngine;
+using MyBox;
+using SelviNia.Gameplay;
+
+namespace SelviNia.Objectives
+{
+    /// <summary>
+    /// Limits an objective to Normal mode games, either any map or one size, shape and landscape.
+    /// </summary>
+    [System.Serializable]
+    public class TerraCounterParamter : CounterParameter
+    {
+        [SerializeField] private Option mapCounterType;
+
+        [SerializeField, ConditionalField(nameof(mapCounterType), false, Option.Specific)] public MapSize mapSize = MapSize.Medium;
+        [SerializeField, ConditionalField(nameof(mapCounterType), false, Option.Specific)] public MapShape mapShape = MapShape.Sphere;
+        [SerializeField, ConditionalField(nameof(mapCounterType), false, Option.Specific)] public LandscapeType landscape = LandscapeType.EarthLike;
+
+        public override bool CanCreate()
+        {
+            // Only Normal mode games pass, so challenges and multiplayer never match.
+            if (GameData.loadedData.GetCurrentGameMode() != GameMode.Normal) { return false; }
+
+            // All accepts every map; otherwise all three map settings must match.
+            if (mapCounterType == Option.All)
+            {
+                return true;
+            }
+
+            MapData mapData = GameData.loadedData.mapData;
+
+            // If size and shape match but the landscape does not, the result is false.
+            if (mapSize == mapData.mapSize && mapShape == mapData.mapShape && landscape == mapData.landscape)
+            {
+                return true;
+            }
+
+            return false;
+        }
+    }
+}

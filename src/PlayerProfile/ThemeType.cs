@@ -1,0 +1,10 @@
+namespace SelviNia.PlayerProfile
+{
+    /// <summary>
+    /// Only one theme is defined.
+    /// </summary>
+    public enum ThemeType
+    {
+        Default
+    }
+}

@@ -1,0 +1,11 @@
+namespace SelviNia.UI
+{
+    /// <summary>
+    /// Direction when moving through console command history.
+    /// </summary>
+    public enum ConsoleHistoryNavigation
+    {
+        next,
+        prev
+    }
+}

@@ -1,0 +1,20 @@
+using DG.Tweening;
+using UnityEngine;
+using UnityEngine.Serialization;
+using SelviNia.Configs;
+using SelviNia.Gameplay;
+using SelviNia.Raycasting;
+
+namespace SelviNia.UI
+{
+    public class MapMarkerPanelRadial: MapMarkerPanel
+    {
+        /// <summary>
+        /// Adds nothing beyond the base behaviour.
+        /// </summary>
+        public override void SelectMarker(MapMarkerType markerType)
+        {
+            base.SelectMarker(markerType);
+        }
+    }
+}
