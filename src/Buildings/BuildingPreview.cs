@@ -404,7 +404,7 @@ namespace SelviNia.Buildings
             // Keep neighbours get the same biome preview or not-buildable tint as the centre cell.
             // Their own point labels are hidden so only the centre shows a total.
             if(currentBuilding.BuildingType == BuildingType.Keep
-                || currentBuilding.BuildingType == BuildingType.KeepUpgrade)
+                || currentBuilding.BuildingType == BuildingType.Keep)
             {
                 if(currentBuilding.BuildingType == BuildingType.Keep 
                     && Configurations._configs.buildings.KeepBuildingRange > 0)

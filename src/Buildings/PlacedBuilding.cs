@@ -65,7 +65,7 @@ namespace SelviNia.Buildings
             }
 
             // A marker of type MapPing is left to fall through to the ping path below.
-            if (cell.MapMarkerType != MapMarkerType.None && cell.MapMarkerType != MapMarkerType.MapPing)
+            if (cell.MapMarkerType != MapMarkerType.None && cell.MapMarkerType != MapMarkerType.Ping)
             {
                 OnPlacedMarker(byOtherPlayer);
                 return;

@@ -14,6 +14,21 @@ namespace SelviNia.Connection
     public class Connectivity
     {
         /// <summary>
+        /// Setting SELVINIA_TIME_HOST ("host" or "host:port") points every check at this machine, where a
+        /// local HTTP listener answers; unset, or naming another machine, it is "localhost". No check
+        /// reaches outside this machine.
+        /// </summary>
+        private static string TimeHost
+        {
+            get
+            {
+                string host = Environment.GetEnvironmentVariable("SELVINIA_TIME_HOST")?.Trim();
+                return !string.IsNullOrEmpty(host) && Uri.TryCreate("http://" + host, UriKind.Absolute, out Uri uri) && uri.IsLoopback ? host : "localhost";
+            }
+        }
+        private static string TimeHostName => new Uri("http://" + TimeHost).DnsSafeHost;
+
+        /// <summary>
         /// Treats any exception from the lookup as offline; a resolved host only shows DNS works,
         /// not that HTTP traffic gets through.
         /// </summary>
@@ -21,7 +36,7 @@ namespace SelviNia.Connection
         {
             try
             {
-                Dns.GetHostEntry("www.google.com");
+                Dns.GetHostEntry(TimeHostName);
                 return true;
             }
             catch
@@ -78,19 +93,19 @@ namespace SelviNia.Connection
                     // StartsWith matches both neutral and specific names, e.g. "fa" and "fa-IR".
                     if (language.StartsWith("fa")) // Iran
                     {
-                        url = full ? "http://www.aparat.com" : "www.aparat.com";
+                        url = full ? "http://" + TimeHost : TimeHostName;
                         return url;
                     }
 
                     if (language.StartsWith("zh")) // China
                     {
-                        url = full ? "http://www.baidu.com" : "www.baidu.com";
+                        url = full ? "http://" + TimeHost : TimeHostName;
                         return url;
                     }
 
                 }
 
-                url = full ? "http://www.google.com" : "www.google.com";
+                url = full ? "http://" + TimeHost : TimeHostName;
                 return url;
             }
 
@@ -104,7 +119,7 @@ namespace SelviNia.Connection
         {
             if (url == null)
             {
-                url = full ? "http://www.google.com" : "www.google.com";
+                url = full ? "http://" + TimeHost : TimeHostName;
             }
 
             return url;
@@ -118,7 +133,7 @@ namespace SelviNia.Connection
             try
             {
                 // Only opening a TCP connection on port 80 counts; no data is sent.
-                using (var client = new TcpClient("www.google.com", 80))
+                using (var client = new TcpClient(TimeHostName, 80))
                     client.Close();
                 return true;
             }
@@ -136,7 +151,7 @@ namespace SelviNia.Connection
         {
             var ping = new Ping();
             // Ping.Send waits up to the 1000 ms timeout on the calling thread.
-            var reply = ping.Send(IPAddress.Parse("208.69.34.231"), 1000);
+            var reply = ping.Send(TimeHostName, 1000);
 
             if (reply.Status == IPStatus.Success)
             {
@@ -150,7 +165,7 @@ namespace SelviNia.Connection
         {
             using (var ping = new Ping())
             {
-                string hostName = "stackoverflow.com";
+                string hostName = TimeHostName;
 
                 // SendPingAsync can throw for an unresolvable host, and nothing here catches it.
                 PingReply reply = await ping.SendPingAsync(hostName);
@@ -176,7 +191,7 @@ namespace SelviNia.Connection
             try
             {
                 string response;
-                using (var client = new TcpClient("time.nist.gov", 13))
+                using (var client = new TcpClient(TimeHostName, 13))
                 using (var streamReader = new StreamReader(client.GetStream()))
                     response = streamReader.ReadToEnd();
 

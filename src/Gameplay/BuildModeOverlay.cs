@@ -200,7 +200,7 @@ namespace SelviNia.Gameplay
             {
                 // Occupied cells keep the colour given to their building; terrain on them is
                 // ignored.
-                if (cells[i].BuildingType != BuildingType.Nothing || cells[i].MergedBuildingType != MergedBuildingType.Nothing)
+                if (cells[i].BuildingType != BuildingType.None || cells[i].MergedBuildingType != MergedBuildingType.None)
                     continue;
 
                 HighlightBiomeAndFeature(data, cells[i]);

@@ -121,7 +121,7 @@ namespace SelviNia.Gameplay
             {
                 // Assumes outerElements has one entry per HexDirection value, indexed by the
                 // enum's integer value.
-                MergedBuildingElement element = formation.outerElements[(int)hexDirections[i]];
+                MergedBuildingFormationElement element = formation.outerElements[(int)hexDirections[i]];
                 if (element.IsValidElement())
                 {
                     HexCell cell = centerCell.GetNeighbor(hexDirections[i]);

@@ -4,9 +4,6 @@ using Mirror;
 using DG.Tweening;
 using SelviNia.UI;
 using SelviNia.Configs;
-using SelviNia.Universal;
-using SelviNia.Story;
-using SelviNia.Events;
 
 namespace SelviNia.Gameplay {
     [System.Serializable]

@@ -37,9 +37,9 @@ namespace SelviNia.Gameplay
             // There is one goal per ranking, and each starts at zero points.
             rankings = new List<ChallengeRanking>
             {
-                new ChallengeRanking { mapRanking = MapRanking.medium, points = 0 },
-                new ChallengeRanking { mapRanking = MapRanking.master, points = 0 },
-                new ChallengeRanking { mapRanking = MapRanking.challenge, points = 0 }
+                new ChallengeRanking { mapRanking = MapRanking.Bronze, points = 0 },
+                new ChallengeRanking { mapRanking = MapRanking.Silver, points = 0 },
+                new ChallengeRanking { mapRanking = MapRanking.Gold, points = 0 }
             };
             // Initialize replaces every field set above, so the lists built here are discarded and
             // the final state comes from Initialize alone.
@@ -53,9 +53,9 @@ namespace SelviNia.Gameplay
             this.extras = new List<CardStack>();
             this.rankings = new List<ChallengeRanking>
             {
-                new ChallengeRanking { mapRanking = MapRanking.medium, points = 0 },
-                new ChallengeRanking { mapRanking = MapRanking.master, points = 0 },
-                new ChallengeRanking { mapRanking = MapRanking.challenge, points = 0 }
+                new ChallengeRanking { mapRanking = MapRanking.Bronze, points = 0 },
+                new ChallengeRanking { mapRanking = MapRanking.Silver, points = 0 },
+                new ChallengeRanking { mapRanking = MapRanking.Gold, points = 0 }
             };
 
 
@@ -85,9 +85,9 @@ namespace SelviNia.Gameplay
             extras = new List<CardStack>();
             rankings = new List<ChallengeRanking>
             {
-                new ChallengeRanking { mapRanking = MapRanking.medium, points = 0 },
-                new ChallengeRanking { mapRanking = MapRanking.master, points = 0 },
-                new ChallengeRanking { mapRanking = MapRanking.challenge, points = 0 }
+                new ChallengeRanking { mapRanking = MapRanking.Bronze, points = 0 },
+                new ChallengeRanking { mapRanking = MapRanking.Silver, points = 0 },
+                new ChallengeRanking { mapRanking = MapRanking.Gold, points = 0 }
             };
         }
 

@@ -6,7 +6,6 @@ using DG.Tweening;
 using SelviNia.UI;
 using System.Collections.Generic;
 using SelviNia.Configs;
-using SelviNia.Universal;
 
 namespace SelviNia.Gameplay {
     [CreateAssetMenu(fileName = "Challenges", menuName = "SelviNia/Challenges/Challenges", order = 1)]

@@ -7,7 +7,6 @@ using UnityEngine.Video;
 using TMPro;
 using UnityEngine.InputSystem;
 using SelviNia.Utilities;
-using SelviNia.WFC;
 using SelviNia.Audio;
 using SelviNia.TickSystem;
 
@@ -178,7 +177,7 @@ namespace SelviNia.Gameplay
 
                 // A challenge counts as finished when it has saved data with a ranking other than
                 // NONE.
-                bool isRanked = challengeData != null && challengeData.ranking != Utilities.Ranking.NONE;
+                bool isRanked = challengeData != null && challengeData.ranking != Configs.MapRanking.None;
                 bool activate = false;
                 // In strict mode, a challenge unlocks only if every earlier one is ranked.
                 // Otherwise it unlocks when it is ranked itself or when the one directly before it
@@ -198,7 +197,7 @@ namespace SelviNia.Gameplay
                 if (!isRanked && firstUnfinishedLevel == -1)
                     firstUnfinishedLevel = i;
 
-                canActivateNext = canActivateNext && challengeData != null && challengeData.ranking != Utilities.Ranking.NONE;
+                canActivateNext = canActivateNext && challengeData != null && challengeData.ranking != Configs.MapRanking.None;
                 // This holds only the direct predecessor's state, not any earlier one, despite the
                 // name.
                 isAnyPredecessorCompleted = isRanked;

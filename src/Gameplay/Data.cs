@@ -6,16 +6,11 @@ using System.Linq;
 using LumenWorks.Framework.IO.Csv;
 
 using SelviNia;
-using SelviNia.Music;
 using SelviNia.Map;
-using SelviNia.WFC;
 using SelviNia.Configs;
-using SelviNia.Input;
 using SelviNia.Networking;
 using SelviNia.TickSystem;
-using SelviNia.HUD;
 using SelviNia.Utilities;
-using SelviNia.Localization;
 
 using MyBox;
 using DG.Tweening;
@@ -780,19 +775,19 @@ namespace SelviNia.Gameplay {
 			int value = 0;
 			
 			switch ( gameStatType ) {
-				case GameStatType.NumberBuildings: {
+				case GameStatType.BuildingsBuiltTotal: {
 					value = 0;
 					for( int i = 0; i < builtBuildings.Count; i++ ) {
 						// NormalKeep entries are left out of the building total, e.g. 3 NormalKeep
 						// and 5 other buildings give 5.
-						if ( builtBuildings[i].buildingType != BuildingType.NormalKeep ) {
+						if ( builtBuildings[i].buildingType != BuildingType.Keep ) {
 							value += builtBuildings[i].count;
 						}
 					}
 					
 					break;
 				}
-				case GameStatType.NumberMergedBuildings: {
+				case GameStatType.MergedBuildings: {
 					value = 0;
 					for( int i = 0; i < builtMergedBuildings.Count; i++ ) {
 						value += builtMergedBuildings[i].count;
@@ -800,7 +795,7 @@ namespace SelviNia.Gameplay {
 					
 					break;
 				}
-				case GameStatType.NumberContracts: {
+				case GameStatType.ExtraCardsBuiltTotal: {
 					value = 0;
 					for( int i = 0; i < builtExtras.Count; i++ ) {
 						value += builtExtras[i].count;
@@ -808,7 +803,7 @@ namespace SelviNia.Gameplay {
 					
 					break;
 				}
-				case GameStatType.NumberDeckCards: {
+				case GameStatType.DecksDrawnTotal: {
 					value = 0;
 					for( int i = 0; i < drawnDecks.Count; i++ ) {
 						// Basic deck draws are not counted toward the deck card total.
@@ -819,7 +814,7 @@ namespace SelviNia.Gameplay {
 					
 					break;
 				}
-				case GameStatType.PlayedTime:
+				case GameStatType.PlayTime:
 					break;
 				case GameStatType.HighestValue:
 					break;

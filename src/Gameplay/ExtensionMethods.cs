@@ -84,7 +84,7 @@ namespace SelviNia.Gameplay
             {
                 if (GameData.loadedData.GetCurrentGameMode() == GameMode.Sandbox)
                     return true;
-                else if (GameData.loadedData.GetCurrentGameMode() == GameMode.Normal ||
+                else if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free ||
                     GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerVS ||
                     GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerCoop)
                 {
@@ -141,7 +141,7 @@ namespace SelviNia.Gameplay
         {
             if (building != null)
             {
-                if (GameData.loadedData.GetCurrentGameMode() == GameMode.Normal ||
+                if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free ||
                     GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerVS ||
                     GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerCoop)
                 {
@@ -1185,13 +1185,13 @@ namespace SelviNia.Gameplay
                         {
                             // The first entry with a matching ID decides the result.
                             if (hostMetaUnlockIDs[i].uniqueID == variant.UnlockID)
-                                return hostMetaUnlockIDs[i].state == GameEvents.GameEventState.FINISHED;
+                                return hostMetaUnlockIDs[i].state == GameEvents.GameEventState.Completed;
                         }
 
                         return false;
                     }
                 }
-                return !variant.IsUnlockable || MetaProgression.GetObjectiveData(variant.UnlockID).state == GameEvents.GameEventState.FINISHED;
+                return !variant.IsUnlockable || MetaProgression.GetObjectiveData(variant.UnlockID).state == GameEvents.GameEventState.Completed;
             }
         }
         public static List<MapFeatureVariant> GetAllNotMetaUnlockableOrMetaUnlocked(this List<MapFeatureVariant> variants)
@@ -1220,7 +1220,7 @@ namespace SelviNia.Gameplay
                 if (string.IsNullOrEmpty(prefab.UnlockID))
                     return false; // Metaunlock needed - but no ID provided
             }
-            return MetaProgression.GetObjectiveData(prefab.UnlockID).state == GameEvents.GameEventState.FINISHED;
+            return MetaProgression.GetObjectiveData(prefab.UnlockID).state == GameEvents.GameEventState.Completed;
         }
         public static List<Building.WeightedPrefab> GetAllNotMetaUnlockableOrMetaUnlocked(this List<Building.WeightedPrefab> prefabs)
         {
@@ -1257,7 +1257,7 @@ namespace SelviNia.Gameplay
                 if (string.IsNullOrEmpty(extra.UnlockID))
                     return false; // Metaunlock needed - but no ID provided
             }
-            return !extra.IsUnlockable || MetaProgression.GetObjectiveData(extra.UnlockID).state == GameEvents.GameEventState.FINISHED;
+            return !extra.IsUnlockable || MetaProgression.GetObjectiveData(extra.UnlockID).state == GameEvents.GameEventState.Completed;
         }
         #endregion
     }

@@ -8,7 +8,6 @@ using SelviNia.Audio;
 using SelviNia.Buildings;
 using SelviNia.Configs;
 using SelviNia.HintSystem;
-using SelviNia.Input;
 using SelviNia.Map;
 using SelviNia.Map.Editor;
 using SelviNia.Networking;
@@ -30,6 +29,8 @@ namespace SelviNia.Gameplay
         /// is still null, so a second Game never replaces the first.
         /// </summary>
         private static Game _game;
+
+        public static string playerPrefString_playerName = "playerName";
         
         [SerializeField] private GameData gameData;
 
@@ -377,7 +378,7 @@ namespace SelviNia.Gameplay
                     // Decks are collected from the main deck of each challenge building. Empty and
                     // duplicate decks are skipped.
                     DeckType deckType = Configurations._configs.buildings.GetBuildingByType(buildingStack.buildingType).MainBuildingInDeck;
-                    if (deckType != DeckType.Empty && !possibleDecks.Contains(deckType))
+                    if (deckType != DeckType.None && !possibleDecks.Contains(deckType))
                     {
                         possibleDecks.Add(deckType);
                     }
@@ -557,7 +558,7 @@ namespace SelviNia.Gameplay
 
                 // Only a running game or a won state (single player or multiplayer) lets the
                 // player act this turn. Any other state passes the turn straight on.
-                if (localPlayer.GetGameOverState() == GameOverState.None ||
+                if (localPlayer.GetGameOverState() == GameOverState.running ||
                     localPlayer.GetGameOverState() == GameOverState.SPWon || localPlayer.GetGameOverState() == GameOverState.MPWon)
                 {
                     if (GameData.loadedData.IsCurrentGameModeMultiplayer())
@@ -621,7 +622,7 @@ namespace SelviNia.Gameplay
                     localPlayer.GetCurrentSelectableBuildings().Count == 0 &&
                     localPlayer.GetCurrentSelectableExtraCards().Count == 0)
                 {
-                    if (localPlayer.GetGameOverState() == GameOverState.None ||
+                    if (localPlayer.GetGameOverState() == GameOverState.running ||
                         localPlayer.GetGameOverState() == GameOverState.MPWon)
                     {
                         Debug.LogFormat("GAME - multiplayer auto end current turn");
@@ -691,7 +692,7 @@ namespace SelviNia.Gameplay
         private void CheckCurrentState()
         {
             CheckAndHandleGameOverState();
-            if (localPlayer.GetGameOverState() == GameOverState.None || localPlayer.GetGameOverState() == GameOverState.MPWon)
+            if (localPlayer.GetGameOverState() == GameOverState.running || localPlayer.GetGameOverState() == GameOverState.MPWon)
             {
                 TryAutoEndCurrentTurn();
             }
@@ -813,12 +814,12 @@ namespace SelviNia.Gameplay
             
             // Other buildings only need their ground rule on the target cell. An Empty building
             // type is never buildable.
-            return building.BuildingType != BuildingType.Empty && CheckBuildableGround(building.GroundType, hexCell);
+            return building.BuildingType != BuildingType.None && CheckBuildableGround(building.GroundType, hexCell);
         }
 
         public bool CheckBuildable(ExtraCard extra, HexCell hexCell)
         {
-            return extra.CardType != ExtraCardType.Empty && CheckBuildableGround(extra.GroundType, hexCell);
+            return extra.CardType != ExtraCardType.None && CheckBuildableGround(extra.GroundType, hexCell);
         }
 
         public bool CheckBuildable(MapMarker marker, HexCell hexCell)
@@ -839,8 +840,8 @@ namespace SelviNia.Gameplay
                 bool extraBuildCondition = true;
                 bool maxElevationCondition = true;
                 
-                bool hasElevation = hexCell.CurrentFeatureType != HexCellFeature.Empty;
-                bool isEmptyCell = hexCell.BlockerType == HexCellFeature.Empty;
+                bool hasElevation = hexCell.CurrentFeatureType != HexCellFeature.None;
+                bool isEmptyCell = hexCell.BlockerType == HexCellFeature.None;
                 bool hasNoBuilding = hexCell.HasBuilding == false;
                 // Despite its name, isUnderWater means the cell is on the side of the water line
                 // that the rule accepts. For land-type rules it is true when the cell is above
@@ -860,16 +861,16 @@ namespace SelviNia.Gameplay
                         // it.
                         if (GameData.loadedData.GetCurrentGameMode() == GameMode.Sandbox)
                         {
-                            return hexCell.BuildingType != BuildingType.Empty;
+                            return hexCell.BuildingType != BuildingType.None;
                         }
-                        return hexCell.BuildingType != BuildingType.Empty &&
+                        return hexCell.BuildingType != BuildingType.None &&
                                hexCell.BuildingType != BuildingType.Keep;
 
                     case GroundType.OnGroundOrTerraceWithBuilding:
                         return hexCell.MergedBuildingType != MergedBuildingType.None;
                     
                     case GroundType.OnGroundOrOceanWithExtraCard:
-                        return hexCell.ExtraType != ExtraCardType.Empty;
+                        return hexCell.ExtraType != ExtraCardType.None;
                     
                     case GroundType.OnFeature:
                         return hasElevation;
@@ -1113,7 +1114,7 @@ namespace SelviNia.Gameplay
                         {
                             cell.Highlight(false, new Color(1f, 1f, 1f, 0.0f), true);
                             cell.pointsLabel?.HidePooledObject();
-                            cell.PreviewBiome = HexCellBiome.Empty;
+                            cell.PreviewBiome = HexCellBiome.None;
                         }
                     }
                 }
@@ -1194,7 +1195,7 @@ namespace SelviNia.Gameplay
                             {
                                 cell.Highlight(false, new Color(1f, 1f, 1f, 0.0f), true);
                                 cell.pointsLabel?.HidePooledObject();
-                                cell.PreviewBiome = HexCellBiome.Empty;
+                                cell.PreviewBiome = HexCellBiome.None;
 
                                 if (currentBuildingData != null)
                                 {
@@ -1257,7 +1258,7 @@ namespace SelviNia.Gameplay
             if (hexCell != null && currentBuildingData != null)
             {
                 hexCell.onPreview?.Invoke(hexCell, true);
-                hexCell.PreviewBiome = HexCellBiome.Empty;
+                hexCell.PreviewBiome = HexCellBiome.None;
 
                 // A keep preview puts its biome preview back on the cell and its six neighbours.
                 if (currentBuildingData.Value.buildingType == BuildingType.Keep &&
@@ -1406,7 +1407,7 @@ namespace SelviNia.Gameplay
                         if (GameData.loadedData.GetCurrentGameMode() != GameMode.MultiplayerCoop ||
                             localPlayer.isServer)
                         {
-                            if (startDeck != DeckType.Empty)
+                            if (startDeck != DeckType.None)
                             {
                                 checkCurrentDecks = false;
                             
@@ -1802,10 +1803,10 @@ namespace SelviNia.Gameplay
                 GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerVS ||
                 GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerCoop)
             {
-                if (localPlayer.GetGameOverState() == GameOverState.None ||
+                if (localPlayer.GetGameOverState() == GameOverState.running ||
                     localPlayer.GetGameOverState() == GameOverState.SPWon)
                 {
-                    if (newlyUnlockedDeck != DeckType.Empty)
+                    if (newlyUnlockedDeck != DeckType.None)
                     {
                         Debug.LogFormat("NEW DECK UNLOCKED: {0}", newlyUnlockedDeck);
                         gameMenu.TriggerDeckUnlockNotification(newlyUnlockedDeck);
@@ -1887,7 +1888,7 @@ namespace SelviNia.Gameplay
                 GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerVS ||
                 GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerCoop)
             {
-                if (localPlayer.GetGameOverState() == GameOverState.None ||
+                if (localPlayer.GetGameOverState() == GameOverState.running ||
                     localPlayer.GetGameOverState() == GameOverState.SPWon)
                 {
                     if (newlyUnlockedBuildings.Count > 0)
@@ -1915,7 +1916,7 @@ namespace SelviNia.Gameplay
                 GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerVS ||
                 GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerCoop)
             {
-                if (localPlayer.GetGameOverState() == GameOverState.None ||
+                if (localPlayer.GetGameOverState() == GameOverState.running ||
                     localPlayer.GetGameOverState() == GameOverState.SPWon)
                 {
                     // Shown only once per step. The menu remembers the highest level it has
@@ -2239,7 +2240,7 @@ namespace SelviNia.Gameplay
             {
                 if (localPlayer.HasTurn)
                 {
-                    if (currentBuildingData != null && currentBuildingData.Value.buildingType != BuildingType.Empty)
+                    if (currentBuildingData != null && currentBuildingData.Value.buildingType != BuildingType.None)
                     {
                         if (CheckBuildable(currentBuildingData.Value.building, hexCell))
                         {
@@ -2252,7 +2253,7 @@ namespace SelviNia.Gameplay
                             AudioSystem.Spawn3DSourceOneShot(currentPreview.position, sfx, sfxVol, AudioChannel.Overdrive);
                         }
                     }
-                    else if (currentExtraCard != null && currentExtraCard.CardType != ExtraCardType.Empty &&
+                    else if (currentExtraCard != null && currentExtraCard.CardType != ExtraCardType.None &&
                              CheckBuildable(currentExtraCard, hexCell))
                     {
                         // Extras wait while the Batcher is running, so an extra is not applied
@@ -2264,9 +2265,9 @@ namespace SelviNia.Gameplay
                     }
                 }
 
-                if (currentBuildingData == null || currentBuildingData.Value.buildingType == BuildingType.Empty)
+                if (currentBuildingData == null || currentBuildingData.Value.buildingType == BuildingType.None)
                 {
-                    if (currentExtraCard == null || currentExtraCard.CardType == ExtraCardType.Empty)
+                    if (currentExtraCard == null || currentExtraCard.CardType == ExtraCardType.None)
                     {
                         if (currentMarker != null && currentMarker.MarkerType != MapMarkerType.None)
                         {
@@ -2299,7 +2300,7 @@ namespace SelviNia.Gameplay
         /// </summary>
         public void Build(HexCell hexCell, BuildingData buildingData)
         {
-            if (!hexCell.HasBuilding && buildingData.buildingType != BuildingType.Empty && currentPreview != null)
+            if (!hexCell.HasBuilding && buildingData.buildingType != BuildingType.None && currentPreview != null)
             {
                 PreparePointsRangeAnimation(hexCell, buildingData.building.Range);
                 
@@ -2507,7 +2508,7 @@ namespace SelviNia.Gameplay
             // An extra on the target cell is removed first. A building and an extra never share a
             // cell.
             var builtExtra = localPlayer.GetBuiltExtras().GetByHexCell(hexCell);
-            if (builtExtra != null && builtExtra.Value.extraType != ExtraCardType.Empty)
+            if (builtExtra != null && builtExtra.Value.extraType != ExtraCardType.None)
             {
                 localPlayer.RemoveBuiltExtra(builtExtra.Value);
                 RemoveBuiltExtra(hexCell);
@@ -2562,7 +2563,7 @@ namespace SelviNia.Gameplay
                 foreach (HexCell neighbor in hexCell.neighbors)
                 {
                     var neighborBuiltExtra = localPlayer.GetBuiltExtras().GetByHexCell(neighbor);
-                    if (neighborBuiltExtra != null && neighborBuiltExtra.Value.extraType != ExtraCardType.Empty)
+                    if (neighborBuiltExtra != null && neighborBuiltExtra.Value.extraType != ExtraCardType.None)
                     {
                         localPlayer.RemoveBuiltExtra(neighborBuiltExtra.Value);
                         RemoveBuiltExtra(neighbor);
@@ -2579,14 +2580,14 @@ namespace SelviNia.Gameplay
                     }
                     
                     neighbor.SetBuilding(builtBuilding.buildingType);
-                    neighbor.SetCurrentFeature(HexCellFeature.Empty);
+                    neighbor.SetCurrentFeature(HexCellFeature.None);
                     if (neighbor.featureObject != null)
                     {
                         Destroy(neighbor.featureObject);
                         neighbor.featureObject = null;
                     }
 
-                    if (building.ChangedMapBiome != HexCellBiome.Empty)
+                    if (building.ChangedMapBiome != HexCellBiome.None)
                     {
                         // The biome change is applied to the centre cell, once for each neighbour
                         // in the loop.
@@ -2595,7 +2596,7 @@ namespace SelviNia.Gameplay
                     HexMapEditor.SetElevationStatic(neighbor, finalKeepCellElevation);
                     // The feature was set to Empty just above, so this stat check finds nothing at
                     // this point.
-                    if (neighbor.CurrentFeatureType != HexCellFeature.Empty)
+                    if (neighbor.CurrentFeatureType != HexCellFeature.None)
                     {
                         localPlayer.AddGameStats(neighbor.CurrentFeatureType);
                     }
@@ -2628,7 +2629,7 @@ namespace SelviNia.Gameplay
         /// </summary>
         public void RemoveBuiltBuilding(BuiltBuilding builtBuilding, bool byDemolition, bool byOtherPlayer = false)
         {
-            if (builtBuilding.buildingType != BuildingType.Empty)
+            if (builtBuilding.buildingType != BuildingType.None)
             {
                 Building building = Configurations._configs.buildings.GetBuildingByType(builtBuilding.buildingType);
                 Building.WeightedPrefab randomPrefab = building.GetWeightedPrefabByIndex(builtBuilding.prefabIndex);
@@ -2640,7 +2641,7 @@ namespace SelviNia.Gameplay
                 {
                     DestroyBuilding(hexCell, builtBuilding);
                     
-                    hexCell.SetBuilding(BuildingType.Empty);
+                    hexCell.SetBuilding(BuildingType.None);
                     hexCell.builtObject = null;
                     hexCell.builtObjectId = "";
                     if (hexCell.CurrentBiome != hexCell.OriginalBiome)
@@ -2648,10 +2649,10 @@ namespace SelviNia.Gameplay
                         HexMapEditor.SetCurrentBiomeStatic(hexCell, hexCell.OriginalBiome);
                     }
                     
-                    if (byDemolition && hexCell.FeatureType != HexCellFeature.Empty)
+                    if (byDemolition && hexCell.FeatureType != HexCellFeature.None)
                     {
                         hexCell.SetCurrentFeature(hexCell.FeatureType);
-                        HexMapEditor.SetCurrentFeatureStatic(hexCell, HexCellFeature.Empty);
+                        HexMapEditor.SetCurrentFeatureStatic(hexCell, HexCellFeature.None);
                     }
                     
                     if (builtBuilding.buildingType == BuildingType.Keep &&
@@ -2664,17 +2665,17 @@ namespace SelviNia.Gameplay
                                 hexCell.neighbors[i].placedBuilding = null;
                                 hexCell.neighbors[i].builtObject = null;
                                 hexCell.neighbors[i].builtObjectId = "";
-                                hexCell.neighbors[i].SetBuilding(BuildingType.Empty);
+                                hexCell.neighbors[i].SetBuilding(BuildingType.None);
                                 if (hexCell.neighbors[i].CurrentBiome != hexCell.neighbors[i].OriginalBiome)
                                 {
                                     HexMapEditor.SetCurrentBiomeStatic(hexCell.neighbors[i],
                                         hexCell.neighbors[i].OriginalBiome);
                                 }
 
-                                if (byDemolition && hexCell.neighbors[i].FeatureType != HexCellFeature.Empty)
+                                if (byDemolition && hexCell.neighbors[i].FeatureType != HexCellFeature.None)
                                 {
                                     hexCell.neighbors[i].SetCurrentFeature(hexCell.neighbors[i].FeatureType);
-                                    HexMapEditor.SetCurrentFeatureStatic(hexCell.neighbors[i], HexCellFeature.Empty);
+                                    HexMapEditor.SetCurrentFeatureStatic(hexCell.neighbors[i], HexCellFeature.None);
                                 }
                             }
                         }
@@ -2745,6 +2746,33 @@ namespace SelviNia.Gameplay
             }
         }
         
+        /// <summary>
+        /// Merges the buildings around the newly built cell when they complete the formation of a
+        /// merged building that contains the built type. The first complete formation found is
+        /// merged.
+        /// </summary>
+        private bool CheckMergedBuilding(HexCell hexCell, BuildingType buildingType, out List<BuiltBuilding> prevBuiltBuildings,
+            out List<HexCellData> prevMergeCellDatas)
+        {
+            prevBuiltBuildings = new List<BuiltBuilding>();
+            prevMergeCellDatas = new List<HexCellData>();
+
+            foreach (MergedBuilding mergedBuilding in Configurations._configs.mergedBuildings.GetAllMergedBuildings())
+            {
+                if (!mergedBuilding.ContainsBuildingType(buildingType)) continue;
+
+                foreach (MergedBuildingFormationOnMap formationOnMap in hexCell.GetAllElementsInMergedBuildingShape(mergedBuilding))
+                {
+                    if (formationOnMap.formation.IsEqualTo(mergedBuilding.GetRotatedFormation(formationOnMap.rotationDirection)))
+                    {
+                        MergeBuildings(mergedBuilding, formationOnMap, out prevBuiltBuildings, out prevMergeCellDatas);
+                        return true;
+                    }
+                }
+            }
+            return false;
+        }
+
         /// <summary>
         /// Local merge: places the merged building, then gives its points, extra cards and building
         /// cards.
@@ -2892,7 +2920,7 @@ namespace SelviNia.Gameplay
                 if (builtBuilding != null)
                 {
                     prevBuiltBuildings.Add(builtBuilding.Value);
-                    if (builtBuilding.Value.buildingType != BuildingType.Empty)
+                    if (builtBuilding.Value.buildingType != BuildingType.None)
                     {
                         RemoveBuiltBuilding(builtBuilding.Value, false);
                         localPlayer.RemoveBuiltBuilding(builtBuilding.Value, false);
@@ -2900,7 +2928,7 @@ namespace SelviNia.Gameplay
                 }
 
                 var builtExtra = localPlayer.GetBuiltExtras().GetByHexCell(cells[i]);
-                if (builtExtra != null && builtExtra.Value.extraType != ExtraCardType.Empty)
+                if (builtExtra != null && builtExtra.Value.extraType != ExtraCardType.None)
                 {
                     localPlayer.RemoveBuiltExtra(builtExtra.Value);
                     RemoveBuiltExtra(cells[i]);
@@ -2919,7 +2947,7 @@ namespace SelviNia.Gameplay
             
             // Terrain changes are asynchronous. The model is spawned only in the callback, after
             // the last cell has finished.
-            if (mergedBuilding.AdjustTerrainHeight || mergedBuilding.ChangedMapBiome != HexCellBiome.Empty)
+            if (mergedBuilding.AdjustTerrainHeight || mergedBuilding.ChangedMapBiome != HexCellBiome.None)
             {
                 AdjustMapFormergedBuilding(cells, mergedBuilding.ChangedMapBiome, 
                     mergedBuilding.AdjustTerrainHeight, finalMergedBuildingElevation,() =>
@@ -2953,7 +2981,7 @@ namespace SelviNia.Gameplay
             for (int i = 0; i < cells.Count; i++)
             {
                 HexCell cell = cells[i];
-                if (changedMapBiome != HexCellBiome.Empty)
+                if (changedMapBiome != HexCellBiome.None)
                 {
                     if (adjustTerrainHeight)
                     {
@@ -3057,7 +3085,7 @@ namespace SelviNia.Gameplay
             // Feature values of 100 and above are never spawned as rewards.
             if (mergedBuilding.RangeReward.range > 0 &&
                 (int)mergedBuilding.RangeReward.feature < 100 &&
-                mergedBuilding.RangeReward.feature != HexCellFeature.Empty)
+                mergedBuilding.RangeReward.feature != HexCellFeature.None)
             {
                 List<HexCell> targetRewardCells = new List<HexCell>();
                 for (int i = 0; i < mergedBuildingCells.Count; i++)
@@ -3075,7 +3103,7 @@ namespace SelviNia.Gameplay
                                     // Trees need an empty cell with no blocker or a river.
                                     // Crystals need a volcano or anomaly. Birds and fish need no
                                     // blocker. Any other feature spawns nowhere.
-                                    condition = hexCell.IsEmpty && (hexCell.BlockerType == HexCellFeature.Empty || hexCell.BlockerType == HexCellFeature.River);
+                                    condition = hexCell.IsEmpty && (hexCell.BlockerType == HexCellFeature.None || hexCell.BlockerType == HexCellFeature.River);
                                     break;
                                 
                                 case HexCellFeature.Crystal:
@@ -3084,7 +3112,7 @@ namespace SelviNia.Gameplay
                                 
                                 case HexCellFeature.Bird:
                                 case HexCellFeature.Fish:
-                                    condition = hexCell.IsEmpty &&  hexCell.BlockerType == HexCellFeature.Empty;
+                                    condition = hexCell.IsEmpty &&  hexCell.BlockerType == HexCellFeature.None;
                                     break;
                             }
 
@@ -3124,7 +3152,7 @@ namespace SelviNia.Gameplay
                     }
 
                     // Swamp and Empty reward biomes never repaint a cell.
-                    if (mergedBuilding.RangeReward.biome != HexCellBiome.Empty &&
+                    if (mergedBuilding.RangeReward.biome != HexCellBiome.None &&
                         mergedBuilding.RangeReward.biome != HexCellBiome.Swamp  &&
                         targetRewardCells[targetIndex].CurrentBiome != mergedBuilding.RangeReward.biome)
                     {
@@ -3171,10 +3199,10 @@ namespace SelviNia.Gameplay
                 {
                     HexMapEditor.SetCurrentBiomeStatic(hexCell, hexCell.OriginalBiome);
                 }
-                if (byDemolition && hexCell.FeatureType != HexCellFeature.Empty)
+                if (byDemolition && hexCell.FeatureType != HexCellFeature.None)
                 {
                     hexCell.SetCurrentFeature(hexCell.FeatureType);
-                    HexMapEditor.SetCurrentFeatureStatic(hexCell, HexCellFeature.Empty);
+                    HexMapEditor.SetCurrentFeatureStatic(hexCell, HexCellFeature.None);
                 }
                 
                 foreach (HexDirection dir in Enum.GetValues(typeof(HexDirection)))
@@ -3192,18 +3220,18 @@ namespace SelviNia.Gameplay
                             {
                                 HexMapEditor.SetCurrentBiomeStatic(neighbor, neighbor.OriginalBiome);
                             }
-                            if (byDemolition && neighbor.FeatureType != HexCellFeature.Empty)
+                            if (byDemolition && neighbor.FeatureType != HexCellFeature.None)
                             {
                                 neighbor.SetCurrentFeature(neighbor.FeatureType);
-                                HexMapEditor.SetCurrentFeatureStatic(neighbor, HexCellFeature.Empty);
-                                HexMapEditor.SetBlockerStatic(neighbor, HexCellFeature.Empty);
+                                HexMapEditor.SetCurrentFeatureStatic(neighbor, HexCellFeature.None);
+                                HexMapEditor.SetBlockerStatic(neighbor, HexCellFeature.None);
                             }
                         }
                     }
                 }
 
-                if (mergedBuilding.TerraceTransitionTye != HexCellTransition.None &&
-                    mergedBuilding.TerraceTransitionTye != HexCellTransition.Unset)
+                if (mergedBuilding.TerraceTransitionTye != HexCellTransition.Empty &&
+                    mergedBuilding.TerraceTransitionTye != HexCellTransition.MaxPropAmout)
                 {
                     HexMapEditor.RepaintTransitionsStatic(hexCell);
                 
@@ -3230,7 +3258,7 @@ namespace SelviNia.Gameplay
         /// </summary>
         private void BuildExtra(HexCell hexCell, ExtraCard extra)
         {
-            if (extra.CardType != ExtraCardType.Empty && currentPreview != null)
+            if (extra.CardType != ExtraCardType.None && currentPreview != null)
             {
                 // Extras have range 0, so only the target cell's label animates.
                 int range = 0;
@@ -3299,12 +3327,12 @@ namespace SelviNia.Gameplay
         {
             ExtraCard extraCard = Configurations._configs.extraCards.GetExtraByType(builtExtra.extraType);
             HexCell hexCell = hexGrid.GetCell(builtExtra.coordinates);
-            if (hexCell.ExtraType != ExtraCardType.Empty)
+            if (hexCell.ExtraType != ExtraCardType.None)
             {
                 var builtExtras = localPlayer.GetBuiltExtras();
                 BuiltExtra? builtMergedBuilding = builtExtras.FirstOrDefault(
                     x => x.coordinates.Equals(hexCell.Coordinates) && x.extraType == hexCell.ExtraType);
-                if (builtMergedBuilding != null && builtMergedBuilding.Value.extraType != ExtraCardType.Empty)
+                if (builtMergedBuilding != null && builtMergedBuilding.Value.extraType != ExtraCardType.None)
                 {
                     localPlayer.RemoveBuiltExtra(builtMergedBuilding.Value);
                     RemoveBuiltExtra(hexCell);
@@ -3315,7 +3343,7 @@ namespace SelviNia.Gameplay
             // an extra.
             if (extraCard.Buildable)
             {
-                HexMapEditor.SetCurrentFeatureStatic(hexCell, HexCellFeature.Empty);
+                HexMapEditor.SetCurrentFeatureStatic(hexCell, HexCellFeature.None);
                 hexCell.builtObjectId = builtExtra.extraId;
                 hexCell.SetExtra(extraCard.CardType);
             }
@@ -3391,11 +3419,11 @@ namespace SelviNia.Gameplay
                 switch (type)
                 {
                     case ExtraCardType.Clearing:
-                        HexMapEditor.SetCurrentFeatureStatic(cell, HexCellFeature.Empty);
+                        HexMapEditor.SetCurrentFeatureStatic(cell, HexCellFeature.None);
                         break;
                         
                     case ExtraCardType.Blasting:
-                        HexMapEditor.SetBlockerStatic(cell, HexCellFeature.Empty);
+                        HexMapEditor.SetBlockerStatic(cell, HexCellFeature.None);
                         break;
                     
                     case ExtraCardType.Wheel:
@@ -3419,7 +3447,7 @@ namespace SelviNia.Gameplay
                     case ExtraCardType.Mountain:
                     case ExtraCardType.Vulcano:
                     case ExtraCardType.GhostTown:
-                        if (cell.ExtraType != ExtraCardType.Empty)
+                        if (cell.ExtraType != ExtraCardType.None)
                         {
                             RemoveBuiltExtra(cell);
                         }
@@ -3447,14 +3475,14 @@ namespace SelviNia.Gameplay
                     
                     case ExtraCardType.River:
                     case ExtraCardType.Lake:
-                        if (cell.ExtraType != ExtraCardType.Empty)
+                        if (cell.ExtraType != ExtraCardType.None)
                         {
                             RemoveBuiltExtra(cell);
                         }
                         HexMapEditor.SetCurrentBiomeStatic(cell, extra.ChangedMapBiome,
                             () =>
                             {
-                                HexMapEditor.SetCurrentFeatureStatic(cell, HexCellFeature.Empty,
+                                HexMapEditor.SetCurrentFeatureStatic(cell, HexCellFeature.None,
                                     0, null, () =>
                                     {
                                         HexMapEditor.SetBlockerStatic(cell, extra.SpawnFeature, default(HexDirection?),
@@ -3484,11 +3512,11 @@ namespace SelviNia.Gameplay
         
         public void RemoveBuiltExtra(HexCell cell)
         {
-            if (cell != null && cell.ExtraType != ExtraCardType.Empty)
+            if (cell != null && cell.ExtraType != ExtraCardType.None)
             {
                 DestroyExtra(cell);
                 
-                cell.SetExtra(ExtraCardType.Empty);
+                cell.SetExtra(ExtraCardType.None);
                 cell.builtObjectId = "";
             }
         }
@@ -3543,10 +3571,10 @@ namespace SelviNia.Gameplay
                     }
 
                     bool repaintProps = false;
-                    if (hexCell.CurrentFeatureType != HexCellFeature.Empty)
+                    if (hexCell.CurrentFeatureType != HexCellFeature.None)
                     {
                         localPlayer.AddGameStats(hexCell.CurrentFeatureType);
-                        hexCell.SetCurrentFeature(HexCellFeature.Empty);
+                        hexCell.SetCurrentFeature(HexCellFeature.None);
                         if (hexCell.featureObject != null)
                         {
                             Destroy(hexCell.featureObject);
@@ -3558,7 +3586,7 @@ namespace SelviNia.Gameplay
                         }
                     }
 
-                    if (changedMapBiome != HexCellBiome.Empty)
+                    if (changedMapBiome != HexCellBiome.None)
                     {
                         if (hexCell.CurrentBiome != changedMapBiome)
                         {
@@ -3651,7 +3679,7 @@ namespace SelviNia.Gameplay
         {
             if (hexCell != null && hexCell.builtObject != null)
             {
-                if (hexCell.ExtraType != ExtraCardType.Empty)
+                if (hexCell.ExtraType != ExtraCardType.None)
                 {
                     ObjectPool.DespawnExtraCardByType(hexCell.builtObject, hexCell.ExtraType, false);
                 }
@@ -3666,7 +3694,7 @@ namespace SelviNia.Gameplay
         {
             if (hexCell != null && hexCell.builtObject != null)
             {
-                if (hexCell.BuildingType != BuildingType.Empty)
+                if (hexCell.BuildingType != BuildingType.None)
                 {
                     ObjectPool.Despawn(Configurations._configs.buildings.GetBuildingByType(builtBuilding.buildingType).GetWeightedPrefabByIndex(builtBuilding.prefabIndex).prefab, 
                         hexCell.builtObject);
@@ -3710,7 +3738,7 @@ namespace SelviNia.Gameplay
         private void HandleBuildEnd(Action keepSelectedCallback)
         {
             var gameOverState = localPlayer.GetGameOverState();
-            if (gameOverState == GameOverState.None || 
+            if (gameOverState == GameOverState.running || 
                 gameOverState == GameOverState.SPWon || 
                 gameOverState == GameOverState.ChallengeWon ||
                 gameOverState == GameOverState.MPWon)
@@ -3996,13 +4024,13 @@ namespace SelviNia.Gameplay
         {
             if (GameData.loadedData.GetCurrentGameMode() != GameMode.Sandbox)
             {
-                if (currentExtraCard != null && currentExtraCard.CardType != ExtraCardType.Empty)
+                if (currentExtraCard != null && currentExtraCard.CardType != ExtraCardType.None)
                 {
                     var recyclePoints = Configurations._configs.extraCards
                         .GetExtraByType(currentExtraCard.CardType).RecyclePoints;
                     RecycleExtra(currentExtraCard.CardType, 1, recyclePoints);
                 }
-                else if(currentBuildingData != null && currentBuildingData.Value.buildingType != BuildingType.Empty)
+                else if(currentBuildingData != null && currentBuildingData.Value.buildingType != BuildingType.None)
                 {
                     var recyclePoints = Configurations._configs.buildings
                         .GetBuildingByType(currentBuildingData.Value.buildingType).QualityRecyclePoints;
@@ -4410,13 +4438,13 @@ namespace SelviNia.Gameplay
                     {
                         var cell = hexGrid.GetCell(playerAction.prevCellDatas[i].coordinates);
                         cell.builtObjectId = "";
-                        cell.SetBuilding(BuildingType.Empty);
+                        cell.SetBuilding(BuildingType.None);
                         cell.CurrentBiome = playerAction.prevCellDatas[i].currentBiome;
                         // Cells whose elevation changed get their feature reset before elevation
                         // is restored. The others only need transitions and props redrawn.
                         if (cell.Elevation != playerAction.prevCellDatas[i].elevation)
                         {
-                            if (playerAction.prevCellDatas[i].currentFeatureType != HexCellFeature.Empty)
+                            if (playerAction.prevCellDatas[i].currentFeatureType != HexCellFeature.None)
                             {
                                 localPlayer.RemoveGameStats(playerAction.prevCellDatas[i].featureType);
                                 cell.SetCurrentFeature(playerAction.prevCellDatas[i].currentFeatureType);
@@ -4426,7 +4454,7 @@ namespace SelviNia.Gameplay
                         else
                         {
                             hexGrid.RepaintAllTransitions(cell);
-                            if (playerAction.prevCellDatas[i].currentFeatureType != HexCellFeature.Empty)
+                            if (playerAction.prevCellDatas[i].currentFeatureType != HexCellFeature.None)
                             {
                                 localPlayer.RemoveGameStats(playerAction.prevCellDatas[i].currentFeatureType);
                                 HexMapEditor.SetCurrentFeatureStatic(cell, playerAction.prevCellDatas[i].currentFeatureType);
@@ -4446,14 +4474,14 @@ namespace SelviNia.Gameplay
                         hexGrid.RepaintAllTransitions(playerAction.cell);
                     }
 
-                    if (playerAction.prevCellDatas[0].currentFeatureType != HexCellFeature.Empty)
+                    if (playerAction.prevCellDatas[0].currentFeatureType != HexCellFeature.None)
                     {
                         HexMapEditor.SetCurrentFeatureStatic(playerAction.cell, playerAction.prevCellDatas[0].currentFeatureType);
                         localPlayer.RemoveGameStats(playerAction.prevCellDatas[0].currentFeatureType);
                     }
                     else
                     {
-                        HexMapEditor.SetCurrentFeatureStatic(playerAction.cell, HexCellFeature.Empty);
+                        HexMapEditor.SetCurrentFeatureStatic(playerAction.cell, HexCellFeature.None);
                         HexMapEditor.RedrawPropsStatic(playerAction.cell);
                     }
                 }
@@ -4699,7 +4727,7 @@ namespace SelviNia.Gameplay
                         {
                             HexMapEditor.SetCurrentBiomeStatic(playerAction.cell, building_.ChangedMapBiome);
                         }
-                        HexMapEditor.SetCurrentFeatureStatic(playerAction.cell, HexCellFeature.Empty);
+                        HexMapEditor.SetCurrentFeatureStatic(playerAction.cell, HexCellFeature.None);
                         localPlayer.AddBuiltBuilding(building.Value, false, false);
                     }
                     break;
@@ -4864,7 +4892,7 @@ namespace SelviNia.Gameplay
             
             AddPoints(builtBuilding.points);
             CheckGameOverAndCoopState();
-            if (building.MainBuildingInDeck != DeckType.Empty)
+            if (building.MainBuildingInDeck != DeckType.None)
             {
                 int increasedPoints;
                 if (GameSettings.gameSettings.useBuildingPointsInsteadOfValueForDeckLeveling)

@@ -167,7 +167,7 @@ namespace SelviNia.Gameplay
             if (gameData != null && Game.currentGame != null && Game.currentGame.localPlayer != null)
             {
                 int currentPoints = Game.currentGame.localPlayer.GetCurrentPoints();
-                if (gameData.GetCurrentGameMode() == GameMode.SinglePlayer)
+                if (gameData.GetCurrentGameMode() == GameMode.Free)
                 {
                     SelviNia.Configs.Map map = Configurations._configs.mapInfos.GetMapPreset(gameData.GetCurrentMapSize(), gameData.GetCurrentMapShape(), gameData.GetCurrentLandscape());
                     if (map.IsScenarioTerra)
@@ -355,7 +355,7 @@ namespace SelviNia.Gameplay
         private void AddNewPointsAndMedalsToEntry()
         {
             GameData gameData = GameData.loadedData;
-            if (gameData != null && gameData.GetCurrentGameMode() == GameMode.SinglePlayer)
+            if (gameData != null && gameData.GetCurrentGameMode() == GameMode.Free)
             {
                 MapSize mapSize = gameData.GetCurrentMapSize();
                 MapShape mapShape = gameData.GetCurrentMapShape();

@@ -222,7 +222,7 @@ namespace SelviNia.Gameplay
         public static Rotation GetRandomRotation(RotationStep? buildingRotationStep)
         {
             // With no step, or a step value not handled below, the rotation stays R0.
-            Rotation rotation = Rotation.R0;
+            Rotation rotation = Rotation.Unrotated;
 
             if (buildingRotationStep.HasValue)
             {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SelviNia.Configs;
-using SelviNia.Input;
 using SelviNia.Networking;
 using SelviNia.Objectives;
 using SelviNia.Save;
@@ -44,7 +43,7 @@ namespace SelviNia.Gameplay
                 if(GameData.loadedData.GetCurrentGameMode() != GameMode.Challenge) {
                     return Game.currentGame.currentMapInfo.GoldMedalPoints;
                 } else  {
-                    return GameData.loadedData.challengeData.GetChallengeRankingValue(MapRanking.ThreeStars);
+                    return GameData.loadedData.challengeData.GetChallengeRankingValue(MapRanking.Gold);
                 }
             }
         }
@@ -53,7 +52,7 @@ namespace SelviNia.Gameplay
                 if(GameData.loadedData.GetCurrentGameMode() != GameMode.Challenge) {
                     return Game.currentGame.currentMapInfo.BronzeMedalPoints;
                 }
-                return GameData.loadedData.challengeData.GetChallengeRankingValue(MapRanking.OneStar);
+                return GameData.loadedData.challengeData.GetChallengeRankingValue(MapRanking.Bronze);
             }
         }
 

@@ -27,8 +27,8 @@ namespace SelviNia.Gameplay
         {
             if (hexCell.BlockerType == HexCellFeature.AncientRuin || 
                 hexCell.BlockerType == HexCellFeature.BuildableWaterBody || 
-                hexCell.BuildingType != BuildingType.Nothing || 
-                hexCell.MergedBuildingType != MergedBuildingType.Nothing)
+                hexCell.BuildingType != BuildingType.None || 
+                hexCell.MergedBuildingType != MergedBuildingType.None)
             {
                 return true;
             }

@@ -267,7 +267,7 @@ namespace SelviNia.Gameplay
         /// </summary>
         public virtual MapRanking GetMapRanking(int score)
         {
-            return MapRanking.Failed;
+            return MapRanking.None;
         }
     }
 }

@@ -1,3 +1,4 @@
+using SelviNia.Configs;
 using SelviNia.Loca;
 using SelviNia.Utilities;
 using UnityEngine;

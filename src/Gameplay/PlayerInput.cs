@@ -2,12 +2,9 @@ using System;
 using MyBox;
 using UnityEngine;
 using UnityEngine.InputSystem;
-using SelviNia.Challenges.Actors.Rule;
 using SelviNia.Challenges.Editor;
-using SelviNia.Map.Overlays;
 using SelviNia.Save;
 using SelviNia.Settings;
-using SelviNia.ThemeData;
 using SelviNia.UI;
 using SelviNia.Utilities;
 
@@ -135,9 +132,9 @@ namespace SelviNia.Gameplay
                     notificationHistoryPanel = Game.currentGame.gameMenu.GetNotificationHistoryPanel();
                 }
 
-                // Any state other than Locked or Disabled counts as in use and blocks map picking
+                // Any state other than NONE or Disabled counts as in use and blocks map picking
                 // and building.
-                if (notificationHistoryPanel.GetState == NotificationHistoryPanel.State.Locked ||
+                if (notificationHistoryPanel.GetState == NotificationHistoryPanel.State.NONE ||
                     notificationHistoryPanel.GetState == NotificationHistoryPanel.State.Disabled)
                 {
                     return false;
@@ -315,7 +312,7 @@ namespace SelviNia.Gameplay
 
         #region Control
 
-        public static event Action<string> onControlsChanged;
+        public static Action<string> onControlsChanged;
 
         private void OnControlsChanged(UnityEngine.InputSystem.PlayerInput playerInput)
         {

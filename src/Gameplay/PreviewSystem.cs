@@ -417,7 +417,7 @@ namespace SelviNia.Gameplay
             }
             else
             {
-                if(_currentExtraCard.CardType == ExtraCardType.Demolish)
+                if(_currentExtraCard.CardType == ExtraCardType.Demolition)
                 {
                     // _currentPoints can only be one cell for this extracard
                     Building cellBuilding = Configurations._configs.buildings.GetBuildingByType(cell.BuildingType);

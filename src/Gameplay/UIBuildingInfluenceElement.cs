@@ -95,7 +95,7 @@ namespace SelviNia.Gameplay
                 BuildingType type = data.cell.BuildingType;
 
                 // With no building type, the previous sprite stays as it is.
-                if (type != BuildingType.Default)
+                if (type != BuildingType.None)
                 {
                     Building building = Configurations._configs.buildings.GetBuildingByType(type);
 
@@ -174,7 +174,7 @@ namespace SelviNia.Gameplay
 
                 MergedBuildingType type = data.cell.MergedBuildingType;
 
-                if (type != MergedBuildingType.Default)
+                if (type != MergedBuildingType.None)
                 {
                     MergedBuilding merged = Configurations._configs.mergedBuildings.GetMergedBuildingByType(type);
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using SelviNia.Configs;
 using SelviNia.Loca;
 using Debug = UnityEngine.Debug;
 using SelviNia.Utilities;
@@ -79,7 +80,7 @@ namespace SelviNia.Gameplay
                 {
                     GameManager.TryShowLoadingScreen();
                     GameData.loadedData = GetGameData();
-                    SceneLoader.LoadAddressableSceneStatic(SceneLoader.Scene.ProceduralMap);
+                    SceneLoader.LoadAddressableSceneStatic(SceneLoader.Scene.GameplayScene);
                 };
 
             if (OverlayPanel.Instance != null)
@@ -107,7 +108,7 @@ namespace SelviNia.Gameplay
                     return challengeRankings[index].mapRanking;
             }
 
-            return MapRanking.Failed;
+            return MapRanking.None;
         }
 
         public override string GetLeaderboardName()

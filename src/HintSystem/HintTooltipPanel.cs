@@ -62,7 +62,7 @@ namespace SelviNia.HintSystem
 
             // The layout is rebuilt after activation so the text size is measured on active
             // content.
-            ActivateContent(true, chained: true);
+            ActivateContent(true, tryUseHook: true);
             RebuildLayout();
         }
 
@@ -125,7 +125,7 @@ namespace SelviNia.HintSystem
             
             // Deactivates only when active, which avoids deactivating twice.
             if (isActive)
-                ActivateContent(false, chained: true);
+                ActivateContent(false, tryUseHook: true);
 
             if (gameMenu != null)
             {

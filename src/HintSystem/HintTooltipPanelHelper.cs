@@ -85,7 +85,7 @@ namespace SelviNia.HintSystem
             {
                 // Shows again only if the panel was active when it was hidden; tempActiveState is
                 // not cleared here.
-                tooltipPanel.ActivateContent(state && tempActiveState, chained: true);
+                tooltipPanel.ActivateContent(state && tempActiveState, tryUseHook: true);
                 return;
             }
             
@@ -95,7 +95,7 @@ namespace SelviNia.HintSystem
                 tempActiveState = true;
             }
             
-            tooltipPanel.ActivateContent(state, chained: true);
+            tooltipPanel.ActivateContent(state, tryUseHook: true);
         }
     }
 }

@@ -74,7 +74,7 @@ namespace SelviNia.Leaderboards
 
         private string userName = string.Empty;
 
-        private Map mapConfig;
+        private Configs.Map mapConfig;
 
         private List<UiLeaderboardEntry> uiEntries = new List<UiLeaderboardEntry>();
 
@@ -145,7 +145,7 @@ namespace SelviNia.Leaderboards
             }
         }
 
-        private void OnPresetSelected(Map mapConfig)
+        private void OnPresetSelected(Configs.Map mapConfig)
         {
             // A new map changes the board name when useMapLeaderboardName is set, so everything is
             // fetched again.
@@ -200,7 +200,7 @@ namespace SelviNia.Leaderboards
                 return;
             }
 
-            SteamLeaderboard.GetPlayerScore(LeaderboardName, OnLeaderboardGetPlayerScore);
+            SteamLeaderboard.GetPlayerScore(LeaderboardName, OnLeaderboardGetPlayerScore, null);
         }
 
         #endregion

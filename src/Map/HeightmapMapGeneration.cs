@@ -430,9 +430,9 @@ namespace SelviNia.Map
                     // Cells are handled in array order, so mountains placed on earlier cells count
                     // toward the maxMountainNeighborCount limit of later cells. This keeps
                     // mountain ridges from growing into solid blocks.
-                    if (!cell.IsUnderwater && cell.Elevation >= 5 && !cell.HasRiver && cell.GetNeighborsWithBlocker(HexCellFeature.Mountains).Count < maxMountainNeighborCount)
+                    if (!cell.IsUnderwater && cell.Elevation >= 5 && !cell.HasRiver && cell.GetNeighborsWithBlocker(HexCellFeature.Mountain).Count < maxMountainNeighborCount)
                     {
-                        blocker = HexCellFeature.Mountains;
+                        blocker = HexCellFeature.Mountain;
                     }
 
                     // A cell that fails the test has its existing blocker set again.

@@ -1069,11 +1069,11 @@ namespace SelviNia.Map
     {
         public static string ToConsoleString(this HexCell cell, int indentation = 0)
         {
-            string tmp = $"{Helper.GetIndentationStr(indentation)}HexCell at {cell.Coordinates.ToString2D()}: " + ((cell.BuildingType != BuildingType.None) ? $" + cell.building.buildingType" : "free");
+            string tmp = $"{Helper.GetIndentationStr(indentation)}HexCell at {cell.Coordinates.ToString2D()}: " + ((cell.BuildingType != BuildingType.None) ? cell.BuildingType.ToString() : "free");
 
             // The ground label is chosen from IsUnderwater.
             return tmp.ExtendWidth(50, ' ') + "Feature: " + cell.FeatureType.ToString() + " / Blocker: " + cell.BlockerType.ToString() 
-                                    + " / Land Type: " + (cell.IsUnderwater ? GroundType.Land : GroundType.Underwater).ToString()
+                                    + " / Land Type: " + (cell.IsUnderwater ? GroundType.Underwater : GroundType.Land).ToString()
                                     + " / Biome:" + cell.CurrentBiome.ToString();
         }
     }

@@ -5,7 +5,6 @@ using System.Linq;
 using MyBox;
 using SelviNia.Configs;
 using SelviNia.Gameplay;
-using SelviNia.Gameplay.Buildings;
 using SelviNia.Map.Editor;
 using SelviNia.Optimizations;
 using SelviNia.UI;
@@ -107,7 +106,7 @@ namespace SelviNia.Map
 
         private int cellCountX;
         private int cellCountZ;
-        private Map currentMapInfo;
+        private Configs.Map currentMapInfo;
         private MapChunkSize currentChunkInfo;
         public MapShapeConfigurations mapShapeConfig;
 
@@ -178,9 +177,9 @@ namespace SelviNia.Map
             chunkCountX = currentChunkInfo.chunkCount;
             chunkCountZ = currentChunkInfo.chunkCount;
 
-            // string.GetHashCode is randomised per process on some .NET runtimes. The same seed
-            // string gives the same map only where the runtime keeps string hashing stable.
-            int hashedSeed = mapData.seed.GetHashCode();
+            // A fixed string hash (FNV-1a over the characters), not string.GetHashCode, which some
+            // .NET runtimes randomise per process: the same seed string gives the same map on every run.
+            int hashedSeed = mapData.seed.Aggregate(unchecked((int)2166136261), (hash, c) => unchecked((hash ^ c) * 16777619));
             Debug.Log("MAP SEED STRING: " + mapData.seed);
             Debug.Log("MAP SEED HASH: " + hashedSeed);
             Debug.Log("MAP SIZE: " + mapData.mapSize);
@@ -1290,7 +1289,7 @@ namespace SelviNia.Map
                     }
                 }
 
-                SpawnProps(cell, HexCellBiome.Empty, variant);
+                SpawnProps(cell, HexCellBiome.None, variant);
             }
         }
         
@@ -1327,9 +1326,9 @@ namespace SelviNia.Map
                 
                 var degree = Helper.RandomRange(0f, 360f);
 
-                // An Empty biome selects feature props, for example trees of the chosen forest
+                // A None biome selects feature props, for example trees of the chosen forest
                 // variant. Any other biome selects that biome's decorations.
-                if (biome == HexCellBiome.Empty)
+                if (biome == HexCellBiome.None)
                 {
                     var mapFeature = Configurations._configs.mapFeatures.GetMapFeatureByType(cell.CurrentFeatureType);
 

@@ -315,11 +315,14 @@ namespace SelviNia.Map
             Vector3 initialPosition = transform.position;
             Vector3 targetPosition = position;
 
-            float camZoomStep = 0f;
+            // The zoom follows the same smooth curve as the position: each step adds the curve's
+            // growth times the whole change, and the rest is added after the loop.
+            float camZoomChange = 0f;
+            float previousStepSin = 0f;
             
             if (camZoom > 0f)
             {
-                camZoomStep = (camZoom - zoom)/moveSteps;
+                camZoomChange = camZoom - zoom;
             }
             
             for (int i = 0; i < moveSteps; i++)
@@ -327,10 +330,12 @@ namespace SelviNia.Map
                 // time peaks at 49/50, so the position is snapped after the loop.
                 float time = i / moveSteps;
                 float stepSin = Mathf.SmoothStep(0, 1, time);
-                AdjustZoom(camZoomStep * stepSin);
+                AdjustZoom(camZoomChange * (stepSin - previousStepSin));
+                previousStepSin = stepSin;
                 transform.position = Vector3.Lerp(initialPosition, targetPosition, stepSin);
                 await TaskHelper.DelayTask(moveStepTime).WaitOrCancel();
             }
+            AdjustZoom(camZoomChange * (1f - previousStepSin));
             transform.position = position;
             IsFocussing = false;
         }

@@ -244,9 +244,8 @@ namespace SelviNia.Map
                 // branch, so that river is discarded rather than ended.
                 if (validRiverDirections.Count > 0 && riverCells.Count < maxRiverLength)
                 {
-                    // The upper bound is Count - 1, so if RandomRange excludes its maximum, the
-                    // last collected direction is never picked unless it is the only one.
-                    HexDirection randomDirection = validRiverDirections[Helper.RandomRange(0, validRiverDirections.Count - 1)];
+                    // RandomRange excludes its maximum, so every collected direction can be picked.
+                    HexDirection randomDirection = validRiverDirections[Helper.RandomRange(0, validRiverDirections.Count)];
                     lastCell.SetOutgoingRiver(randomDirection);
                     riverCells.Add(lastCell.GetNeighbor(randomDirection));
                     // The whole chain succeeds or fails together: a null from the deeper call
@@ -337,7 +336,7 @@ namespace SelviNia.Map
         protected Texture2D CreateMaskMap(int width, int height, int seed, MapShapeConfigurations mapShapeConfig, Vector2 normalizedCurveOffset)
         {
             float[,] maskData = new float[width, height];
-            if (mapShapeConfig.mapShape == MapShapes.Sandbox)
+            if (mapShapeConfig.mapShape == MapShape.Sandbox)
             {
                 // Sandbox does not have outlines, it has only one large outline of the map.
                 maskMap = new Texture2D(width, height);
@@ -345,7 +344,7 @@ namespace SelviNia.Map
             }
 
 
-            if (mapShapeConfig.mapShape == MapShapes.Infinite)
+            if (mapShapeConfig.mapShape == MapShape.Infinite)
             {
                 // No outline, Everywhere is land.
                 for (int zLocal = 0; zLocal < width; zLocal++)
@@ -404,7 +403,7 @@ namespace SelviNia.Map
                     bool isLand = true;
                     // Relies on the enum order: shapes declared before Infinite use the Perlin
                     // test, Infinite and later shapes are all land.
-                    if (mapShapeConfig.mapShape < MapShapes.Infinite)
+                    if (mapShapeConfig.mapShape < MapShape.Infinite)
                     {
                         // Coordinates are rescaled to -1..1 so the threshold growth in
                         // IsLandInPerlinShape is measured from the map center.

@@ -395,9 +395,9 @@ namespace SelviNia.Networking
             {
                 foreach (NetworkPlayer p in connectedPlayers)
                 {
-                    // Only client-only players are matched, so the host's own player is never
-                    // removed through a disconnect.
-                    if (p != null && p.isClientOnly && conn != null && p.connectionToServer != null && p.connectionToServer.connectionId.Equals(conn.connectionId))
+                    // Only remote players are matched, by their connection on the server, so the
+                    // host's own player is never removed through a disconnect.
+                    if (p != null && !p.isLocalPlayer && conn != null && p.connectionToClient != null && p.connectionToClient.connectionId.Equals(conn.connectionId))
                     {
                         Debug.LogFormat("NETWORK MANAGER: remove player name {0}",
                         p.playerData.displayName);
@@ -490,11 +490,11 @@ namespace SelviNia.Networking
             // Handle all players except the host player leaving the game
             foreach (NetworkPlayer p in connectedPlayers)
             {
-                // Every player except the host's is sent back to the town scene.
+                // Every player except the host's is sent back to the main menu scene.
                 if (!p.isServer)
                 {
                     // make the player return to title
-                    p.RpcLoadScene(SceneLoader.Scene.TownScene);
+                    p.RpcLoadScene(SceneLoader.Scene.MainMenu);
                 }
             }
         }
@@ -636,9 +636,9 @@ namespace SelviNia.Networking
                 {
                     // Load async scene in Addressable only
                     SceneLoader.Scene sceneToLoad = SceneLoader.GetSceneByName(newSceneName);
-                    // A request for the town scene is skipped when that scene is already loaded,
+                    // A request for the main menu scene is skipped when that scene is already loaded,
                     // so it is not reloaded.
-                    if (sceneToLoad == SceneLoader.Scene.TownScene && SceneLoader.IsSceneLoaded(sceneToLoad))
+                    if (sceneToLoad == SceneLoader.Scene.MainMenu && SceneLoader.IsSceneLoaded(sceneToLoad))
                     {
                         return;
                     }
@@ -649,7 +649,7 @@ namespace SelviNia.Networking
                     Action loadScene = () =>
                     {
                         // enable loading screen at the end of fade in animation (EventTrigger in the Overlay animation)
-                        if (SceneLoader.GetSceneByName(newSceneName) == SceneLoader.Scene.ForestScene)
+                        if (SceneLoader.GetSceneByName(newSceneName) == SceneLoader.Scene.GameplayScene)
                         {
                             GameManager.TryShowLoadingScreen();
                         }
@@ -674,7 +674,7 @@ namespace SelviNia.Networking
                     {
                         overlay.StartFadeIn(null);
                     }
-                    if (SceneLoader.GetSceneByName(newSceneName) == SceneLoader.Scene.ForestScene)
+                    if (SceneLoader.GetSceneByName(newSceneName) == SceneLoader.Scene.GameplayScene)
                     {
                         GameManager.TryShowLoadingScreen();
                     }

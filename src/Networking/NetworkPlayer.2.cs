@@ -45,7 +45,7 @@ namespace SelviNia.Networking
         [Client]
         public void ResetNewlyUnlockedDecks()
         {
-            newlyUnlockedBuildings.Clear();
+            newlyUnlockedDecks.Clear();
         }
 
         [Client]
@@ -97,8 +97,8 @@ namespace SelviNia.Networking
 
         public bool HasKeep()
         {
-            // A keep means at least one PrimaryCapital owned by this player.
-            if (GetOwnBuiltBuildings().GetAllOwnByType(playerData.playerId, BuildingType.PrimaryCapital).Count <= 0)
+            // A keep means at least one Keep owned by this player.
+            if (GetOwnBuiltBuildings().GetAllOwnByType(playerData.playerId, BuildingType.Keep).Count <= 0)
             {
                 return false;
             }
@@ -125,7 +125,7 @@ namespace SelviNia.Networking
         {
             // In these modes the step comes from the map by keep level. All other modes use the
             // challenge step.
-            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Endless || GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerVS || GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerCoop || GameData.loadedData.GetCurrentGameMode() == GameMode.Sandbox)
+            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free || GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerVS || GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerCoop || GameData.loadedData.GetCurrentGameMode() == GameMode.Sandbox)
             {
                 return Game.currentGame.currentMapInfo.GetKeepUpgradeStepByKeepLevel(GetCurrentKeepLevel());
             }
@@ -134,7 +134,7 @@ namespace SelviNia.Networking
 
         public KeepUpgradeStep GetNextKeepUpgradeStep()
         {
-            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Endless || GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerVS || GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerCoop || GameData.loadedData.GetCurrentGameMode() == GameMode.Sandbox)
+            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free || GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerVS || GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerCoop || GameData.loadedData.GetCurrentGameMode() == GameMode.Sandbox)
             {
                 // The next step is the map entry one keep level up.
                 return Game.currentGame.currentMapInfo.GetKeepUpgradeStepByKeepLevel(GetCurrentKeepLevel() + 1);
@@ -325,7 +325,7 @@ namespace SelviNia.Networking
             {
                 foreach (DeckType guaranteedDeck in guaranteedDecks)
                 {
-                    if (guaranteedDeck == DeckType.Default)
+                    if (guaranteedDeck == DeckType.None)
                     {
                         continue;
                     }
@@ -409,6 +409,88 @@ namespace SelviNia.Networking
             // The offer is kept as the current selectable decks that callers read later.
             currentSelectableDecks = new List<DeckType>(list);
             return currentSelectableDecks;
+        }
+
+        /// <summary>
+        /// Deals the cards of the deck the player took (Game.AddDeck). The deck's buildings reached
+        /// by its deck level are drawn one card at a time, by weight, until the deck budget of the
+        /// player's level is spent; a card costs the points of its building value. Newly unlocked
+        /// buildings of the deck are dealt first. A building can be dealt again once its count in
+        /// buildingDeterministics is back at its pickAfterCards (see OnDeckBuildingPicked). What is
+        /// left of the budget, or owed, carries over to the next draw of this deck. The cards join
+        /// the selectable buildings; the out values tell the menu whether the deck and which of its
+        /// buildings are newly unlocked, and both stop being new here.
+        /// </summary>
+        [Client]
+        public List<BuildingStack> GetRandomDeckBuildings(DeckType deckType, out bool isNewlyUnlockedDeck, out List<BuildingType> newlyUnlockedBuildingsInDeck)
+        {
+            choseDeckOrExtraThisTurn = true;
+            List<BuildingStack> drawnBuildings = new List<BuildingStack>();
+            isNewlyUnlockedDeck = newlyUnlockedDecks.Contains(deckType);
+            newlyUnlockedBuildingsInDeck = new List<BuildingType>();
+            Deck deck = Configurations._configs.decks.GetDeckByType(deckType);
+            if (deck == null)
+            {
+                return drawnBuildings;
+            }
+
+            int deckLevel = GetCurrentDeckLevel(deckType);
+            List<DeckBuilding> unlockedBuildings = deck.DeckBuildings.Where(x => x.deckUnlockLevel <= deckLevel).ToList();
+            int budget = GameHelper.GetDeckBudgetForLevel(GetCurrentLevel()) + deckBudgetDeterministics.GetCount((int)deckType);
+            foreach (DeckBuilding unlockedBuilding in unlockedBuildings)
+            {
+                // A building new to the rotation can be dealt at once.
+                buildingDeterministics.TryAddWithCount((int)unlockedBuilding.buildingType, unlockedBuilding.pickAfterCards);
+            }
+
+            foreach (DeckBuilding unlockedBuilding in unlockedBuildings)
+            {
+                if (newlyUnlockedBuildings.Contains(unlockedBuilding.buildingType) && !newlyUnlockedBuildingsInDeck.Contains(unlockedBuilding.buildingType))
+                {
+                    newlyUnlockedBuildingsInDeck.Add(unlockedBuilding.buildingType);
+                    budget -= GetDeckBuildingCost(unlockedBuilding.buildingType);
+                    drawnBuildings.AddOrRemoveBuilding(unlockedBuilding.buildingType, 1);
+                    OnDeckBuildingPicked(unlockedBuilding.buildingType, unlockedBuildings);
+                }
+            }
+
+            while (budget > 0)
+            {
+                int leftBudget = budget;
+                List<DeckBuilding> candidates = unlockedBuildings.Where(x => GetDeckBuildingCost(x.buildingType) <= leftBudget &&
+                    buildingDeterministics.GetCount((int)x.buildingType) >= x.pickAfterCards).ToList();
+                if (candidates.Count == 0)
+                {
+                    break;
+                }
+                int roll = Helper.RandomRange(0, candidates.Sum(x => Mathf.Max(x.weight, 1)));
+                DeckBuilding picked = candidates[candidates.Count - 1];
+                foreach (DeckBuilding candidate in candidates)
+                {
+                    roll -= Mathf.Max(candidate.weight, 1);
+                    if (roll < 0)
+                    {
+                        picked = candidate;
+                        break;
+                    }
+                }
+                budget -= GetDeckBuildingCost(picked.buildingType);
+                drawnBuildings.AddOrRemoveBuilding(picked.buildingType, 1);
+                OnDeckBuildingPicked(picked.buildingType, unlockedBuildings);
+            }
+
+            deckBudgetDeterministics.SetCount((int)deckType, budget);
+            RemoveNewlyUnlockedBuildings(newlyUnlockedBuildingsInDeck);
+            RemoveNewlyUnlockedDeck(deckType);
+            RemoveGuaranteedDeck(deckType);
+            AddBuildings(drawnBuildings);
+            return drawnBuildings;
+        }
+
+        private int GetDeckBuildingCost(BuildingType buildingType)
+        {
+            Building building = Configurations._configs.buildings.GetBuildingByType(buildingType);
+            return building != null ? Mathf.Max(1, Configurations._configs.buildings.GetPointsByBuildingValue(building.BuildingValue)) : 1;
         }
 
         [Client]

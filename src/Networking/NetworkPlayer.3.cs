@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Mirror;
 using SelviNia.Configs;
-using SelviNia.Events;
 using SelviNia.Gameplay;
-using SelviNia.Input;
-using SelviNia.Managers;
 using UnityEngine;
 using UnityEngine.Serialization;
 

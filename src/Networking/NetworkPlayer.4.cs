@@ -5,9 +5,7 @@ using Mirror;
 using SelviNia.Audio;
 using SelviNia.Configs;
 using SelviNia.Gameplay;
-using SelviNia.Localization;
 using SelviNia.Objectives;
-using SelviNia.Steam;
 using SelviNia.UI;
 using SelviNia.Utilities;
 using UnityEngine;
@@ -324,31 +322,6 @@ namespace SelviNia.Networking
                 gameStats.highestMedalValue = value;
             }
         }
-        
-        [ClientRpc]
-        public void RpcUpdateGameData(MapSize mapSize, MapShape mapShape, LandscapeType landshape, string seed, int customMultiplayerMapGoal, MultiplayerTargetScoreType targetScoreType, GameMode mpGameMode)
-        {
-            GameData.loadedData.SetFromNewGameData(mapSize, mapShape, landshape, seed, customMultiplayerMapGoal,
-                targetScoreType, mpGameMode);
-        }
-
-        [ClientRpc]
-        public void RpcSetLoadedGameData(GameData gameData)
-        {
-            GameData.loadedData = GameData.CreateDataFromGameData(gameData);
-        }
-
-        [Command]
-        public void CmdOnClientLoadedGameDataSet(NetworkPlayer player)
-        {
-            StartNewGame();
-        }
-        
-        [ClientRpc]
-        public void RpcLoadScene(SceneLoader.Scene scene)
-        {
-            SceneLoader.LoadScene(scene, false, true);
-        }
 
         #region PlayerGameData
 
@@ -399,12 +372,6 @@ namespace SelviNia.Networking
             CmdOnPlayerGameDataChanged(playerGameData);
         }
 
-        [Command]
-        public void CmdOnPlayerGameDataChanged(PlayerGameData playerGameData)
-        {
-            UpdatePlayerGameData(playerGameData);
-        }
-
         #endregion
 
         private void PlayerTitleIDChanged(String oldPlayerTitleID, String newPlayerTitleID)
@@ -435,12 +402,6 @@ namespace SelviNia.Networking
             {
                 CmdUpdateHostMetaUnlockIDs(metaUnlockedObjectives);
             }
-        }
-
-        [Command]
-        public void CmdUpdateHostMetaUnlockIDs(List<ObjectiveData> metaUnlockedObjectives)
-        {
-            hostMetaUnlockedObjectives = metaUnlockedObjectives;
         }
         
         public List<ObjectiveData> GetHostMetaUnlockIDs()
@@ -488,30 +449,6 @@ namespace SelviNia.Networking
             CmdOnPlayerBuiltBuilding(playerData.playerId, builtBuilding);
         }
 
-        [Command]
-        public void CmdOnPlayerBuiltBuilding(string playerId, BuiltBuilding builtBuilding)
-        {
-            RpcOnPlayerBuiltBuilding(playerId, builtBuilding);
-        }
-
-        [ClientRpc]
-        public void RpcOnPlayerBuiltBuilding(string builtPlayerId, BuiltBuilding builtBuilding)
-        {
-            // notify other players
-            if (playerData.playerId != builtPlayerId)
-            {
-                NetworkPlayerManager manager = NetworkPlayerManager.instance;
-                if ((bool)manager)
-                {
-                    NetworkPlayer networkPlayer = manager.networkPlayers.FirstOrDefault(p => p.playerData.playerId == builtPlayerId);
-                    if (networkPlayer)
-                    {
-                        networkPlayer.AddBuiltBuilding(builtBuilding, false);
-                    }
-                }
-            }
-        }
-
         [Client]
         public void RemoveBuiltBuilding(BuiltBuilding builtBuilding, bool byDemolition)
         {
@@ -538,30 +475,6 @@ namespace SelviNia.Networking
             
             // notify the server
             CmdOnPlayerRemovedBuilding(playerData.playerId, builtBuilding, byDemolition);
-        }
-
-        [Command]
-        public void CmdOnPlayerRemovedBuilding(string playerId, BuiltBuilding builtBuilding, bool byDemolition)
-        {
-            RpcOnPlayerRemovedBuilding(playerId, builtBuilding, byDemolition);
-        }
-
-        [ClientRpc]
-        public void RpcOnPlayerRemovedBuilding(string builtPlayerId, BuiltBuilding builtBuilding, bool byDemolition)
-        {
-            // notify other players
-            if (playerData.playerId != builtPlayerId)
-            {
-                NetworkPlayerManager manager = NetworkPlayerManager.instance;
-                if ((bool)manager)
-                {
-                    NetworkPlayer networkPlayer = manager.networkPlayers.FirstOrDefault(p => p.playerData.playerId == builtPlayerId);
-                    if (networkPlayer)
-                    {
-                        networkPlayer.RemoveBuiltBuilding(builtBuilding, byDemolition);
-                    }
-                }
-            }
         }
 
         [Client]
@@ -593,12 +506,6 @@ namespace SelviNia.Networking
             
             // notify the server
             CmdOnPlayerUpgradedBuilding(playerData.playerId, oldBuilding, newBuilding);
-        }
-
-        [Command]
-        public void CmdOnPlayerUpgradedBuilding(string playerId, BuiltBuilding oldBuilding, BuiltBuilding newBuilding)
-        {
-            RpcOnPlayerUpgradedBuilding(playerId, oldBuilding, newBuilding);
         }
         #endregion
         

@@ -14,11 +14,6 @@ namespace SelviNia.Networking
     {
         #region MERGE
         
-        [ClientRpc]
-        public void RpcOnPlayerUpgradedBuilding(string builtPlayerId, BuiltBuilding oldBuilding, BuiltBuilding newBuilding)
-        {
-        }
-        
         [Client]
         public void OnPlayerBuiltMergedBuilding(BuiltMergedBuilding builtMergedBuilding)
         {
@@ -28,15 +23,6 @@ namespace SelviNia.Networking
             GameData.loadedData.AddBuiltMergedBuilding(builtMergedBuilding);
             CmdOnPlayerBuiltMergedBuilding(playerData.playerId, builtMergedBuilding);
             // DO NOT SET AS TURN DONE HERE - WE STILL DECIDE TO INSTANT BUY CARD
-        }
-        
-        [Command]
-        public void CmdOnPlayerBuiltMergedBuilding(string playerId, BuiltMergedBuilding builtMergedBuilding)
-            => RpcOnPlayerBuiltMergedBuilding(playerData.playerId, builtMergedBuilding);
-        
-        [ClientRpc]
-        public void RpcOnPlayerBuiltMergedBuilding(string builtPlayerId, BuiltMergedBuilding builtMergedBuilding)
-        {
         }
         
         [Client]
@@ -55,15 +41,6 @@ namespace SelviNia.Networking
             CmdOnPlayerRemovedMergedBuilding(playerData.playerId, builtMergedBuilding, byDemolition);
         }
         
-        [Command]
-        public void CmdOnPlayerRemovedMergedBuilding(string playerId, BuiltMergedBuilding builtMergedBuilding, bool byDemolition)
-            => RpcOnPlayerRemovedMergedBuilding(playerData.playerId, builtMergedBuilding, byDemolition);
-        
-        [ClientRpc]
-        public void RpcOnPlayerRemovedMergedBuilding(string builtPlayerId, BuiltMergedBuilding builtMergedBuilding, bool byDemolition)
-        {
-        }
-        
         #endregion
         
         #region EXTRA
@@ -77,17 +54,6 @@ namespace SelviNia.Networking
             GameData.loadedData.AddBuiltExtra(builtExtra);
             CmdOnPlayerBuiltExtra(playerData.playerId, builtExtra);
             // DO NOT SET AS TURN DONE HERE - WE STILL DECIDE TO INSTANT BUY CARD
-        }
-        
-        [Command]
-        public void CmdOnPlayerBuiltExtra(string playerId, BuiltExtra builtExtra)
-            => RpcOnPlayerBuiltExtra(playerData.playerId, builtExtra);
-        
-        [ClientRpc]
-        public void RpcOnPlayerBuiltExtra(string builtPlayerId, BuiltExtra builtExtra)
-        {
-            Debug.LogFormat("GUI SECTION: RpcOnPlayerBuiltMergedBuilding {0}", builtExtra.extraType);
-            GameMenuUIManager.instance.SpawnPlayerBuiltExtra(builtPlayerId, builtExtra);
         }
         
         [Client]
@@ -104,15 +70,6 @@ namespace SelviNia.Networking
 
             GameData.loadedData.RemoveBuiltExtra(builtExtra);
             CmdOnPlayerRemovedExtra(playerData.playerId, builtExtra);
-        }
-        
-        [Command]
-        public void CmdOnPlayerRemovedExtra(string playerId, BuiltExtra builtExtra)
-            => RpcOnPlayerRemovedExtra(playerData.playerId, builtExtra);
-        
-        [ClientRpc]
-        public void RpcOnPlayerRemovedExtra(string builtPlayerId, BuiltExtra builtExtra)
-        {
         }
         
         #endregion
@@ -143,15 +100,6 @@ namespace SelviNia.Networking
                 CmdOnPlayerPlacedMarker(playerData.playerId, placedMarker);
         }
         
-        [Command]
-        public void CmdOnPlayerPlacedMarker(string playerId, PlacedMapMarker placedMarker)
-            => RpcOnPlayerPlacedMarker(playerData.playerId, placedMarker);
-        
-        [ClientRpc]
-        public void RpcOnPlayerPlacedMarker(string builtPlayerId, PlacedMapMarker placedMarker)
-        {
-        }
-        
         [Client]
         public void OnPlayerRemovedPlacedMarker(PlacedMapMarker placedMarker)
         {
@@ -168,15 +116,6 @@ namespace SelviNia.Networking
                 CmdOnPlayerRemovedPlacedMarker(playerData.playerId, placedMarker);
         }
         
-        [Command]
-        public void CmdOnPlayerRemovedPlacedMarker(string playerId, PlacedMapMarker placedMarker)
-            => RpcOnPlayerRemovedPlacedMarker(playerData.playerId, placedMarker);
-        
-        [ClientRpc]
-        public void RpcOnPlayerRemovedPlacedMarker(string builtPlayerId, PlacedMapMarker placedMarker)
-        {
-        }
-        
         #endregion
         
         [Client]
@@ -186,16 +125,6 @@ namespace SelviNia.Networking
                 coordinates, playerData.displayName, playerData.playerId);
             
             CmdOnPlayerPinged(playerData.playerId, coordinates);
-        }
-        
-        [Command]
-        public void CmdOnPlayerPinged(string playerId, HexCoordinates coordinates) => RpcOnPlayerPinged(playerData.playerId, coordinates);
-        
-        [ClientRpc]
-        public void RpcOnPlayerPinged(string playerId, HexCoordinates coordinates)
-        {
-            Debug.LogFormat("GUI SECTION: RpcOnPlayerPinged at {0}", coordinates);
-            GameMenuUIManager.instance.SpawnPlayerPinged(playerId, coordinates);
         }
         
         [Client]
@@ -210,9 +139,6 @@ namespace SelviNia.Networking
                 CmdEndCurrentTurn();
             }
         }
-        
-        [Command]
-        public void CmdEndCurrentTurn() => EndCurrentTurnOnServer();
 
         [Client]
         public void SetGameOverState(GameOverState gameOver)
@@ -230,24 +156,6 @@ namespace SelviNia.Networking
                 if (GameData.loadedData.IsCurrentGameModeMultiplayer())
                     CmdSetGameOverState(playerData.playerId, gameOver);
             }
-        }
-
-        [Command]
-        public void CmdSetGameOverState(string playerId, GameOverState gameOver)
-            => RpcSetGameOverState(gameOver);
-        
-        [ClientRpc]
-        public void RpcSetGameOverState(GameOverState gameOver)
-        {
-            Debug.LogFormat("NETWORK PLAYER: RpcSetGameOverState {0} [displayName = {1}, playerId = {2}]", gameOver,
-                playerData.displayName, playerData.playerId);
-        }
-        
-        [ClientRpc]
-        public void RpcSetGameOver(List<NetworkPlayer> players)
-        {
-            Debug.LogFormat("NETWORK PLAYER: RpcSetGameOver [displayName = {0}, playerId = {1}]", playerData.displayName, playerData.playerId);
-            Game.currentGame.SetGameOverAfterMultiplayerRound(players);
         }
 
         [Server]
@@ -320,32 +228,6 @@ namespace SelviNia.Networking
             onPointsChanged?.Invoke(this, currentPoints, previousDeckThreshhold, currentDeckThreshhold);
             
             CmdUpdatePoints(this, currentPoints, previousDeckThreshhold, currentDeckThreshhold);
-        }
-
-        [Command]
-        public void CmdUpdatePoints(NetworkPlayer player, int currentPoints, int previousDeckThreshhold, int currentDeckThreshhold)
-            => RpcUpdatePoints(this, currentPoints, previousDeckThreshhold, currentDeckThreshhold);
-        
-        [ClientRpc]
-        public void RpcUpdatePoints(NetworkPlayer player, int currentPoints, int previousDeckThreshhold, int currentDeckThreshhold)
-        {
-            Debug.LogFormat("NETWORK PLAYER: RpcUpdatePoints [displayName = {0}, playerId = {1}]",
-                player.playerData.displayName, player.playerData.playerId);
-
-            this.currentPoints = currentPoints;
-            this.previousDeckThreshhold = previousDeckThreshhold;
-            this.currentDeckThreshhold = currentDeckThreshhold;
-            onPointsChanged?.Invoke(player, currentPoints, previousDeckThreshhold, currentDeckThreshhold);
-        }
-
-        [ClientRpc]
-        public void RpcSetPlayerPoints(NetworkPlayer player, int currentPoints)
-        {
-            Debug.LogFormat("NETWORK PLAYER: RpcSetPlayerPoints [displayName = {0}, playerId = {1}]",
-                player.playerData.displayName, player.playerData.playerId);
-                
-            this.currentPoints = currentPoints;
-            onPointsChanged?.Invoke(player, currentPoints, previousDeckThreshhold, currentDeckThreshhold);
         }
     }
 }

@@ -45,7 +45,7 @@ namespace SelviNia.Networking
         /// onlyRandomSelectable. Passing false therefore returns only the decks that are not
         /// random-selectable; it does not widen the result.
         /// </summary>
-        public List<DeckType> GetUnlockableDeckTypesByKeepLevel(Map currentMapConfig, int keepLevel,
+        public List<DeckType> GetUnlockableDeckTypesByKeepLevel(Configs.Map currentMapConfig, int keepLevel,
             bool onlyRandomSelectable = true)
         {
             List<DeckType> returnData = new List<DeckType>();
@@ -120,7 +120,7 @@ namespace SelviNia.Networking
         /// Uses the same keep window as the deck lookup: unlockKeep &lt;= keepLevel &lt;
         /// lockedAgain. Types are collected only when checkDeckDependencies is true.
         /// </summary>
-        public List<ExtraCardType> GetUnlockedExtraTypesByKeepLevel(Map currentMapConfig, int keepLevel,bool checkDeckDependencies)
+        public List<ExtraCardType> GetUnlockedExtraTypesByKeepLevel(Configs.Map currentMapConfig, int keepLevel,bool checkDeckDependencies)
         {
             List<ExtraCardType> returnData = new List<ExtraCardType>();
             List<ExtraUnlockData> extraUnlockDatas = currentMapConfig.ExtraUnlockDatas;
@@ -195,7 +195,7 @@ namespace SelviNia.Networking
         /// categories. Here cards that are meta-unlockable but not yet meta-unlocked are excluded,
         /// and the category is added whether or not the checks ran.
         /// </summary>
-        public List<ExtraCardCategory> GetUnlockedExtraCategoriesTypesByKeepLevel(Map currentMapConfig, int keepLevel,bool checkDeckDependencies)
+        public List<ExtraCardCategory> GetUnlockedExtraCategoriesTypesByKeepLevel(Configs.Map currentMapConfig, int keepLevel,bool checkDeckDependencies)
         {
             List<ExtraCardCategory> returnData = new List<ExtraCardCategory>();
             List<ExtraUnlockData> extraUnlockDatas = currentMapConfig.ExtraUnlockDatas;
@@ -320,32 +320,6 @@ namespace SelviNia.Networking
             }
             return extraDeterministics;
         }
-        
-        [ClientRpc]
-        public void RpcAddNotificationEntryData(NotificationEntryData notificationEntryData)
-        {
-            // Serializes the entry and sends it to the clients as an RPC on channel 0. The pooled
-            // writer has to be returned after sending so it can be reused.
-            NetworkWriterPooled writer = NetworkWriterPool.Get();
-            GeneratedNetworkCode.WriteNotificationEntryData(writer, notificationEntryData);
-            SendRPCInternal(
-                "System.Void SelviNia.Networking.NetworkPlayer::RpcAddNotificationEntryData(SelviNia.Gameplay.NotificationEntryData)",
-                writer, 0, true);
-            NetworkWriterPool.Return(writer);
-        }
-
-        [Command]
-        public void AddNotificationEntryData(NotificationEntryData notificationEntryData)
-        {
-            // Serializes the entry and sends it to the server as a command on channel 0. It needs
-            // authority over this object.
-            NetworkWriterPooled writer = NetworkWriterPool.Get();
-            GeneratedNetworkCode.WriteNotificationEntryData(writer, notificationEntryData);
-            SendCommandInternal(
-                "System.Void SelviNia.Networking.NetworkPlayer::AddNotificationEntryData(SelviNia.Gameplay.NotificationEntryData)",
-                writer, 0, true);
-            NetworkWriterPool.Return(writer);
-        }
 
         [Client]
         public List<NotificationEntryData> GetNotificationEntryData()
@@ -371,30 +345,6 @@ namespace SelviNia.Networking
             }
 
             return objectives;
-        }
-
-        [Command]
-        public void SetObjective(ObjectiveData objective)
-        {
-            NetworkWriterPooled writer = NetworkWriterPool.Get();
-            // Objectives use the custom writer in NetworkReadWriteFunctions rather than a
-            // generated one. Both sides must use the same format.
-            NetworkReadWriteFunctions.WriteObjectiveData(writer, objective);
-            SendCommandInternal(
-                "System.Void SelviNia.Networking.NetworkPlayer::SetObjective(SelviNia.Objectives.ObjectiveData)",
-                writer, 0, true);
-            NetworkWriterPool.Return(writer);
-        }
-
-        [ClientRpc]
-        public void RpcUpdateObjective(ObjectiveData objective)
-        {
-            NetworkWriterPooled writer = NetworkWriterPool.Get();
-            NetworkReadWriteFunctions.WriteObjectiveData(writer, objective);
-            SendRPCInternal(
-                "System.Void SelviNia.Networking.NetworkPlayer::RpcUpdateObjective(SelviNia.Objectives.ObjectiveData)",
-                writer, 0, true);
-            NetworkWriterPool.Return(writer);
         }
         
         /// <summary>
@@ -434,17 +384,6 @@ namespace SelviNia.Networking
             onPlayerDataChanged?.Invoke(playerData);
             
             CmdOnPlayerDataChanged(playerData);
-        }
-        
-        [Command]
-        public void CmdOnPlayerDataChanged(NetworkPlayerData playerData)
-        {
-            NetworkWriterPooled writer = NetworkWriterPool.Get();
-            NetworkReadWriteFunctions.WriteNetworkPlayerData(writer,playerData);
-            SendCommandInternal(
-                "System.Void SelviNia.Networking.NetworkPlayer::CmdOnPlayerDataChanged(SelviNia.Networking.NetworkPlayer/NetworkPlayerData)",
-                writer, 0, true);
-            NetworkWriterPool.Return(writer);
         }
 
         public void SetPlayerId(string playerId)
@@ -596,30 +535,6 @@ namespace SelviNia.Networking
             Debug.LogFormat("NETWORK PLAYER: UpdatePlayersList");
             // Only asks the server. The list itself comes back through RpcUpdatePlayersList.
             CmdUpdatePlayersList();
-        }
-        
-        //CLIENT
-        [Command]
-        public void CmdUpdatePlayersList()
-        {
-            // The command carries no arguments, so the writer stays empty.
-            NetworkWriterPooled writer = NetworkWriterPool.Get();
-            SendCommandInternal(
-                "System.Void SelviNia.Networking.NetworkPlayer::CmdUpdatePlayersList()",
-                writer, 0, true);
-            NetworkWriterPool.Return(writer);
-        }
-        
-        //SERVER TO CLIENT
-       [ClientRpc]
-        public void RpcUpdatePlayersList(List<NetworkPlayer> players)
-        {
-            NetworkWriterPooled writer = NetworkWriterPool.Get();
-            GeneratedNetworkCode.WriteNetworkPlayerList(writer, players);
-            SendRPCInternal(
-                "System.Void SelviNia.Networking.NetworkPlayer::RpcUpdatePlayersList(System.Collections.Generic.List`1<SelviNia.Networking.NetworkPlayer>)",
-                writer, 0, true);
-            NetworkWriterPool.Return(writer);
         }
 
         public override void OnStartClient()

@@ -13,8 +13,6 @@ namespace SelviNia.Networking
 {
     public partial class NetworkPlayer : NetworkBehaviour
     {
-        private void MirrorProcessed() { }
-
         /// <summary>
         /// Sync property for player data; assigning it marks dirty bit 1 and raises
         /// PlayerDataChanged.
@@ -68,7 +66,8 @@ namespace SelviNia.Networking
             } 
         }
 
-        protected void UserCode_CmdOnGameStarted__NetworkPlayer(NetworkPlayer player)
+        [Command]
+        public void CmdOnGameStarted(NetworkPlayer player)
         {
             Debug.LogFormat("NETWORK PLAYER: CmdOnGameStarted [playerId = {0}]", player.GetPlayerId());
             // The start is recorded only when the game networking instance exists; otherwise the
@@ -78,25 +77,13 @@ namespace SelviNia.Networking
                 GameNetworking.networking.SetPlayerGameStarted(player);
             }
         }
-        /// <summary>
-        /// Mirror entry point for the command; it refuses to run unless the server is active, then
-        /// reads the player argument from the message.
-        /// </summary>
-        protected static void InvokeUserCode_CmdOnGameStarted__NetworkPlayer(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection)
-        {
-            if (!NetworkServer.active)
-            {
-                Debug.LogError((object)"Command CmdOnGameStarted called on client.");
-                return;
-            }
-            ((NetworkPlayer)obj).UserCode_CmdOnGameStarted__NetworkPlayer(reader.ReadNetworkBehaviour<NetworkPlayer>());
-        }
 
         /// <summary>
         /// Runs on every copy of this player on each client, but the waiting panel and turn overlay
         /// change only for the local player.
         /// </summary>
-        protected void UserCode_RpcOnGameStarted()
+        [ClientRpc]
+        public void RpcOnGameStarted()
         {
             Debug.LogFormat("NETWORK PLAYER: RpcOnGameStarted [displayName = {0}, playerId = {1}]", playerData.displayName, playerData.playerId);
             allPlayersStarted = true;
@@ -108,25 +95,14 @@ namespace SelviNia.Networking
                 Game.currentGame.gameMenu.ShowOthersPlayersTurnOverlay(!HasTurn, false);
             }
         }
-        /// <summary>
-        /// Mirror entry point for the RPC; it refuses to run unless a client is active.
-        /// </summary>
-        protected static void InvokeUserCode_RpcOnGameStarted(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection)
-        {
-            if (!NetworkClient.active)
-            {
-                Debug.LogError((object)"RPC RpcOnGameStarted called on server.");
-                return;
-            }
-            ((NetworkPlayer)obj).UserCode_RpcOnGameStarted();
-        }
 
         /// <summary>
         /// The server asks clients whether they have started; only a client that already has
         /// gameStarted set answers with the command, so clients still loading stay silent until
         /// they start.
         /// </summary>
-        protected void UserCode_RpcRequestGameStarted()
+        [ClientRpc]
+        public void RpcRequestGameStarted()
         {
             Debug.LogFormat("NETWORK PLAYER: RpcRequestGameStarted [displayName = {0}, playerId = {1}]", playerData.displayName, playerData.playerId);
             if (gameStarted)
@@ -134,21 +110,13 @@ namespace SelviNia.Networking
                 CmdOnGameStarted(this);
             }
         }
-        protected static void InvokeUserCode_RpcRequestGameStarted(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection)
-        {
-            if (!NetworkClient.active)
-            {
-                Debug.LogError((object)"RPC RpcRequestGameStarted called on server.");
-                return;
-            }
-            ((NetworkPlayer)obj).UserCode_RpcRequestGameStarted();
-        }
 
         /// <summary>
         /// Only the local player's copy raises the settings event, so listeners get one call per
         /// update rather than one per player object.
         /// </summary>
-        protected void UserCode_RpcUpdateGameData__MapSize__MapShape__LandscapeType__String__Int32__MultiplayerTargetScoreType__GameMode(MapSize mapSize, MapShape mapShape, LandscapeType landshape, string seed, int customMultiplayerMapGoal, MultiplayerTargetScoreType targetScoreType, GameMode mpGameMode)
+        [ClientRpc]
+        public void RpcUpdateGameData(MapSize mapSize, MapShape mapShape, LandscapeType landshape, string seed, int customMultiplayerMapGoal, MultiplayerTargetScoreType targetScoreType, GameMode mpGameMode)
         {
             if (isLocalPlayer)
             {
@@ -156,21 +124,13 @@ namespace SelviNia.Networking
                 NetworkManager._networkManager.onGameDataUpdated.Invoke(mapSize, mapShape, landshape, seed, customMultiplayerMapGoal, targetScoreType, mpGameMode);
             }
         }
-        protected static void InvokeUserCode_RpcUpdateGameData__MapSize__MapShape__LandscapeType__String__Int32__MultiplayerTargetScoreType__GameMode(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection)
-        {
-            if (!NetworkClient.active)
-            {
-                Debug.LogError((object)"RPC RpcUpdateGameData called on server.");
-                return;
-            }
-            ((NetworkPlayer)obj).UserCode_RpcUpdateGameData__MapSize__MapShape__LandscapeType__String__Int32__MultiplayerTargetScoreType__GameMode(GeneratedNetworkCode._Read_SelviNia_002EConfigs_002EMapSize(reader), GeneratedNetworkCode._Read_SelviNia_002EConfigs_002EMapShape(reader), GeneratedNetworkCode._Read_SelviNia_002EConfigs_002ELandscapeType(reader), reader.ReadString(), reader.ReadInt(), GeneratedNetworkCode._Read_SelviNia_002EConfigs_002EMultiplayerTargetScoreType(reader), GeneratedNetworkCode._Read_SelviNia_002EGameplay_002EGameMode(reader));
-        }
 
         /// <summary>
         /// Only the local player's copy applies a loaded save and reports back, so each client
         /// answers once instead of once per player object it holds.
         /// </summary>
-        protected void UserCode_RpcSetLoadedGameData__GameData(GameData gameData)
+        [ClientRpc]
+        public void RpcSetLoadedGameData(GameData gameData)
         {
             if (isLocalPlayer)
             {
@@ -182,44 +142,28 @@ namespace SelviNia.Networking
                 CmdOnClientLoadedGameDataSet(this);
             }
         }
-        protected static void InvokeUserCode_RpcSetLoadedGameData__GameData(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection)
-        {
-            if (!NetworkClient.active)
-            {
-                Debug.LogError((object)"RPC RpcSetLoadedGameData called on server.");
-                return;
-            }
-            ((NetworkPlayer)obj).UserCode_RpcSetLoadedGameData__GameData(GeneratedNetworkCode._Read_SelviNia_002EGameplay_002EGameData(reader));
-        }
 
-        protected void UserCode_CmdOnClientLoadedGameDataSet__NetworkPlayer(NetworkPlayer player)
+        [Command]
+        public void CmdOnClientLoadedGameDataSet(NetworkPlayer player)
         {
             Debug.LogFormat("NETWORK PLAYER: CmdOnClientLoadedGameDataSet: displayName = {0}, playerId = {1}", playerData.displayName, playerData.playerId);
             NetworkManager._networkManager.onClientLoadedGameDataSet.Invoke(player);
         }
-        protected static void InvokeUserCode_CmdOnClientLoadedGameDataSet__NetworkPlayer(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection)
-        {
-            if (!NetworkServer.active)
-            {
-                Debug.LogError((object)"Command CmdOnClientLoadedGameDataSet called on client.");
-                return;
-            }
-            ((NetworkPlayer)obj).UserCode_CmdOnClientLoadedGameDataSet__NetworkPlayer(reader.ReadNetworkBehaviour<NetworkPlayer>());
-        }
 
-        protected void UserCode_RpcLoadScene__Scene(SceneLoader.Scene scene)
+        [ClientRpc]
+        public void RpcLoadScene(SceneLoader.Scene scene)
         {
             Scene activeScene = SceneManager.GetActiveScene();
-            // A request for the settings scene is ignored when that scene is already active, so a
+            // A request for the menu scene is ignored when that scene is already active, so a
             // repeated call does not reload it; every other request loads, even the scene already
             // shown.
-            if (scene != SceneLoader.Scene.GAME_SETTINGS || !activeScene.name.Equals(SceneLoader.GetSceneName(SceneLoader.Scene.GAME_SETTINGS)))
+            if (scene != SceneLoader.Scene.MainMenu || !activeScene.name.Equals(SceneLoader.GetSceneName(SceneLoader.Scene.MainMenu)))
             {
                 System.Action loadScene = delegate
                 {
                     // Only the game scene brings up the loading screen; other scenes load straight
                     // after the fade.
-                    if (scene == SceneLoader.Scene.GAME)
+                    if (scene == SceneLoader.Scene.GameplayScene)
                     {
                         GameManager.TryShowLoadingScreen();
                     }
@@ -237,15 +181,6 @@ namespace SelviNia.Networking
                 }
             }
         }
-        protected static void InvokeUserCode_RpcLoadScene__Scene(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection)
-        {
-            if (!NetworkClient.active)
-            {
-                Debug.LogError((object)"RPC RpcLoadScene called on server.");
-                return;
-            }
-            ((NetworkPlayer)obj).UserCode_RpcLoadScene__Scene(GeneratedNetworkCode._Read_SelviNia_002EUtilities_002ESceneLoader_002FScene(reader));
-        }
 
         /// <summary>
         /// Server side of a player's game-data update: stores the sender's data, raises the overall
@@ -254,7 +189,8 @@ namespace SelviNia.Networking
         /// with overall 6, another player has level 9, so everyone ends with overall highest player
         /// level 9.
         /// </summary>
-        protected void UserCode_CmdOnPlayerGameDataChanged__PlayerGameData(PlayerGameData playerGameData)
+        [Command]
+        public void CmdOnPlayerGameDataChanged(PlayerGameData playerGameData)
         {
             // Assigned before the scan so the loop below, which also visits this player, reads the
             // sender's new levels rather than the previous ones.
@@ -297,17 +233,9 @@ namespace SelviNia.Networking
                 }
             }
         }
-        protected static void InvokeUserCode_CmdOnPlayerGameDataChanged__PlayerGameData(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection)
-        {
-            if (!NetworkServer.active)
-            {
-                Debug.LogError((object)"Command CmdOnPlayerGameDataChanged called on client.");
-                return;
-            }
-            ((NetworkPlayer)obj).UserCode_CmdOnPlayerGameDataChanged__PlayerGameData(NetworkReadWriteFunctions.ReadPlayerGameData(reader));
-        }
 
-        protected void UserCode_CmdUpdateHostMetaUnlockIDs__List_1_ObjectiveData_(List<ObjectiveData> metaUnlockedObjectives)
+        [Command]
+        public void CmdUpdateHostMetaUnlockIDs(List<ObjectiveData> metaUnlockedObjectives)
         {
             Debug.LogFormat("NETWORK PLAYER: CmdUpdateHostMetaUnlockIDs {0} [displayName = {1}, playerId = {2}]", "LIST_OF_IDS", playerData.displayName, playerData.playerId);
             // Every non-host entry in the list assigns this object's own property rather than that
@@ -322,15 +250,6 @@ namespace SelviNia.Networking
                     NetworkhostMetaUnlockedObjectives = new List<ObjectiveData>(metaUnlockedObjectives);
                 }
             }
-        }
-        protected static void InvokeUserCode_CmdUpdateHostMetaUnlockIDs__List_1_ObjectiveData_(NetworkBehaviour obj, NetworkReader reader, NetworkConnectionToClient senderConnection)
-        {
-            if (!NetworkServer.active)
-            {
-                Debug.LogError((object)"Command CmdUpdateHostMetaUnlockIDs called on client.");
-                return;
-            }
-            ((NetworkPlayer)obj).UserCode_CmdUpdateHostMetaUnlockIDs__List_1_ObjectiveData_(NetworkReadWriteFunctions.ReadMetaUnlockIDs(reader));
         }
     }
 }

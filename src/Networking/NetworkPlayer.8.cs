@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using Mirror;
 using SelviNia.Gameplay;
-using SelviNia.WFC;
 using SelviNia.Configs;
 
 namespace SelviNia.Networking
@@ -279,7 +278,7 @@ namespace SelviNia.Networking
             {
                 Debug.LogFormat("NETWORK PLAYER: RpcOnPlayerPlacedMarker {0} at {1} [playerId = {2}]", placedMarker.markerType,
                     placedMarker.coordinates, builtPlayerId);
-                if(placedMarker.markerType == MapMarkerType.Eraser)
+                if(placedMarker.markerType == MapMarkerType.Remove)
                 {
                     var p = GameData.loadedData.placedMarkers.GetByHexCellCoordinates(placedMarker.coordinates, false);
                     if(p.HasValue && p.Value.markerType != MapMarkerType.None)
@@ -322,7 +321,7 @@ namespace SelviNia.Networking
             {
                 Debug.LogFormat("NETWORK PLAYER: RpcOnPlayerRemovedPlacedMarker {0} at {1} [playerId = {2}]", placedMarker.markerType,
                     placedMarker.coordinates, builtPlayerId);
-                if(placedMarker.markerType != MapMarkerType.Eraser)
+                if(placedMarker.markerType != MapMarkerType.Remove)
                 {
                     GameData.loadedData.RemovePlacedMarker(placedMarker);
                 }

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Steamworks;
-using SelviNia.Cardinals;
-using SelviNia.Comments;
 using SelviNia.Gameplay;
 using SelviNia.Objectives;
 using SelviNia.PlayerProfile;
@@ -12,7 +10,6 @@ using SelviNia.Configs;
 using Selvinia.Steamworks;
 using Mirror;
 using UnityEngine;
-using SelviNia.VFX;
 using SelviNia.Audio;
 
 namespace SelviNia.Networking
@@ -47,14 +44,14 @@ namespace SelviNia.Networking
                 
             }
 
-            if (gameOver != GameOverState.None && GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerVS)
+            if (gameOver != GameOverState.running && GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerVS)
             {
                 Game.currentGame.gameMenu.SetPlayerHasLost(playerData.playerId, cannotBuildMultiplayer);
             }
         }
 
         [ClientRpc]
-        void RpcSetGameOver(List<NetworkPlayer> players)
+        public void RpcSetGameOver(List<NetworkPlayer> players)
         {
             Debug.LogFormat("NETWORK PLAYER: RpcSetGameOver ({0}) [playerId = {1}]", GameOverState.MPGameOver, playerData.playerId);
 
@@ -115,7 +112,7 @@ namespace SelviNia.Networking
         }
 
         [Command(requiresAuthority = false)]
-        private void AddNotificationEntryData(NotificationEntryData notificationEntryData)
+        public void AddNotificationEntryData(NotificationEntryData notificationEntryData)
         {
             foreach (NetworkPlayer networkPlayer in NetworkManager._networkManager.connectedPlayers)
             {
@@ -125,7 +122,7 @@ namespace SelviNia.Networking
         }
 
         [Command(requiresAuthority = false)]
-        private void SetObjective(ObjectiveData objective)
+        public void SetObjective(ObjectiveData objective)
         {
             foreach (NetworkPlayer networkPlayer in NetworkManager._networkManager.connectedPlayers)
             {
@@ -183,7 +180,7 @@ namespace SelviNia.Networking
         }
 
         [ClientRpc]
-        private void RpcUpdatePlayersList(List<NetworkPlayer> players)
+        public void RpcUpdatePlayersList(List<NetworkPlayer> players)
         {
             Debug.LogFormat("NETWORK PLAYER: RpcUpdatePlayersList");
             List<NetworkPlayerData> playerDatas = new List<NetworkPlayerData>();

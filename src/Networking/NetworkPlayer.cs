@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using Mirror;
 using SelviNia.Configs;
-using SelviNia.Controllers.Menus;
-using SelviNia.Controllers.UI;
-using SelviNia.UI.Native;
 using SelviNia.Gameplay;
 using UnityEngine;
 
@@ -58,10 +55,6 @@ namespace SelviNia.Networking
         private int   extraBudgetDeterministics;
         
         private          bool gameStarted;
-        /// <summary>
-        /// allPlayersStarted and choseDeckOrExtraThisTurn are public and are not set anywhere in
-        /// this class.
-        /// </summary>
         public bool   allPlayersStarted;
         public bool choseDeckOrExtraThisTurn;
 
@@ -241,59 +234,8 @@ namespace SelviNia.Networking
             // The local flag is set before the command is sent, so it is already true when the
             // echo from the server comes back.
             gameStarted = true;
-            // The player object is sent to the server, which turns this into a ClientRpc so every
-            // copy of this player on every client hears about the start.
+            // The player object is sent to the server, which records the start in GameNetworking.
             CmdOnGameStarted(this);
-        }
-
-        [Command]
-        public void CmdOnGameStarted(NetworkPlayer player)
-        {
-            RpcOnGameStarted();
-        }
-    
-        [ClientRpc]
-        public void RpcOnGameStarted()
-        {
-            // This runs on every client for every player that reports a start, so the lobby is
-            // asked again each time whether everyone has started.
-            bool allGameStart = false;
-            LobbyController lobbyController = FindObjectOfType<LobbyController>();
-            if (lobbyController == null)
-            {
-                // With no lobby in the scene there is nobody to wait for, so the start goes ahead
-                // at once.
-                allGameStart = true;
-            }
-            else
-            {
-                allGameStart = lobbyController.CheckForAllPlayersStarted();
-                if (!allGameStart)
-                {
-                    // Some players have not started yet, so the waiting UI is shown and the game
-                    // start is held back.
-                    lobbyController.ToggleWaitingUIs(true, 0);
-                }
-                else if (NetworkClient.active && isServer)
-                {
-                    lobbyController.RpcRemoteStartGame();
-                }
-            }
-        
-            if (allGameStart)
-            {
-                // The game does not start here. StartGame is handed over as the callback for when
-                // every deck has loaded, so it waits for deck loading to finish.
-                Game.currentGame.callbackAllDecksLoaded = StartGame;
-            }
-        }
-    
-        [ClientRpc]
-        public void RpcRequestGameStarted()
-        {
-            Debug.LogFormat("NETWORK PLAYER: RpcRequestGameStarted [displayName = {0}, playerId = {1}]", playerData.displayName, playerData.playerId);
-        
-            if (NetworkClient.active) OnGameStarted();
         }
 
         #endregion

@@ -93,7 +93,7 @@ namespace SelviNia.Networking
                 playerLevel: reader.ReadInt(),
                 overallHighestPlayerLevel: reader.ReadInt(),
                 keepLevel: reader.ReadInt(),
-                overallHighestKeepLevel: reader.ReadInt(),
+                overallHighestkeepLevel: reader.ReadInt(),
                 unlockedDecks: reader.ReadList<DeckType>(),
                 currentBuildings: reader.ReadList<BuildingStack>(),
                 currentExtras: reader.ReadList<CardStack>());
@@ -167,7 +167,7 @@ namespace SelviNia.Networking
 
         public static MetaBannerElementData ReadMetaBannerElementData(this NetworkReader reader)
         {
-            return new MetaBannerElementData((PlayerConfig.PlayerBannerCategoryType)reader.ReadInt(), reader.ReadString(), reader.ReadColor());
+            return new MetaBannerElementData((SelviNia.Configs.PlayerConfig.PlayerBannerCategoryType)reader.ReadInt(), reader.ReadString(), reader.ReadColor());
         }
         #endregion
         #region MetaUnlocks

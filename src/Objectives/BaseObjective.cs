@@ -1,6 +1,5 @@
 using System;
 using MyBox;
-using SelviNia.Encounter;
 using SelviNia.GameEvents;
 using SelviNia.Gameplay;
 using SelviNia.Utilities;

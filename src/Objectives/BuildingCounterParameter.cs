@@ -1,6 +1,5 @@
 using UnityEngine;
 using SelviNia.Configs;
-using SelviNia.Extensions;
 using SelviNia.Gameplay;
 using SelviNia.Objectives;
 using MyBox;

@@ -28,9 +28,8 @@ namespace SelviNia.Objectives
 
             for (int i = 0; i < meta_highscoreData.challengeDatas.Count; i++)
             {
-                // The ranking comparison still runs when any is set, so the serialized mapRanking
-                // can widen the count.
-                if (meta_highscoreData.challengeDatas[i].ranking >= mapRanking || (any && meta_highscoreData.challengeDatas[i].ranking >= MapRanking.Bronze))
+                // With any set, Bronze or better counts; otherwise the configured ranking.
+                if (meta_highscoreData.challengeDatas[i].ranking >= (any ? MapRanking.Bronze : mapRanking))
                 {
                     count++;
                 }

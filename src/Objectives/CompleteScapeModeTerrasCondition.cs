@@ -27,8 +27,8 @@ namespace SelviNia.Objectives
 
             for (int i = 0; i < meta_highscoreData.highscoreDatas.Count; i++)
             {
-                // As in the challenge condition, mapRanking is compared even when any is set.
-                if (meta_highscoreData.highscoreDatas[i].ranking >= mapRanking || (any && meta_highscoreData.highscoreDatas[i].ranking >= MapRanking.Bronze))
+                // As in the challenge condition: with any set, Bronze or better counts.
+                if (meta_highscoreData.highscoreDatas[i].ranking >= (any ? MapRanking.Bronze : mapRanking))
                 {
                     count++;
                 }

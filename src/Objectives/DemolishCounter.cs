@@ -29,9 +29,8 @@ namespace SelviNia.Objectives
                 return false;
             }
 
-            // A non-null terra parameter decides alone, with no check of its Active flag, so
-            // base.CanCreate is skipped whenever one is assigned.
-            if (optionalTerraCounterParameter != null)
+            // An active terra parameter decides alone; otherwise base.CanCreate decides.
+            if (optionalTerraCounterParameter.Active)
             {
                 return optionalTerraCounterParameter.CanCreate();
             }

@@ -6,7 +6,7 @@ namespace SelviNia.Objectives
 {
     /// <summary>
     /// Shown only in Challenge mode when the challenge parameter is active, otherwise only in
-    /// Normal mode when the terra parameter accepts the loaded map.
+    /// Free mode when the terra parameter accepts the loaded map.
     /// </summary>
     public class DescriptiveMapGoalObjective : DisplayedObjective, ICanCreateGameEvent
     {

@@ -23,9 +23,8 @@ namespace SelviNia.Objectives
                 return false;
             }
 
-            // As in DemolishCounter, a non-null terra parameter decides alone without checking
-            // Active.
-            if (optionalTerraCounterParameter != null)
+            // As in DemolishCounter, an active terra parameter decides alone.
+            if (optionalTerraCounterParameter.Active)
             {
                 return optionalTerraCounterParameter.CanCreate();
             }

@@ -27,7 +27,7 @@ namespace SelviNia.Objectives
                 return false;
             }
 
-            if (challengeMapCounterParameter != null)
+            if (challengeMapCounterParameter.Active)
             {
                 return challengeMapCounterParameter.CanCreate();
             }

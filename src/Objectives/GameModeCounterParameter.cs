@@ -1,8 +1,6 @@
 using UnityEngine;
 using SelviNia.Configs;
-using SelviNia.Extensions;
 using SelviNia.Gameplay;
-using SelviNia.Multiplayer;
 
 namespace SelviNia.Objectives
 {
@@ -26,15 +24,15 @@ namespace SelviNia.Objectives
                 return true;
             }
 
-            // Both Normal and Challenge count as single player here.
+            // Both Free and Challenge count as single player here.
             if (gameMode == GameModeType.AnySingleplayerMode)
             {
-                if (GameData.loadedData.GetCurrentGameMode() == GameMode.Normal || GameData.loadedData.GetCurrentGameMode() == GameMode.Challenge)
+                if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free || GameData.loadedData.GetCurrentGameMode() == GameMode.Challenge)
                 { return true; }
             }
 
-            // ScapeMode corresponds to the Normal game mode.
-            if (gameMode == GameModeType.ScapeMode && GameData.loadedData.GetCurrentGameMode() == GameMode.Normal)
+            // ScapeMode corresponds to the Free game mode.
+            if (gameMode == GameModeType.ScapeMode && GameData.loadedData.GetCurrentGameMode() == GameMode.Free)
             {
                 return true;
             }

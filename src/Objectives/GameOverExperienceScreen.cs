@@ -10,7 +10,6 @@ using SelviNia.Audio;
 using SelviNia.Configs;
 using SelviNia.Gameplay;
 using SelviNia.Loca;
-using SelviNia.Networking.Components;
 using SelviNia.PlayerProfile;
 using TMPro;
 using UnityEngine;
@@ -124,6 +123,7 @@ namespace SelviNia.Objectives
         /// </summary>
         public void ShowVersusScreen(List<Networking.NetworkPlayer> players)
         {
+            SetVersusPosition(players);
             OnGameOver();
         }
 
@@ -137,7 +137,7 @@ namespace SelviNia.Objectives
             Game.currentGame.onGameInitializationComplete -= SetGeneralElements;
             GameMode gameMode = GameData.loadedData.GetCurrentGameMode();
             
-            if (gameMode == GameMode.Scenario || gameMode == GameMode.MultiplayerCoop)
+            if (gameMode == GameMode.Free || gameMode == GameMode.MultiplayerCoop)
             {
                 if (optionalMapRatingPanel != null)
                 {
@@ -192,7 +192,7 @@ namespace SelviNia.Objectives
         {
             GameMode gameMode = GameData.loadedData.GetCurrentGameMode();
             
-            if (gameMode == GameMode.Scenario || gameMode == GameMode.MultiplayerCoop)
+            if (gameMode == GameMode.Free || gameMode == GameMode.MultiplayerCoop)
             {
                 SetPoints(Game.currentGame.localPlayer.GetCurrentPoints());
             }
@@ -210,7 +210,7 @@ namespace SelviNia.Objectives
 
             GameMode gameMode = GameData.loadedData.GetCurrentGameMode();
 
-            if (gameMode == GameMode.Scenario || gameMode == GameMode.MultiplayerCoop)
+            if (gameMode == GameMode.Free || gameMode == GameMode.MultiplayerCoop)
             {
                 // The level, bar and text all start from the XP held before this match, so that
                 // the progress counter can animate up from this point.
@@ -235,8 +235,8 @@ namespace SelviNia.Objectives
                     // The flag is set only for scenario or free maps. On other coop maps nothing
                     // starts, so a later call can run this method again.
                     showEndScreen = true;
-                    UpdateMapRating(Helper.ToLocaId(MapRanking.FirstMedal), 0.ToString());
-                    SetBannerLoca(Helper.ToLocaId(MapRanking.FirstMedal));
+                    UpdateMapRating(Helper.ToLocaId(MapRanking.Bronze), 0.ToString());
+                    SetBannerLoca(Helper.ToLocaId(MapRanking.Bronze));
                     StartStandardCounter();
                     StartMedalCounter(gameMode);
                 }
@@ -262,7 +262,7 @@ namespace SelviNia.Objectives
                 MetaProgression.GetPlayerProfileData().SetProgressText(startXp, progressCurrentNumberField, progressTargetNumberField);
                 SetProgressbar(MetaProgression.GetPlayerProfileData().Progress(startXp));
                 SetHighlightedProgressbar(MetaProgression.GetPlayerProfileData().Progress(startXp));
-                UpdateMapRating(Helper.ToLocaId(MapRanking.FirstMedal), 0.ToString());
+                UpdateMapRating(Helper.ToLocaId(MapRanking.Bronze), 0.ToString());
                 
                 StartStandardCounter();
                 StartMedalCounter(gameMode);
@@ -366,7 +366,7 @@ namespace SelviNia.Objectives
             {
                 Tier tier = Configurations._configs.tiers.GetTierByType(currentTier);
                 SetTierImageAndBackgroundColor(true, tier.Icon, tier.BackgroundColor);
-                if (GameData.loadedData.GetCurrentGameMode() == GameMode.Scenario)
+                if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free)
                 {
                     SetBannerLoca(tier.TierLoca);
                 }
@@ -377,7 +377,7 @@ namespace SelviNia.Objectives
             }
             else
             {
-                if (GameData.loadedData.GetCurrentGameMode() == GameMode.Scenario)
+                if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free)
                 {
                     SetBannerLoca(Configurations._configs.tiers.NoTierLoca);
                 }
@@ -622,7 +622,7 @@ namespace SelviNia.Objectives
         {
             int targetExperienceMedal = 0;
 
-            if (mode == GameMode.Scenario)
+            if (mode == GameMode.Free)
             {
                 targetExperienceMedal = GetMapRanking(Game.currentGame.localPlayer.GetCurrentPoints()).reward;
             }
@@ -631,7 +631,7 @@ namespace SelviNia.Objectives
                 targetExperienceMedal = GameOver.receivedMedalXp;
             }
             
-            // Medal counting runs only for a positive reward. Scenario mode with no medal reached
+            // Medal counting runs only for a positive reward. Free mode with no medal reached
             // therefore leaves the FirstMedal label and 0 set by OnGameOver, while challenge mode
             // shows the ranking that matches the final score.
             if (targetExperienceMedal > 0)
@@ -653,9 +653,9 @@ namespace SelviNia.Objectives
         private void OnUpdateMedalCount(float value)
         {
             GameMode mode = GameData.loadedData.GetCurrentGameMode();
-            MapRanking currentMapRanking = MapRanking.FirstMedal;
+            MapRanking currentMapRanking = MapRanking.Bronze;
             
-            if (mode == GameMode.Scenario)
+            if (mode == GameMode.Free)
             {
                 // The ranking follows the displayed score from the parallel score counter.
                 // lastMapRanking starts at the enum's default, so the first frame usually triggers
@@ -672,7 +672,7 @@ namespace SelviNia.Objectives
             if (lastMapRanking != currentMapRanking)
             {
                 // In challenge mode the rating text is firstTimeLocaID plus a space plus the
-                // ranking id, which lets the localisation field receive a two-part key. Scenario
+                // ranking id, which lets the localisation field receive a two-part key. Free
                 // mode passes the ranking id alone.
                 string locaID = mode == GameMode.Challenge ? firstTimeLocaID + " " : string.Empty;
                 UpdateMapRating(locaID + Helper.ToLocaId(currentMapRanking), ((int)value).ToString());
@@ -757,7 +757,7 @@ namespace SelviNia.Objectives
             float currentExperience = 0;
             int targetExperienceMedal = 0;
 
-            if (mode == GameMode.Scenario)
+            if (mode == GameMode.Free)
             {
                 targetExperienceMedal = GetMapRanking(Game.currentGame.localPlayer.GetCurrentPoints()).reward;
             }
@@ -767,7 +767,7 @@ namespace SelviNia.Objectives
             }
 
             float currentTime = 0;
-            MapRanking lastMapRanking = MapRanking.FirstMedal;
+            MapRanking lastMapRanking = MapRanking.Bronze;
             
             if (targetExperienceMedal > 0)
             {
@@ -781,9 +781,9 @@ namespace SelviNia.Objectives
                     currentExperience = Mathf.Lerp(0, targetExperienceMedal, currentTime / pointsAnimationTime);
                     SetPoints((int)currentScore);
 
-                    MapRanking currentMapRanking = MapRanking.FirstMedal;
+                    MapRanking currentMapRanking = MapRanking.Bronze;
                     
-                    if (mode == GameMode.Scenario)
+                    if (mode == GameMode.Free)
                     {
                         currentMapRanking = GetMapRanking((int)currentScore).mapRanking;
                     }

@@ -25,7 +25,7 @@ namespace SelviNia.Objectives
 
         List<GameEvent> objectives = new List<GameEvent>();
         List<MapGoalRequirementObjective> mapGoalRequirements = new List<MapGoalRequirementObjective>();
-        Configs.Objectives objectivesDB;
+        ObjectiveSettings objectivesDB;
 
         public Action<ObjectiveData> onObjectiveCompleted;
 

@@ -46,7 +46,7 @@ namespace SelviNia.Objectives
 
             if (terraCounterParamter.Active)
             {
-                // Normal and multiplayer terra objectives also need some highscore data or map
+                // Free and multiplayer terra objectives also need some highscore data or map
                 // info to show.
                 return terraCounterParamter.CanCreate() && CanCreateHighscore();
             }
@@ -85,7 +85,8 @@ namespace SelviNia.Objectives
 
             if (tierHighscoreEntryData != null)
             {
-                // Tier is saved highscore not selected map tier
+                // Tier is saved highscore not selected map tier. A tier known to the config is shown
+                // with its own icon (CustomTier); otherwise the trophy is used.
                 ObjectiveIconType objectiveIconType = ObjectiveIconType.Trophy_4;
                 string mapName = LocaDB.Get(Game.currentGame.currentMapInfo.Loca, CurrentSettings.currentLanguage);
                 // A zero or negative score shows no number, leaving only the map name.
@@ -95,7 +96,7 @@ namespace SelviNia.Objectives
 
                 // The null branch never runs here, since this block is only entered with non-null
                 // data.
-                TierType tierTyoe = tierHighscoreEntryData != null ? tierHighscoreEntryData.tier : TierType.NoTier;
+                TierType tierTyoe = tierHighscoreEntryData != null ? tierHighscoreEntryData.tier : TierType.None;
 
                 Tier tier = Configurations._configs.tiers.GetTierByType(tierTyoe);
 
@@ -105,13 +106,14 @@ namespace SelviNia.Objectives
                 {
                     (uiObjective as UiHighscoreObjective).tierSprite = tier.Icon;
                     (uiObjective as UiHighscoreObjective).tierBackgroundColor = tier.BackgroundColor;
+                    GetIconType = ObjectiveIconType.CustomTier;
                 }
 
                 return GetPreText() + mapName + " " + highscore;
             }
 
-            // Plain highscores use a trophy from their ranking, while tier data above always uses
-            // Trophy_4.
+            // Plain highscores use a trophy from their ranking, while tier data above uses its tier
+            // icon, or Trophy_4 when the tier is unknown.
             HighscoreEntryData highscoreEntryData = GameManager.highscores.GetHighscoreDataForMap(GameData.loadedData.mapData.mapSize, GameData.loadedData.mapData.mapShape);
 
             if (highscoreEntryData != null)
@@ -170,9 +172,9 @@ namespace SelviNia.Objectives
 
                 ChallengeEntryData entry = GameManager.highscores.GetHighscoreDataChallenge(challengeData.challengeId);
 
-                // With no stored entry the score is 0 and the ranking NoTier, so no number and no
+                // With no stored entry the score is 0 and the ranking None, so no number and no
                 // icon are shown.
-                MapRanking mapRanking = MapRanking.NoTier;
+                MapRanking mapRanking = MapRanking.None;
                 int score = 0;
 
                 if (entry != null)
@@ -214,7 +216,7 @@ namespace SelviNia.Objectives
 
         public override string CreateDescription()
         {
-            // Challenge mode is checked first; only Normal mode falls through to the terra info.
+            // Challenge mode is checked first; only Free mode falls through to the terra info.
             if (GameData.loadedData.GetCurrentGameMode() == GameMode.Challenge)
             {
                 return GetChallengeInfo();
@@ -222,11 +224,11 @@ namespace SelviNia.Objectives
 
             switch (GameData.loadedData.GetCurrentGameMode())
             {
-                case GameMode.Normal:
+                case GameMode.Free:
                     return GetTerraInfo();
             }
 
-            // Any mode that is neither Challenge, Normal nor multiplayer gives an empty
+            // Any mode that is neither Challenge, Free nor multiplayer gives an empty
             // description.
             if (GameData.loadedData.IsCurrentGameModeMultiplayer())
             {
@@ -237,13 +239,13 @@ namespace SelviNia.Objectives
         }
 
         /// <summary>
-        /// Unlisted rankings map to no icon, the same as NoTier.
+        /// Unlisted rankings map to no icon, the same as None.
         /// </summary>
         private ObjectiveIconType GetObjectiveIconType(MapRanking mapRanking)
         {
             switch (mapRanking)
             {
-                case MapRanking.NoTier:
+                case MapRanking.None:
                     return ObjectiveIconType.None;
                 case MapRanking.Bronze:
                     return ObjectiveIconType.Trophy_1;

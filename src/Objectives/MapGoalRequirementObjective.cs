@@ -28,7 +28,7 @@ namespace SelviNia.Objectives
             base.OnComplete();
 
             // Non-winning requirements become CompleteNew and never open the rating.
-            if (MapGoalRequirementType != MapGoalRequirementType.Winning)
+            if (MapGoalRequirementType != MapGoalRequirementType.Win)
             {
                 // Do not push into complete new when winning
                 GameEventState = GameEventState.CompleteNew;
@@ -36,7 +36,7 @@ namespace SelviNia.Objectives
             }
 
             // The rating opens only when no other winning requirement is still active.
-            if (MapGoalRequirementType == MapGoalRequirementType.Winning && GlobalObjectiveManager.HasActiveWinningRequirement() == false)
+            if (MapGoalRequirementType == MapGoalRequirementType.Win && GlobalObjectiveManager.HasActiveWinningRequirement() == false)
             {
                 GlobalObjectiveManager.TryOpenMapRating();
             }

@@ -57,7 +57,7 @@ namespace SelviNia.Objectives
             {
                 return LastValue;
             }
-            else if (mapRanking == MapRanking.Shame)
+            else if (mapRanking == MapRanking.None)
             {
                 // Shame is the lowest rank, so the raw highest medal value is returned instead of
                 // a one-step increment.

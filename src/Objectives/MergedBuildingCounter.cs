@@ -34,8 +34,8 @@ namespace SelviNia.Objectives
 
         protected override int GetCurrentValue()
         {
-            // Any option other than All is treated as a specific type.
-            if (mergedBuildingParameter.GetOption == Option.All)
+            // Every option but Any is treated as a specific type.
+            if (mergedBuildingParameter.GetOption == Option.Any)
             {
                 return GetAllMergedBuildingsCount();
             }
@@ -110,7 +110,7 @@ namespace SelviNia.Objectives
 
             if (mergedBuildingParameter.GetOption == Option.Specific)
             {
-                // Only the specific option needs the building name in the text; the All option
+                // Only the specific option needs the building name in the text; the Any option
                 // adds no tag.
                 string mergedBuildingLoca = Configurations._configs.mergedBuildings.GetMergedBuildingByType(mergedBuildingParameter.GetMergedBuildingType).MergedBuildingLoca;
                 allTags.Add(LocaTags.CreateLocaTagStyle(mergedBuildingLoca, LocaTagType.MergedBuildingName));

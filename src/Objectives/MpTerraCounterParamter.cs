@@ -22,8 +22,8 @@ namespace SelviNia.Objectives
             // Only multiplayer games pass.
             if (GameData.loadedData.IsCurrentGameModeMultiplayer() == false) { return false; }
 
-            // All accepts every map; otherwise all three map settings must match.
-            if (mapCounterType == Option.All)
+            // Any accepts every map; otherwise all three map settings must match.
+            if (mapCounterType == Option.Any)
             {
                 return true;
             }

@@ -19,11 +19,11 @@ namespace SelviNia.Objectives
 		bool rebuildingLayout;
 
 		/// <summary>
-		/// Starts hidden with no cooldown until an entry is created.
+		/// Starts hidden, without the hide animation, until an entry is created.
 		/// </summary>
 		void Awake()
 		{
-			ActivateContent(false, skipCooldown: true);
+			ActivateContent(false, tryUseHook: false);
 		}
 
 		/// <summary>
@@ -87,7 +87,7 @@ namespace SelviNia.Objectives
 		void SetState(bool state)
 		{
 			if(isActive == false)
-				ActivateContent(state, skipCooldown: true);
+				ActivateContent(state, tryUseHook: false);
 		}
 	}
 }

@@ -16,7 +16,7 @@ namespace SelviNia.Objectives
         public override bool CanCreate()
         {
             string currentScene = SceneManager.GetActiveScene().name;
-            string mainScreenName = SceneLoader.GetSceneName(SceneLoader.Scene.Main);
+            string mainScreenName = SceneLoader.GetSceneName(SceneLoader.Scene.MainMenu);
 
             if (currentScene == mainScreenName)
                 return true;

@@ -33,7 +33,7 @@ namespace SelviNia.Objectives
             if (Game.currentGame == null)
                 return 0;
 
-            if (buildingCounterParameter.GetOption == Option.All)
+            if (buildingCounterParameter.GetOption == Option.Any)
             {
                 return GetAllBuildingPoints();
             }

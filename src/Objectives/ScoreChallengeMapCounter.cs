@@ -58,7 +58,7 @@ namespace SelviNia.Objectives
 
         int GetBuildingCount()
         {
-            if (optionalBuildingCounterParameter.GetOption == Option.All)
+            if (optionalBuildingCounterParameter.GetOption == Option.Any)
             {
                 return GetAllBuildingPoints();
             }

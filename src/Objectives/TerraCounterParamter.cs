@@ -1,42 +1,121 @@
-using SelviNia.Configs;
-using UnityEngine;
+using System.Collections.Generic;
 using MyBox;
+using SelviNia.Configs;
 using SelviNia.Gameplay;
+using UnityEngine;
 
 namespace SelviNia.Objectives
 {
-    /// <summary>
-    /// Limits an objective to Normal mode games, either any map or one size, shape and landscape.
-    /// </summary>
-    [System.Serializable]
-    public class TerraCounterParamter : CounterParameter
-    {
-        [SerializeField] private Option mapCounterType;
+	/// <summary>
+	/// Decides whether a finished game counts toward this counter, and filters highscore lists by
+	/// the same map settings.
+	/// </summary>
+	[System.Serializable]
+	public class TerraCounterParamter : CounterParameter
+	{
+		[SerializeField] Option mapCounterType;
+		[SerializeField, ConditionalField(nameof(mapCounterType), false, Option.SpecificGroup)] SpecificPresetOption specificPresetOption;
+		[SerializeField, ConditionalField(nameof(mapCounterType), false, Option.Specific)] public MapShape mapShape;
+		[SerializeField, ConditionalField(nameof(mapCounterType), false, Option.Specific)] public MapSize mapSize = MapSize.Normal;
+		[SerializeField, ConditionalField(nameof(mapCounterType), false, Option.Specific)] public LandscapeType landscape = LandscapeType.Veteran;
 
-        [SerializeField, ConditionalField(nameof(mapCounterType), false, Option.Specific)] public MapSize mapSize = MapSize.Medium;
-        [SerializeField, ConditionalField(nameof(mapCounterType), false, Option.Specific)] public MapShape mapShape = MapShape.Sphere;
-        [SerializeField, ConditionalField(nameof(mapCounterType), false, Option.Specific)] public LandscapeType landscape = LandscapeType.EarthLike;
 
-        public override bool CanCreate()
-        {
-            // Only Normal mode games pass, so challenges and multiplayer never match.
-            if (GameData.loadedData.GetCurrentGameMode() != GameMode.Normal) { return false; }
+		public enum SpecificPresetOption
+		{
+			Free,
+			Scenario,
+			Creative
+		}
 
-            // All accepts every map; otherwise all three map settings must match.
-            if (mapCounterType == Option.All)
-            {
-                return true;
-            }
+		/// <summary>
+		/// Creative in Sandbox is the only case that counts outside Free (single-player) mode; every other
+		/// option requires a Free game.
+		/// </summary>
+		public override bool CanCreate()
+		{
+			var gameMode = GameData.loadedData.GetCurrentGameMode();
 
-            MapData mapData = GameData.loadedData.mapData;
+			// Count Creative Simulation
+			if(gameMode == GameMode.Sandbox && mapCounterType == Option.SpecificGroup && specificPresetOption == SpecificPresetOption.Creative)
+				return true;
 
-            // If size and shape match but the landscape does not, the result is false.
-            if (mapSize == mapData.mapSize && mapShape == mapData.mapShape && landscape == mapData.landscape)
-            {
-                return true;
-            }
+			if(gameMode != GameMode.Free)
+				return false;
 
-            return false;
-        }
-    }
+			// Count All Terra across all Map Settings
+			if(mapCounterType == Option.Any)
+				return true;
+
+			// From here the current map's size, shape and landscape must match a preset to count.
+			var mapData = GameData.loadedData.mapData;
+
+			// Check terra's preset group.
+			if(mapCounterType == Option.SpecificGroup)
+			{
+				var currentMapPreset = Configurations._configs.mapInfos.GetMapPreset(mapData.mapSize, mapData.mapShape, mapData.landscape);
+
+				if(specificPresetOption == SpecificPresetOption.Free)
+					return currentMapPreset.IsFreeTerra;
+
+				if(specificPresetOption == SpecificPresetOption.Scenario)
+					return currentMapPreset.IsScenarioTerra;
+				// No need to consider the case where specificPresetOption == SpecificPresetOption.Creative because that is already handled in the top of the function.
+			}
+
+			// Check according to a specific set of values.
+			if(mapSize == mapData.mapSize && mapShape == mapData.mapShape && landscape == mapData.landscape)
+				return true;
+
+			return false;
+		}
+
+		/// <summary>
+		/// Any returns the input list itself, not a copy, so callers must not modify the
+		/// result.
+		/// </summary>
+		public List<HighscoreEntryData> GetFilteredChallengeDatas(List<HighscoreEntryData> highscores)
+		{
+			if(mapCounterType == Option.Any)
+				return highscores;
+
+			var list = new List<HighscoreEntryData>();
+
+			if(mapCounterType == Option.Specific)
+			{
+				for(int i = 0; i < highscores.Count; i++)
+				{
+					// Uses this counter's landscape, not the entry's, so an entry is kept whenever
+					// a preset exists for its size and shape with that landscape.
+					var mapData = Configurations._configs.mapInfos.GetMapPreset(highscores[i].mapSize, highscores[i].mapShape, landscape);
+					if(mapData != null)
+					{
+						list.Add(highscores[i]);
+					}
+				}
+
+				return list;
+			}
+
+			if(mapCounterType == Option.SpecificGroup)
+			{
+				for(int i = 0; i < highscores.Count; i++)
+				{
+					var mapData = Configurations._configs.mapInfos.GetMapPreset(highscores[i].mapSize, highscores[i].mapShape, landscape);
+					// Creative never matches here, so that option always yields an empty list.
+					if(mapData != null)
+					{
+						if(specificPresetOption == SpecificPresetOption.Free && mapData.IsFreeTerra)
+							list.Add(highscores[i]);
+						else if(specificPresetOption == SpecificPresetOption.Scenario && mapData.IsScenarioTerra)
+							list.Add(highscores[i]);
+					}
+				}
+
+				return list;
+			}
+
+			return list;
+		}
+	}
+
 }

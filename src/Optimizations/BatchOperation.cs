@@ -103,8 +103,8 @@ namespace SelviNia.Optimizations
             this.onComplete = onComplete;
             this.batchOperationExecutionType = batchOperationExecutionType;
 
-            // The count is taken once here. Tasks inserted later push the last tasks past
-            // targetCount, so they never run.
+            // The count is taken once here; InsertNewAtCurrentIndex raises it for each inserted
+            // task, so the last tasks still run.
             targetCount = this.batchTasks.Count;
         }
 
@@ -112,6 +112,7 @@ namespace SelviNia.Optimizations
         {
             // The inserted task runs next, in place of the task that was at this index.
             batchTasks.Insert(index, batchTask);
+            targetCount++;
         }
 
         public void Start()
@@ -155,6 +156,14 @@ namespace SelviNia.Optimizations
 
         private async Task OptimizeAsync()
         {
+            // An empty batch completes at once instead of indexing a task that does not exist.
+            if (index >= targetCount)
+            {
+                onComplete?.Invoke();
+                Progress = 1;
+                return;
+            }
+
             if (batchTasks[index].GetBatchTaskType() != BatchTaskType.Immediate)
             {
                 // A fixed delay of 0.033 seconds, about one frame at 30 fps, stands in for both
@@ -188,9 +197,8 @@ namespace SelviNia.Optimizations
 
         private IEnumerator BatchRoutine()
         {
-            // An empty task list makes Progress 0 / 0, which is NaN. That fails this check, so
-            // onComplete runs at once.
-            while (Progress < 1)
+            // Runs by index, so an empty task list skips the loop and onComplete runs at once.
+            while (index < targetCount)
             {
                 BatchTaskType batchTaskType = batchTasks[index].GetBatchTaskType();
 
@@ -212,6 +220,7 @@ namespace SelviNia.Optimizations
                 Progress = (float)index / targetCount;
             }
 
+            Progress = 1;
             onComplete?.Invoke();
         }
         #endregion Coroutine

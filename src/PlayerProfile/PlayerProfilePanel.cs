@@ -6,7 +6,6 @@ using SelviNia.Audio;
 using SelviNia.Configs;
 using SelviNia.Configs.PlayerConfig;
 using SelviNia.Gameplay;
-using SelviNia.Input;
 using SelviNia.Loca;
 using SelviNia.Objectives;
 using SelviNia.UI;

@@ -112,7 +112,7 @@ namespace SelviNia.Save
             {
                 DialogPanel.Instance.ShowDialog(DialogType.YesNo, loadTextLoca, loadDescriptionLoca, (option, ginput) =>
                 {
-                    if (option == DialogOption.Yes)
+                    if (option == DialogOption.Positive)
                     {
                         // The current game is autosaved before loading. The load goes ahead
                         // whether or not the save succeeded, because the result is ignored.

@@ -131,7 +131,7 @@ namespace SelviNia.Save
         {
             // Any game mode other than Adventure or Sandbox returns without invoking the callback.
             string prefill = "";
-            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Adventure)
+            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free)
             {
                 prefill = LocaDB.Get(Game.currentGame.currentMapInfo.Loca, CurrentSettings.currentLanguage);
             }
@@ -172,7 +172,7 @@ namespace SelviNia.Save
             // The name comes from the same rules as SaveCurrentGameWithDialog. An adventure map
             // always writes to the same file, so saving again overwrites it.
             string prefill = "";
-            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Adventure)
+            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free)
             {
                 prefill = LocaDB.Get(Game.currentGame.currentMapInfo.Loca, CurrentSettings.currentLanguage);
             }
@@ -191,7 +191,7 @@ namespace SelviNia.Save
                 // A missing autosavePanel is reported as a failure even if the file was written.
                 if (success && autosavePanel != null)
                 {
-                    if (GameData.loadedData.GetCurrentGameMode() == GameMode.Adventure)
+                    if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free)
                     {
                         // The adventure callback waits for highscores to save; other modes get it
                         // right away.
@@ -217,7 +217,7 @@ namespace SelviNia.Save
         {
             if (Game.currentGame != null
                     && GameData.loadedData != null
-                    && GameData.loadedData.GetCurrentGameMode() == GameMode.Adventure)
+                    && GameData.loadedData.GetCurrentGameMode() == GameMode.Free)
             {
                 // Autosave runs when the player setting is on or the game settings force it.
                 if (CurrentSettings.ReadCurrentAutosaveEnabledAsBoolean()
@@ -225,7 +225,7 @@ namespace SelviNia.Save
                 {
                     SaveCurrentGame(onSaved);
                 }
-                else if (GameData.loadedData.GetCurrentGameMode() == GameMode.Adventure)
+                else if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free)
                 {
                     // With autosave off, only highscores are saved, and the callback reports
                     // false.
@@ -245,7 +245,7 @@ namespace SelviNia.Save
         {
             if (Game.currentGame != null
                     && GameData.loadedData != null
-                    && GameData.loadedData.GetCurrentGameMode() == GameMode.Adventure)
+                    && GameData.loadedData.GetCurrentGameMode() == GameMode.Free)
             {
                 if (CurrentSettings.ReadCurrentAutosaveEnabledAsBoolean()
                     || (GameSettings.gameSettings != null && GameSettings.gameSettings.alwaysAutoSave))
@@ -273,7 +273,7 @@ namespace SelviNia.Save
             // loadedData without a null check.
             if ((Game.currentGame != null
                 && GameData.loadedData != null
-                && GameData.loadedData.GetCurrentGameMode() == GameMode.Adventure) || GameData.loadedData.GetCurrentGameMode() == GameMode.Sandbox)
+                && GameData.loadedData.GetCurrentGameMode() == GameMode.Free) || GameData.loadedData.GetCurrentGameMode() == GameMode.Sandbox)
             {
                 if (CurrentSettings.ReadCurrentAutosaveEnabledAsBoolean()
                         || (GameSettings.gameSettings != null && GameSettings.gameSettings.alwaysAutoSave))
@@ -282,7 +282,7 @@ namespace SelviNia.Save
                     {
                         if (success)
                         {
-                            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Adventure)
+                            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free)
                             {
                                 GameManager.highscores.Save((highscroresSuccess) =>
                                 {
@@ -416,7 +416,7 @@ namespace SelviNia.Save
                 GameManager.TryShowLoadingScreen();
                 SaveLoadManager.Instance.LoadFrom(savePath, gameData =>
                 {
-                    SceneLoader.LoadAddressableSceneStatic(SceneLoader.Scene.Game_Load);
+                    SceneLoader.LoadAddressableSceneStatic(SceneLoader.Scene.GameplayScene);
                 }, () => { });
             };
 
@@ -435,7 +435,7 @@ namespace SelviNia.Save
         {
             DialogPanel.Instance.ShowDialog(DialogType.YesNo, deleteDialogHeadingLoca, deleteDialogTextLoca, (dialogOption, inputValue) =>
             {
-                if (dialogOption == DialogOption.Yes)
+                if (dialogOption == DialogOption.Positive)
                 {
                     // The file is deleted only after Yes. Exceptions from File.Delete are not
                     // caught, and the callback is skipped.

@@ -169,7 +169,7 @@ namespace SelviNia.Save
             // The dialog's input result is passed straight to SaveOrPopup without an empty check.
             DialogPanel.Instance.ShowInputDialog(saveHeadingLoca, newSaveTextLoca, saveNewCancelLoca, saveNewOkLoca, (option, input) =>
             {
-                if (option == DialogOption.Yes)
+                if (option == DialogOption.Positive)
                 {
                     SaveOrPopup(input);
                 }
@@ -183,7 +183,7 @@ namespace SelviNia.Save
         {
             DialogPanel.Instance.ShowDialog(DialogType.YesNo, saveHeadingLoca, saveOverrideDialogTextLoca, (DialogOption option, string inputValue) =>
             {
-                if (option == DialogOption.Yes)
+                if (option == DialogOption.Positive)
                 {
                     SaveAs(path);
                 }
@@ -208,7 +208,7 @@ namespace SelviNia.Save
             {
                 DialogPanel.Instance.ShowDialog(DialogType.YesNo, saveHeadingLoca, saveOverrideDialogTextLoca, (DialogOption option, string inputValue) =>
                 {
-                    if (option == DialogOption.Yes)
+                    if (option == DialogOption.Positive)
                     {
                         SaveAs(filePath, callback);
                     }
@@ -231,7 +231,7 @@ namespace SelviNia.Save
                 // Only a successful save closes all save/load content when its dialog is
                 // confirmed; a failure just dismisses the dialog.
                 Action<SelviNia.UI.DialogOption, string> buttonCallback = success ? (option, input) => {
-                    if (option == DialogOption.Ok || option == DialogOption.Yes)
+                    if (option == DialogOption.Ok || option == DialogOption.Positive)
                     {
                         SaveLoadManager.Instance.HideAllContent();
                     }

@@ -185,7 +185,7 @@ namespace SelviNia.Save
                                 // Medals are ordered, so ranking n lights the first n. For example
                                 // ranking 2 turns on medals 0 and 1 and off the rest. With NONE
                                 // the medals keep their prefab state.
-                                if (medal != MapRanking.NONE)
+                                if (medal != MapRanking.None)
                                 {
                                     for (int i = 0; i < medals.Length; i++)
                                     {
@@ -210,7 +210,7 @@ namespace SelviNia.Save
                                 }
 
                                 MapTier mapTier = map.GetCurrentReachedTierFromLevel(level);
-                                if (mapTier.tierType != TierType.NONE)
+                                if (mapTier.tierType != TierType.None)
                                 {
                                     var activeTier = SelviNia.Configs.Configurations._configs.tiers.GetTierByType(mapTier.tierType);
                                     if (activeTier != null)

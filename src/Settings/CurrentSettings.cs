@@ -71,6 +71,7 @@ namespace SelviNia.Settings {
 		public static string playerPrefString_notificationFilters = "notificationFilters";
 		public static string playerPrefString_rebinds = "rebinds";
 		public static string playerPrefString_hints = "hints";
+		public static string playerPrefString_disclaimerRead = "disclaimerRead";
 
 
 		public static string lastPlayedVersion { get; private set; }
@@ -421,14 +422,12 @@ namespace SelviNia.Settings {
 		public static void SetDisclaimerRead(int read) {
 			read = (read > 0) ? 1 : 0;
 			if (read != currentDisclaimerRead) {
-				// The disclaimer flag is read and written under the edge-scrolling key, so these
-				// two settings share one stored value.
-				SetIntValue(playerPrefString_edgeScrollingToggled, read);
+				SetIntValue(playerPrefString_disclaimerRead, read);
 				currentDisclaimerRead = read;
 			}
 		}
 		public static int ReadCurrentDisclaimerRead() {
-			currentDisclaimerRead = GetIntValue(playerPrefString_edgeScrollingToggled, 0);
+			currentDisclaimerRead = GetIntValue(playerPrefString_disclaimerRead, 0);
 			if (currentDisclaimerRead <= 0) {
 				return 0;
 			} else {

@@ -154,8 +154,8 @@ namespace Selvinia.Steamworks
                 if (!newLobbyName.Equals(customLobbyName))
                 {
                     customLobbyName = newLobbyName;
-                    SteamMatchmaking.SetLobbyData(steamLobbyId, nameKey, customLobbyName);
-                    Debug.LogFormat("STEAM: SetCustomLobbyName (rename): {0}", SteamMatchmaking.GetLobbyData(steamLobbyId, nameKey));
+                    SteamMatchmaking.SetLobbyData(lobbyId, nameKey, customLobbyName);
+                    Debug.LogFormat("STEAM: SetCustomLobbyName (rename): {0}", SteamMatchmaking.GetLobbyData(lobbyId, nameKey));
                 }
             }
         }
@@ -177,8 +177,8 @@ namespace Selvinia.Steamworks
             if (lobbyId.IsValidSelviniaLobby())
             {
                 SteamLobby.multiplayerGameMode = multiplayerGameMode;
-                SteamMatchmaking.SetLobbyData(steamLobbyId, gameModeKey, SteamLobby.multiplayerGameMode.ToString());
-                Debug.LogFormat("STEAM: SetMultiplayerGameMode: {0}", SteamMatchmaking.GetLobbyData(steamLobbyId, gameModeKey));
+                SteamMatchmaking.SetLobbyData(lobbyId, gameModeKey, SteamLobby.multiplayerGameMode.ToString());
+                Debug.LogFormat("STEAM: SetMultiplayerGameMode: {0}", SteamMatchmaking.GetLobbyData(lobbyId, gameModeKey));
             }
         }
 

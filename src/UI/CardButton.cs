@@ -5,7 +5,6 @@ using SelviNia.Audio;
 using SelviNia.Configs;
 using SelviNia.Gameplay;
 using SelviNia.Loca;
-using SelviNia.Tutorial;
 using SelviNia.Utilities;
 using TMPro;
 using UnityEngine;

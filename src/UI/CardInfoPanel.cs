@@ -114,7 +114,7 @@ namespace SelviNia.UI
         /// </summary>
         public void ShowBuildingInfo(BuildingType type, Vector3 position)
         {
-            if (type == BuildingType._none_)
+            if (type == BuildingType.None)
             {
                 HideInfo();
                 return;
@@ -219,7 +219,7 @@ namespace SelviNia.UI
         public void ShowExtraCardInfo(ExtraCardType type, Vector3 position)
         {
 
-            if (type == ExtraCardType._none_)
+            if (type == ExtraCardType.None)
             {
                 HideInfo();
                 return;
@@ -262,7 +262,7 @@ namespace SelviNia.UI
         public void ShowDeckCategoryInfo(DeckType type, Vector3 position, bool showInfluencesInsteadOfBuildings = false)
         {
 
-            if (type == DeckType._none_)
+            if (type == DeckType.None)
             {
                 HideInfo();
                 return;
@@ -434,7 +434,7 @@ namespace SelviNia.UI
 
         void SetInfos(string name, Sprite icon, int range)
         {
-            cardName.SetLoca(LocaDB.Get(name, Settings.CurrentSettings.currentLanguage));
+            cardName.SetLoca(name);
             cardIcon.sprite = icon;
 
             if (rangeTextTransform != null)
@@ -471,7 +471,7 @@ namespace SelviNia.UI
         /// </summary>
         public void HideBuildingInfo(BuildingType type)
         {
-            if (currentBuildingType == BuildingType._none_ || currentBuildingType == type)
+            if (currentBuildingType == BuildingType.None || currentBuildingType == type)
             {
                 HideInfo();
             }
@@ -479,14 +479,14 @@ namespace SelviNia.UI
 
         public void HideExtraCardInfo(ExtraCardType type)
         {
-            if (currentExtraCardType == ExtraCardType._none_ || currentExtraCardType == type)
+            if (currentExtraCardType == ExtraCardType.None || currentExtraCardType == type)
             {
                 HideInfo();
             }
         }
         public void HideDeckInfo(DeckType type)
         {
-            if (currentDeckType == DeckType._none_ || currentDeckType == type)
+            if (currentDeckType == DeckType.None || currentDeckType == type)
             {
                 HideInfo();
             }
@@ -507,7 +507,7 @@ namespace SelviNia.UI
         {
             // Passes whenever any one of the three types is _none_, and RemoveInfluences sets the
             // other two to _none_ on every show.
-            if (currentBuildingType == BuildingType._none_ || currentDeckType == DeckType._none_ || currentExtraCardType == ExtraCardType._none_)
+            if (currentBuildingType == BuildingType.None || currentDeckType == DeckType.None || currentExtraCardType == ExtraCardType.None)
             {
                 HideInfo();
             }
@@ -526,9 +526,9 @@ namespace SelviNia.UI
         {
             // Resetting these lets the same card be shown again after a hide instead of hitting
             // the early return.
-            currentBuildingType = BuildingType._none_;
-            currentDeckType = DeckType._none_;
-            currentExtraCardType = ExtraCardType._none_;
+            currentBuildingType = BuildingType.None;
+            currentDeckType = DeckType.None;
+            currentExtraCardType = ExtraCardType.None;
 
             foreach (InfluenceIcon icon in icons)
             {

@@ -72,7 +72,7 @@ namespace SelviNia.UI
                 highscoreLoca.SetLoca($"{highscoreLocaId} {highscore}");
             }
 
-            MapRanking ranking = highscoreData != null ? highscoreData.ranking : MapRanking.NONE;
+            MapRanking ranking = highscoreData != null ? highscoreData.ranking : MapRanking.None;
             for (int i = 0; i < mapRankingTransforms.Length; i++)
             {
                 // Shows one ranking icon per rank step, e.g. ranking 2 shows the first two

@@ -23,7 +23,7 @@ namespace SelviNia.UI
         {
             base.Start();
 
-            // The listener is added in Start, after base.Start has stored the original colours, so
+            // The listener is added in Start, after base.Awake has stored the original colours, so
             // the first tint cannot be captured as an original.
             checkbox.onValueChanged.AddListener(ShowAndEnableContent);
 

@@ -128,8 +128,8 @@ namespace SelviNia.UI
                         AppendToConsoleOutput(output);
                     }
 
-                    // If input was not zero, reset processing state
-                    if (commandOutput.input != YesNoInput.zero)
+                    // If input was valid, reset processing state
+                    if (commandOutput.input != YesNoInput.invalid)
                     {
                         processYNInput = false;
                         currentCallbackYes = null;

@@ -1,7 +1,6 @@
 using DG.Tweening;
 using SelviNia.Configs;
 using SelviNia.Gameplay;
-using SelviNia.Input;
 using UnityEngine;
 using UnityEngine.UI;
 

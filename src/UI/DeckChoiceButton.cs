@@ -58,7 +58,7 @@ namespace SelviNia.UI
 			{
 				var biome = Configurations._configs.mapBiomes.GetBiomeByType(biomeInfluence);
 				var influenceIcon = Instantiate(influenceIconPrefab, biomeInfluenceContainer);
-				InfluenceInfo influenceInfo = new InfluenceInfo(InfluenceType.Biome, biomeInfluence.ToLocaId(), biomeInfluence.ToTooltipLocaId(), biome.Image);
+				InfluenceInfo influenceInfo = new InfluenceInfo(InfluenceType.Biome, biomeInfluence.ToLocaId(), biomeInfluence.ToTooltipLocaId(), biome.Image, 0);
 				influenceIcon.ShowInfluence(influenceInfo, true, false, false, false, false, false, true);
 			}
 
@@ -66,7 +66,7 @@ namespace SelviNia.UI
 			{
 				var feature = Configurations._configs.mapFeatures.GetMapFeatureByType(featureInfluence);
 				var influenceIcon = Instantiate(influenceIconPrefab, featureInfluenceContainer);
-				InfluenceInfo influenceInfo = new InfluenceInfo(InfluenceType.Feature, featureInfluence.ToLocaId(), featureInfluence.ToTooltipLocaId(), feature.Image);
+				InfluenceInfo influenceInfo = new InfluenceInfo(InfluenceType.Feature, featureInfluence.ToLocaId(), featureInfluence.ToTooltipLocaId(), feature.Image, 0);
 				influenceIcon.ShowInfluence(influenceInfo, true, false, false, false, false, false, true);
 			}
 		}
@@ -106,7 +106,7 @@ namespace SelviNia.UI
 			{
 				if (show && pointerHover)
 				{
-					Game.currentGame.gameMenu.ShowDeckInfo(deckType, position, showBottomInfo: true);
+					Game.currentGame.gameMenu.ShowDeckInfo(deckType, position, true);
 				}
 				else
 				{

@@ -126,7 +126,10 @@ namespace SelviNia.UI
 			
 			int currentDeckLevel = playerDeckLevel.level;
 			int nextDeckPointChange = deck.GetNextDeckUnlockLevel(currentDeckLevel);
-			float progress = currentDeckLevel > 0 ? (float)nextDeckPointChange / (float)nextDeckPointChange : 0;
+			int prevDeckPointChange = deck.GetPreviousDeckUnlockLevel(currentDeckLevel);
+			// Points within the current band, e.g. 160 in 100..250 gives 0.4; a deck at max level
+			// (next -1) gives 0.
+			float progress = nextDeckPointChange > prevDeckPointChange ? (float)(currentDeckLevel - prevDeckPointChange) / (nextDeckPointChange - prevDeckPointChange) : 0;
 			
 			if(progress != 0 && progress != 1)
 			{
@@ -245,7 +248,7 @@ namespace SelviNia.UI
 				SetProgressValue(progressValue);
 				UpdateVisibility(); // As a value is manually set, we need to recheck visibility if progress is higher than visibility limit
 				movable.SetPositionDropSlotPosition();
-				OnScoreChanged(newPoints, currentDeckPoints, targetDeckPoints);
+				OnScoreChanged(currentDeckPoints, currentDeckPoints, targetDeckPoints);
 				
 				onProgressChanged?.Invoke(progressValue);
 			}

@@ -108,7 +108,7 @@ namespace SelviNia.UI
         public void UpdateSeedText()
         {
             // Sandbox and any other mode show an empty field instead of a seed.
-            if (GameData.loadedData.GetCurrentGameMode() == GameMode.SinglePlayer || GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerVS || GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerCoop)
+            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free || GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerVS || GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerCoop)
             {
                 mapInfoText.text = GameData.loadedData.mapData.seed;
             }
@@ -122,7 +122,7 @@ namespace SelviNia.UI
         public void UpdateSaveButton()
         {
             // SAVE: Only allow manual save in singleplayer and sandbox mode
-            saveButton.interactable = GameData.loadedData.GetCurrentGameMode() == GameMode.SinglePlayer || GameData.loadedData.GetCurrentGameMode() == GameMode.Sandbox;
+            saveButton.interactable = GameData.loadedData.GetCurrentGameMode() == GameMode.Free || GameData.loadedData.GetCurrentGameMode() == GameMode.Sandbox;
 
             // NETWORK - NORESTART: Disallow Load and Retry in Multiplayer
             loadButton.interactable = !GameData.loadedData.IsCurrentGameModeMultiplayer();
@@ -130,7 +130,7 @@ namespace SelviNia.UI
             retryButton.interactable = !GameData.loadedData.IsCurrentGameModeMultiplayer();
 
             // SAVE: Only allow save and quit in singleplayer and sandbox mode
-            saveAndQuitButton.interactable = GameData.loadedData.GetCurrentGameMode() == GameMode.SinglePlayer || GameData.loadedData.GetCurrentGameMode() == GameMode.Sandbox;
+            saveAndQuitButton.interactable = GameData.loadedData.GetCurrentGameMode() == GameMode.Free || GameData.loadedData.GetCurrentGameMode() == GameMode.Sandbox;
         }
 
         // ON CLICK
@@ -144,7 +144,7 @@ namespace SelviNia.UI
         {
             // Single player saves straight into the current slot; sandbox opens the save-as
             // browser instead. Other modes do nothing, matching the disabled button.
-            if (GameData.loadedData.GetCurrentGameMode() == GameMode.SinglePlayer)
+            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free)
             {
                 Save.SaveLoadManager.Instance.SaveCurrentGameWithDialog(null);
             }
@@ -172,7 +172,7 @@ namespace SelviNia.UI
             DialogPanel.Instance.ShowYesNoDialog(retryHeadingLoca, retryTextLoca, noLoca, yesLoca,
                 (option, inputValue) =>
                 {
-                    if (option == DialogOption.Affirmative)
+                    if (option == DialogOption.Positive)
                     {
                         GameManager.Retry();
                     }
@@ -205,7 +205,7 @@ namespace SelviNia.UI
             DialogPanel.Instance.ShowYesNoDialog(mainMenuHeadingLoca, mainMenuText, noLoca, yesLoca,
                 (option, inputValue) =>
                 {
-                    if (option == DialogOption.Affirmative)
+                    if (option == DialogOption.Positive)
                     {
                         // The main menu opens once the autosave reports back, whatever its result.
                         Save.SaveLoadManager.Instance.AutoSaveGame((success) => {
@@ -247,7 +247,7 @@ namespace SelviNia.UI
             DialogPanel.Instance.ShowYesNoDialog(quitHeadingLoca, quitText, noLoca, yesLoca,
                 (option, inputValue) =>
                 {
-                    if (option == DialogOption.Affirmative)
+                    if (option == DialogOption.Positive)
                     {
                         GameManager.Quit();
                     }

@@ -363,7 +363,7 @@ namespace SelviNia.UI
     /// Each entry is added in list order, so the history shows loaded entries in the same order as
     /// they were saved. A null list throws at the Count log.
     /// </summary>
-    public void AddNotificationsEntries(List<NotificationEntryData> notificationEntryDatas)
+    public void AddNotificationsEntries(List<Gameplay.NotificationEntryData> notificationEntryDatas)
     {
       Debug.Log("Notification Entries Loading Instance: " + notificationEntryDatas.Count);
       foreach (var entryData in notificationEntryDatas)
@@ -417,7 +417,7 @@ namespace SelviNia.UI
       noticeManager.ShowExtraSelectionSlotNoticeWithDelay(pointsManager.KeepLevelTransform);
     }
 
-    public void ShowMergedBuildingNotice(MergedBuilding mergedBuilding, MergedBuildingFormationOnMap formationOnMap, Vector3 mergedBuildingCenterPosition)
+    public void ShowMergedBuildingNotice(MergedBuilding mergedBuilding, Gameplay.MergedBuildingFormationOnMap formationOnMap, Vector3 mergedBuildingCenterPosition)
     {
       noticeManager.ShowMergedBuildingNotice(mergedBuilding, formationOnMap, mergedBuildingCenterPosition);
     }
@@ -471,7 +471,7 @@ namespace SelviNia.UI
       pointsManager.SetKeepButtonCounter(level);
     }
 
-    public void SetKeepFocusButton(bool enabled)
+    public void SetKeepFocusButton(bool enabled = true)
     {
       pointsManager.SetKeepFocusButton(enabled);
     }
@@ -588,7 +588,7 @@ namespace SelviNia.UI
       buildingsPanel.ActivateContent(true, null, true);
     }
 
-    public void SetCardsInteractable(bool interactable)
+    public void SetCardsInteractable(bool interactable = true)
     {
       buildingsPanel.SetCardsInteractable(interactable);
     }
@@ -799,7 +799,7 @@ namespace SelviNia.UI
       ingameMultiplayerPanel.SetPlayerDecks(playerId, decks);
     }
 
-    public void CreateOrUpdatePlayersPoints(NetworkPlayer.NetworkPlayerData playerData, NetworkPlayer.PlayerGameData playerGameData, int currentPoints, bool isLocalPlayer, bool hasLost)
+    public void CreateOrUpdatePlayersPoints(NetworkPlayer.NetworkPlayerData playerData, NetworkPlayer.PlayerGameData playerGameData, int currentPoints, bool isLocalPlayer, bool hasLost = false)
     {
       ingameMultiplayerPanel.CreateOrUpdateUpdatePlayerPoints(playerData, playerGameData, currentPoints, isLocalPlayer, hasLost);
     }
@@ -888,7 +888,7 @@ namespace SelviNia.UI
       // be triggered again while recycling is in progress.
       DialogPanel.Instance.ShowDialog(DialogType.YesNo, finishGameDialogHeadingLocaId, finishGameDialogDescriptionLocaId, (option, inputValue) =>
       {
-        if (option == DialogOption.YES)
+        if (option == DialogOption.Positive)
         {
           SetFinishGameInteractable(false);
           Game.currentGame.RecycleAll();

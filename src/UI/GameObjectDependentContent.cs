@@ -22,8 +22,7 @@ namespace SelviNia.UI
         }
 
         /// <summary>
-        /// OnEnable runs before Start on the first activation. At that point the stored colours are
-        /// still empty when restoring tints.
+        /// OnEnable runs before Start on the first activation; the colours are stored in Awake.
         /// </summary>
         private void OnEnable()
         {

@@ -108,8 +108,10 @@ namespace SelviNia.UI
                 }
             }
 
-            // decks[0] is read even when the list is empty, which throws.
-            ShowDeck(decks[0]);
+            if (decks.Count > 0)
+            {
+                ShowDeck(decks[0]);
+            }
         }
 
         private void ShowDeck(DeckType deckType)

@@ -7,9 +7,6 @@ using UnityEngine.UI;
 using SelviNia.Configs;
 using SelviNia.Gameplay;
 using SelviNia.Loca;
-using SelviNia.Effects;
-using SelviNia.Input;
-using SelviNia.Raycasting;
 
 namespace SelviNia.UI
 {
@@ -183,8 +180,10 @@ namespace SelviNia.UI
                     }
                 }
             }
-            // Sits outside the Count check, so an empty list throws here.
-            ShowMergedBuilding(mergedBuildings[0]);
+            if (mergedBuildings.Count > 0)
+            {
+                ShowMergedBuilding(mergedBuildings[0]);
+            }
         }
 
         private void UpdateMergedBuildingButtons()
@@ -322,7 +321,7 @@ namespace SelviNia.UI
             if (showAllInfos)
             {
                 // Extra Cards add
-                for (int i = 0; i < mergedBuilding.ExtraCardReward.Length; i++)
+                for (int i = 0; i < mergedBuilding.ExtraCardReward.Count; i++)
                 {
                     ExtraCardButton extraCardButton = Instantiate(rewardExtraCardPrefab, rewardCardContainer);
                     extraCardButton.SetExtraCard(mergedBuilding.ExtraCardReward[i]);
@@ -335,7 +334,7 @@ namespace SelviNia.UI
                     Destroy(currentDeckBuildings[i].gameObject);
                 }
                 currentDeckBuildings.Clear();
-                for (int i = 0; i < mergedBuilding.BuildingReward.Length; i++)
+                for (int i = 0; i < mergedBuilding.BuildingReward.Count; i++)
                 {
                     BuildingCardButton buildingCardButton = Instantiate(rewardBuildingCardPrefab, rewardCardContainer);
                     buildingCardButton.SetDeckBuilding(mergedBuilding.BuildingReward[i]);

@@ -42,11 +42,11 @@ namespace SelviNia.UI
             {
                 // This uses the raw mouse position rather than eventData.position, so it depends
                 // on the legacy Input manager.
-                linkIndex = TMP_TextUtilities.FindIntersectingLink(tmpComponent, Input.mousePosition, null);
+                linkIndex = TMP_TextUtilities.FindIntersectingLink(tmpComponent, UnityEngine.Input.mousePosition, null);
             }
             else
             {
-                linkIndex = TMP_TextUtilities.FindIntersectingLink(tmpComponent, Input.mousePosition, sceneCamera);
+                linkIndex = TMP_TextUtilities.FindIntersectingLink(tmpComponent, UnityEngine.Input.mousePosition, sceneCamera);
             }
 
             // FindIntersectingLink returns -1 when no link is under the pointer.

@@ -27,19 +27,14 @@ namespace SelviNia.UI
 
         protected virtual void Awake()
         {
-
-        }
-
-        protected virtual void Start()
-        {
-            // Original colours are captured only once, so a second Start call, or a list filled
-            // before Start, does not overwrite them with tinted colours.
+            // Original colours are captured in Awake, before the first OnEnable can restore them,
+            // and only once, so a list filled before Awake is not overwritten with tinted colours.
             if (previousTmpTextColors.Count == 0)
             {
                 for (int i = 0; i < tintableTmpTexts.Count; i++)
                 {
                     // Entries are stored by index, so each colour lines up with
-                    // tintableTmpTexts[i]. The list must not be reordered after Start.
+                    // tintableTmpTexts[i]. The list must not be reordered after Awake.
                     previousTmpTextColors.Insert(i, tintableTmpTexts[i].color);
                 }
             }
@@ -51,6 +46,11 @@ namespace SelviNia.UI
                     previousImageColors.Insert(i, tintableImages[i].color);
                 }
             }
+        }
+
+        protected virtual void Start()
+        {
+
         }
 
         protected virtual void ShowAndEnableContent(bool show = true)
@@ -84,8 +84,7 @@ namespace SelviNia.UI
 
                 if (show)
                 {
-                    // Restoring reads previousTmpTextColors[i]. Calling this before Start has run
-                    // indexes an empty list.
+                    // Restoring reads previousTmpTextColors[i], stored in Awake.
                     tmpText.color = previousTmpTextColors[i];
                 }
                 else

@@ -1,7 +1,5 @@
 using UnityEngine;
 using SelviNia.Gameplay;
-using SelviNia.Sound;
-using SelviNia.Effects;
 using DG.Tweening;
 using System;
 
@@ -86,7 +84,7 @@ namespace SelviNia.UI
             {
                 onProgressbarFilledCompletelyEvent?.Invoke();
             }
-            else if (value == 1 || (value < 1 && lastValue >= 1))
+            else if (value == 0 || (value < 1 && lastValue >= 1))
             {
                 onProgressbarEmptiedEvent?.Invoke();
             }

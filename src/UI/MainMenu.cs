@@ -7,7 +7,6 @@ using SelviNia.Gameplay;
 using SelviNia.Networking;
 using SelviNia.Save;
 using SelviNia.Settings;
-using SelviNia.StaticData;
 using Selvinia.Steamworks;
 using SelviNia.Utilities;
 using TMPro;
@@ -15,6 +14,7 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using static UnityEngine.EventSystems.EventTrigger;
+using NetworkManager = SelviNia.Networking.NetworkManager;
 using UnityEngine.Serialization;
 
 namespace SelviNia.UI
@@ -79,14 +79,14 @@ namespace SelviNia.UI
         private string customMultiplayerSeed;
         private int customMultiplayerMapGoal;
         private MultiplayerTargetScoreType targetScoreType = MultiplayerTargetScoreType.TargetMilestone;
-        private Map mapConfig;
-        private Map multiplayerMapConfig;
+        private Configs.Map mapConfig;
+        private Configs.Map multiplayerMapConfig;
         private Challenge currentChallenge;
 
 
         private GameMode mpGameMode = GameMode.MultiplayerVS;
         private List<string> loadedDataSynchedPlayerIds = new List<string>();
-        private PlayerInput playerInput;
+        private UnityEngine.InputSystem.PlayerInput playerInput;
         private InputActions inputActions;
         #endregion
 
@@ -178,7 +178,7 @@ namespace SelviNia.UI
 
         private void InitializeInputActions()
         {
-            playerInput = GetComponent<PlayerInput>();
+            playerInput = GetComponent<UnityEngine.InputSystem.PlayerInput>();
 
             inputActions = new InputActions();
             inputActions.UI.Enable();
@@ -250,7 +250,7 @@ namespace SelviNia.UI
         /// Saves the clicked map preset config. Called from UI.
         /// </summary>
         /// <param name="mapConfig"></param>
-        public void SaveMapPreset(Map mapConfig)
+        public void SaveMapPreset(Configs.Map mapConfig)
         {
             this.mapConfig = mapConfig;
         }
@@ -266,7 +266,7 @@ namespace SelviNia.UI
             {
                 GameManager.TryShowLoadingScreen();
 
-                GameMode gameMode = sandboxMode ? GameMode.Sandbox : GameMode.SingleplayerAPark;
+                GameMode gameMode = sandboxMode ? GameMode.Sandbox : GameMode.Free;
                 GameData.loadedData = new GameData(mapConfig.MapSize, mapConfig.MapShape, mapConfig.LandscapeType, mapConfig.ElevationOffset, new Vector2(mapConfig.NormalizedCurveOffsetX, mapConfig.NormalizedCurveOffsetY), gameMode, customSeed);
                 SceneLoader.LoadAddressableSceneStatic(SceneLoader.Scene.GameplayScene);
             };
@@ -379,7 +379,7 @@ namespace SelviNia.UI
         /// <summary>
         /// Saves the clicked map preset config. Called from UI
         /// </summary>
-        public void SaveMultiplayerMapPreset(Map mapConfig)
+        public void SaveMultiplayerMapPreset(Configs.Map mapConfig)
         {
             multiplayerMapConfig = mapConfig;
             UpdateMultiplayerGameData();
@@ -621,9 +621,9 @@ namespace SelviNia.UI
         {
             DialogPanel.Instance.ShowYesNoDialog(quitHeadingLoca, quitTextLoca, noLoca, yesLoca, delegate (DialogOption option, string inputValue)
             {
-                // The "No" label sits in the cancel slot and "Yes" in the confirm slot, so Cancel
-                // is the answer that quits.
-                if (option == DialogOption.Cancel)
+                // The "No" label sits in the negative slot and "Yes" in the positive slot, so
+                // Positive is the answer that quits.
+                if (option == DialogOption.Positive)
                 {
                     Application.Quit();
                 }

@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.Serialization;
 using SelviNia.Configs;
 using SelviNia.Gameplay;
-using SelviNia.Raycasting;
 
 namespace SelviNia.UI
 {

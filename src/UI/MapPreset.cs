@@ -1,14 +1,12 @@
 using System;
 using SelviNia.Configs;
 using SelviNia.Gameplay;
-using SelviNia.Input;
 using SelviNia.Utilities;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using static SelviNia.StaticData.TextValues;
 
 namespace SelviNia.UI
 {
@@ -20,8 +18,8 @@ namespace SelviNia.UI
         [SerializeField]
         protected bool tintBackground;
 
-        private Map mapConfig;
-        private Action<Map> onPresetSelected;
+        private Configs.Map mapConfig;
+        private Action<Configs.Map> onPresetSelected;
 
         #region public functions
 
@@ -30,7 +28,7 @@ namespace SelviNia.UI
         /// </summary>
         /// <param name="mapConfig"></param>
         /// <param name="highscoreData"></param>
-        public void Initialize(Map mapConfig, HighscoreEntryData highscoreData, Action<Map> onPresetSelected = null)
+        public void Initialize(Configs.Map mapConfig, HighscoreEntryData highscoreData, Action<Configs.Map> onPresetSelected = null)
         {
             Initialize();
 
@@ -66,7 +64,7 @@ namespace SelviNia.UI
         /// </summary>
         /// <param name="mapConfig"></param>
         /// <param name="tierHighscoreData"></param>
-        public void Initialize(Map mapConfig, TierHighscoreEntryData tierHighscoreData, Action<Map> onPresetSelected = null)
+        public void Initialize(Configs.Map mapConfig, TierHighscoreEntryData tierHighscoreData, Action<Configs.Map> onPresetSelected = null)
         {
             Initialize();
 
@@ -76,13 +74,13 @@ namespace SelviNia.UI
             {
                 // The null check here repeats the outer one, so the tier always comes from the
                 // data at this point.
-                TierType tier = tierHighscoreData != null ? tierHighscoreData.tier : TierType.Unknown;
+                TierType tier = tierHighscoreData != null ? tierHighscoreData.tier : TierType.None;
                 SetTier(tier);
                 SetHighscore(tierHighscoreData.highscore);
             }
             else
             {
-                SetTier(TierType.Unknown);
+                SetTier(TierType.None);
                 SetHighscore(0);
             }
 
@@ -99,7 +97,7 @@ namespace SelviNia.UI
         /// <summary>
         /// Initializes the map config and its callback action.
         /// </summary>
-        private void InitializeMapConfig(Map mapConfig, Action<Map> onPresetSelected)
+        private void InitializeMapConfig(Configs.Map mapConfig, Action<Configs.Map> onPresetSelected)
         {
             this.mapConfig = mapConfig;
             this.onPresetSelected = onPresetSelected;

@@ -64,14 +64,14 @@ namespace SelviNia.UI
         /// selection made by an earlier call is kept.
         /// </summary>
         public void CreatePresets(
-            Action<Map> onPresetSelected,
+            Action<Configs.Map> onPresetSelected,
             PresetDisplayMode mode = PresetDisplayMode.All,
             bool allowSelectLockedPresets = true)
         {
             // The free list fills the first category and the terra list the second, each in the
             // order it is returned here.
-            Map[] freeMaps = Configurations._configs.mapInfos.GetOrderedFreePresets();
-            Map[] terraMaps = Configurations._configs.mapInfos.GetOrderedTerraPresets();
+            Configs.Map[] freeMaps = Configurations._configs.mapInfos.GetOrderedFreePresets();
+            Configs.Map[] terraMaps = Configurations._configs.mapInfos.GetOrderedTerraPresets();
             HighscoreData highscoreData = GameManager.highscores;
             List<Toggle> toggles = new List<Toggle>();
             // Index into toggles, not into a map array, because toggles collects presets from both

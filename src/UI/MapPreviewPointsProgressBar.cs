@@ -14,14 +14,14 @@ namespace SelviNia.UI {
         /// </summary>
         public override float GetTargetProgressFromPoints(int points) {
             switch (GameData.loadedData.GetCurrentGameMode()) {
-                case GameMode.Singleplayer:
+                case GameMode.Free:
                 case GameMode.MultiplayerVS:
                 case GameMode.MultiplayerCoop: return 0;
                 case GameMode.Challenge: {
                     var targetValue = GameData
                         .loadedData
                         .challengeData
-                        .GetChallengeRankingValue(Configs.MapRanking.S);
+                        .GetChallengeRankingValue(Configs.MapRanking.Gold);
 
                     return (float)points / targetValue;
                 }

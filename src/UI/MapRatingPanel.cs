@@ -9,7 +9,6 @@ using SelviNia.Audio;
 using SelviNia.Configs;
 using SelviNia.Gameplay;
 using SelviNia.Loca;
-using SelviNia.Music;
 using SelviNia.Objectives;
 using SelviNia.Utilities;
 using UnityEngine;
@@ -165,7 +164,7 @@ namespace SelviNia.UI
 
         private void InitDisableGameOverElements()
         {
-            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Scape)
+            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free)
             {
                 SetContentOnConditionChange(GameOverState.running);
             }
@@ -229,7 +228,7 @@ namespace SelviNia.UI
             }
 
             // history does include "normal" map - sandbox does not support medals or history
-            if ((GameData.loadedData.GetCurrentGameMode() == GameMode.Scape && Game.currentGame.currentMapInfo.IsScenarioTerra) ||
+            if ((GameData.loadedData.GetCurrentGameMode() == GameMode.Free && Game.currentGame.currentMapInfo.IsScenarioTerra) ||
                 GameData.loadedData.GetCurrentGameMode() == GameMode.Challenge)
             {
                 // if current ranking is greater (should be the case if this is not equal to the method in which we initialize the panel - changed previously
@@ -264,7 +263,7 @@ namespace SelviNia.UI
 
         private void InitTier()
         {
-            if ((GameData.loadedData.GetCurrentGameMode() == GameMode.Scape && Game.currentGame.currentMapInfo.IsFreeTerra) || GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerCoop)
+            if ((GameData.loadedData.GetCurrentGameMode() == GameMode.Free && Game.currentGame.currentMapInfo.IsFreeTerra) || GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerCoop)
             {
                 currentReachedTier = Game.currentGame.currentMapInfo.GetCurrentReachedTierFromPoints(Game.currentGame.localPlayer.GetCurrentPoints()).tierType;
 
@@ -292,7 +291,7 @@ namespace SelviNia.UI
 
                 tierContainer.SetActive(true);
 
-                if (GameData.loadedData.GetCurrentGameMode() == GameMode.Scape)
+                if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free)
                 {
                     bannerLoca.SetLoca(tier.TierLoca);
                 }
@@ -303,7 +302,7 @@ namespace SelviNia.UI
             }
             else
             {
-                if (GameData.loadedData.GetCurrentGameMode() == GameMode.Scape)
+                if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free)
                 {
                     bannerLoca.SetLoca(Configurations._configs.tiers.NoTierLoca);
                 }
@@ -316,7 +315,7 @@ namespace SelviNia.UI
 
         private void InitMarker()
         {
-            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Scape)
+            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free)
             {
                 if (Game.currentGame.currentMapInfo.IsScenarioTerra)
                 {
@@ -508,7 +507,7 @@ namespace SelviNia.UI
 
         private void SetFinishGameButton(GameOverState gameOverState)
         {
-            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Scape)
+            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free)
             {
                 // In single player, Finish is shown while the game is running, after a win, or
                 // after a cannot-build win when the player can still place buildings or extra
@@ -660,7 +659,7 @@ namespace SelviNia.UI
                 int previousLevel = (int)mapRating.mapRankingPoints.mapRanking - (int)currentMapRating.mapRankingPoints.mapRanking;
 
                 // add medals
-                if (GameData.loadedData.GetCurrentGameMode() == GameMode.Scape && Game.currentGame.currentMapInfo.IsScenarioTerra)
+                if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free && Game.currentGame.currentMapInfo.IsScenarioTerra)
                 {
                     GameManager.AddNewMedals(previousLevel);
                 }
@@ -696,7 +695,7 @@ namespace SelviNia.UI
                 GameManager.AddCurrentHighscoreAndSave();
                 currentMapRating = mapRating;
 
-                if ((GameData.loadedData.GetCurrentGameMode() == GameMode.Scape && Game.currentGame.currentMapInfo.IsScenarioTerra) ||
+                if ((GameData.loadedData.GetCurrentGameMode() == GameMode.Free && Game.currentGame.currentMapInfo.IsScenarioTerra) ||
                      GameData.loadedData.GetCurrentGameMode() == GameMode.Challenge)
                 {
                     Game.currentGame.gameMenu.ShowMedalNotice(currentMapRating.mapRanking);
@@ -712,7 +711,7 @@ namespace SelviNia.UI
         {
             bannerTextfield.color = currentMapRating.bannerColor;
 
-            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Scape)
+            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free)
             {
                 if (Game.currentGame.currentMapInfo.IsScenarioTerra)
                 {
@@ -836,12 +835,12 @@ namespace SelviNia.UI
         private void InitializeTargetPoints()
         {
             // set the target points to three star value
-            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Scape)
+            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free)
             {
 
                 if (Game.currentGame.currentMapInfo.IsScenarioTerra)
                 {
-                    Map scenarioMap = Game.currentGame.currentMapInfo;
+                    Configs.Map scenarioMap = Game.currentGame.currentMapInfo;
 
                     // Copies the map's rankings into mapRatings by position, so mapRatings must
                     // have at least as many entries as scenarioMap.MapRankings or the indexer
@@ -889,7 +888,7 @@ namespace SelviNia.UI
             currentPointsTextfield.text = Game.currentGame.localPlayer.GetCurrentPoints().ToString();
 
             // set the target points to three star value
-            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Scape)
+            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free)
             {
                 if (Game.currentGame.currentMapInfo.IsScenarioTerra)
                 {
@@ -919,7 +918,7 @@ namespace SelviNia.UI
         {
             int currentPoints = Game.currentGame.localPlayer.GetCurrentPoints();
 
-            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Scape)
+            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free)
             {
                 if (Game.currentGame.currentMapInfo.IsScenarioTerra)
                 {
@@ -1112,7 +1111,7 @@ namespace SelviNia.UI
 
         public void Continue()
         {
-            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Scape)
+            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free)
             {
                 // DisableAfterWait is not awaited, so GameManager.Continue runs before the
                 // game-over elements are reset after the tween delay.
@@ -1167,7 +1166,7 @@ namespace SelviNia.UI
         {
             DisableAllGameOverElements();
 
-            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Scape)
+            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free)
             {
                 if (Game.currentGame.currentMapInfo.IsScenarioTerra)
                 {
@@ -1264,7 +1263,7 @@ namespace SelviNia.UI
         {
             public string name = "";
             public MapRanking mapRanking = MapRanking.None;
-            public MapRankingPoints mapRankingPoints = null;
+            public MapRankingPoints mapRankingPoints;
             [Header("Marker")]
             public ProgressBarMarker marker = null;
             public bool keepMarkerPosition;
@@ -1286,7 +1285,7 @@ namespace SelviNia.UI
                 GameOverState gameOverState = Game.currentGame.localPlayer.GetGameOverState();
                 
                 // show game over rating only if it is active in current game mode
-                if (GameData.loadedData.GetCurrentGameMode() == GameMode.Scape)
+                if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free)
                 {
                     if (ratingShownInMode == ActiveInGameMode.All || ratingShownInMode == ActiveInGameMode.Scape)
                     {
@@ -1398,7 +1397,7 @@ namespace SelviNia.UI
 
             public void CreateNotificationEntry()
             {
-                Game.currentGame.gameMenu.AddNotificationEntry(NotificationType.General, bannerLocaId);
+                Game.currentGame.gameMenu.AddNotificationEntry(NotificationType.General, bannerLocaId, new LocaTag[0]);
             }
         }
 
@@ -1613,8 +1612,8 @@ namespace SelviNia.UI
                             value = GetMostPointsDeck(gameStats);
                             break;
 
-                        case GameStatType.BuildingsMerged:
-                            value = GetMergedBuidingsCount(gameStats.GetStatByType(GameStatType.BuildingsMerged));
+                        case GameStatType.MergedBuildings:
+                            value = GetMergedBuidingsCount(gameStats.GetStatByType(GameStatType.MergedBuildings));
                             break;
 
                         case GameStatType.BuildingsRating:
@@ -1696,7 +1695,7 @@ namespace SelviNia.UI
                     // only scape has a stack
                     for (int i = 0; i < gameStats.drawnDecks.Count; i++)
                     {
-                        if (gameStats.drawnDecks[i].deckType != DeckType.Stack)
+                        if (gameStats.drawnDecks[i].deckType != DeckType.Basic)
                         {
                             if (mostDrawnDeck.count < gameStats.drawnDecks[i].count)
                             {
@@ -1761,7 +1760,7 @@ namespace SelviNia.UI
                     // only scape has a stack
                     for (int i = 0; i < gameStats.drawnDecks.Count; i++)
                     {
-                        if (gameStats.drawnDecks[i].deckType != DeckType.Stack)
+                        if (gameStats.drawnDecks[i].deckType != DeckType.Basic)
                         {
                             if (gameStats.drawnDecks[i].overallPoints > mostPointsDeck.overallPoints)
                             {

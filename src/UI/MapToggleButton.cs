@@ -90,8 +90,6 @@ namespace SelviNia.UI
             // The background colour is captured here, so it must be set before Initialize runs.
             defaultBackgroundColor = backgroundImage.color;
             RebuildLayout();
-            // The returned iterator is discarded without StartCoroutine, so the end-of-frame
-            // rebuild never runs here or in the other setters.
             RebuildLayoutAtEndOfFrame();
         }
         public virtual void SetUnlocked(bool unlocked, string unlockId)
@@ -108,7 +106,7 @@ namespace SelviNia.UI
         public void SetRanking(MapRanking mapRanking)
         {
             this.mapRanking = mapRanking;
-            tier = TierType.Neutral;
+            tier = TierType.None;
             for (int i = 0; i < mapRankingTransforms.Length; i++)
             {
                 // E.g. a ranking of 2 shows the first two markers and hides the rest.
@@ -131,7 +129,7 @@ namespace SelviNia.UI
             }
 
             // Neutral hides the tier container instead of looking up tier data.
-            if (reachedTier != TierType.Neutral)
+            if (reachedTier != TierType.None)
             {
                 Tier tierData = Configurations._configs.tiers.GetTierByType(reachedTier);
                 if (tierImage != null)
@@ -174,7 +172,13 @@ namespace SelviNia.UI
         {
 
         }
-        protected IEnumerator RebuildLayoutAtEndOfFrame()
+        protected void RebuildLayoutAtEndOfFrame()
+        {
+            // Coroutines cannot start on an inactive object; the immediate rebuild covers that case.
+            if (gameObject.activeInHierarchy)
+                StartCoroutine(RebuildLayoutAtEndOfFrameCoroutine());
+        }
+        protected IEnumerator RebuildLayoutAtEndOfFrameCoroutine()
         {
             yield return new WaitForEndOfFrame();
             RebuildLayout();

@@ -56,7 +56,7 @@ namespace SelviNia.UI
 				{
 					MapTier reachedTier = GameHelper.GetCurrentReachedTierFromPoints(players[i].GetCurrentPoints());
 					// An unknown tier hides the tier icon and shows the no-tier text instead.
-					if (reachedTier.tierType != TierType.Unknown)
+					if (reachedTier.tierType != TierType.None)
 					{
 						Tier tier = Configurations._configs.tiers.GetTierByType(reachedTier.tierType);
 						if (tierImage != null)

@@ -40,10 +40,10 @@ namespace SelviNia.UI
         [SerializeField]
         private MultiplayerStartPane multiplayerStartPane;
 
-        private Map currentMapConfig;
+        private Configs.Map currentMapConfig;
 
         private Action onStartSelected;
-        private Action<Map> onPresetSelected;
+        private Action<Configs.Map> onPresetSelected;
 
         private DOTweenAnimation[] animations;
         private Action<TMP_InputField> onSaveSeed;
@@ -67,7 +67,7 @@ namespace SelviNia.UI
             Action<TMP_InputField> onSaveSeed,
             Action<int> onSaveGoal,
             Action<int, MultiplayerTargetScoreType> onSaveTargetScoreTypeAndGoal,
-            Action<Map> onMapPresetSelected,
+            Action<Configs.Map> onMapPresetSelected,
             Action<GameMode> onGameModeChanged)
         {
             lobbyManager.Initialize();
@@ -120,7 +120,7 @@ namespace SelviNia.UI
         /// <summary>
         /// The choice is stored and forwarded before the start pane shows the new map data.
         /// </summary>
-        private void OnPresetSelected(Map mapConfig)
+        private void OnPresetSelected(Configs.Map mapConfig)
         {
             currentMapConfig = mapConfig;
             onPresetSelected?.Invoke(mapConfig);

@@ -196,7 +196,7 @@ namespace SelviNia.UI
 
         public void UpdateGameData(MapSize mapSize, MapShape mapShape, LandscapeType landshape, string seed, int customMultiplayerMapGoal, MultiplayerTargetScoreType targetScoreType, GameMode mpGameMode)
         {
-            multiplayerStartPane.Intitialize();
+            multiplayerStartPane.Intitialize(null, null, null, null, null);
             multiplayerStartPane.UpdateGameData(
                 mapSize,
                 mapShape,

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using SelviNia.Configs;
-using SelviNia.Data;
 using SelviNia.Gameplay;
 using SelviNia.Loca;
 using SelviNia.Utilities;
@@ -88,7 +87,7 @@ namespace SelviNia.UI //MENU NS
         /// Listeners are added, not replaced, so calling this more than once makes each edit report
         /// several times.
         /// </summary>
-        public void Intitialize(Action<TMP_InputField> onSaveSeed, Action<int> onSaveGoal, Action<int, MultiplayerTargetScoreType> onSaveTargetScoreTypeAndGoal, Action<Map> onMapPresetSelected, Action<GameMode> onGameModeChanged)
+        public void Intitialize(Action<TMP_InputField> onSaveSeed, Action<int> onSaveGoal, Action<int, MultiplayerTargetScoreType> onSaveTargetScoreTypeAndGoal, Action<Configs.Map> onMapPresetSelected, Action<GameMode> onGameModeChanged)
         {
             customSeedInput.onEndEdit.AddListener(text => onSaveSeed?.Invoke(customSeedInput));
             customGoalInput.onEndEdit.AddListener(text =>

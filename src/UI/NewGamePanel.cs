@@ -1,7 +1,6 @@
 using System;
 using DG.Tweening;
 using SelviNia.Configs;
-using SelviNia.Data;
 using SelviNia.Gameplay;
 using SelviNia.Leaderboards;
 using SelviNia.Loca;
@@ -58,12 +57,12 @@ namespace SelviNia.UI //MENU NS
 
         [SerializeField] private MapPresetPanel.PresetDisplayMode presetDisplayMode;
 
-        public Action<Map> onPresetSelectedExternal;
+        public Action<Configs.Map> onPresetSelectedExternal;
         private Action onStartSelected;
-        private Action<Map> onPresetSelected;
+        private Action<Configs.Map> onPresetSelected;
         private DOTweenAnimation[] animations;
 
-        public void Initialize(Action onStartSelected, Action<TMP_InputField> onSaveSeed, Action<bool> onSaveSandboxModeToggled, Action<Map> onMapPresetSelected)
+        public void Initialize(Action onStartSelected, Action<TMP_InputField> onSaveSeed, Action<bool> onSaveSandboxModeToggled, Action<Configs.Map> onMapPresetSelected)
         {
             this.onStartSelected = onStartSelected;
             this.onPresetSelected = onMapPresetSelected;
@@ -75,7 +74,7 @@ namespace SelviNia.UI //MENU NS
             animations = GetComponentsInChildren<DOTweenAnimation>(true);
         }
 
-        private void OnPresetSelected(Map mapConfig)
+        private void OnPresetSelected(Configs.Map mapConfig)
         {
             HighscoreData highscores = GameManager.highscores;
             onPresetSelected?.Invoke(mapConfig);
@@ -117,7 +116,7 @@ namespace SelviNia.UI //MENU NS
             }
             return MetaProgression.IsObjectiveCompleted(metaUniqueID);
         }
-        private void SetHighscoreData(Map mapConfig, HighscoreEntryData highscoreData)
+        private void SetHighscoreData(Configs.Map mapConfig, HighscoreEntryData highscoreData)
         {
             int highscore = highscoreData != null ? highscoreData.highscore : 0;
             highscoreLoca.gameObject.SetActive(highscore > 0);
@@ -141,7 +140,7 @@ namespace SelviNia.UI //MENU NS
             SetLeaderboardRank();
         }
 
-        private void SetHighscoreData(Map mapConfig, TierHighscoreEntryData tierHighscoreData)
+        private void SetHighscoreData(Configs.Map mapConfig, TierHighscoreEntryData tierHighscoreData)
         {
             // Maps without a leaderboard name get the rank entry hidden.
             SetLeaderboardRank(mapConfig.LeaderboardName);
@@ -153,8 +152,8 @@ namespace SelviNia.UI //MENU NS
                 highscoreLoca.SetLoca(highscoreLocaId + " " + highscore);
             }
 
-            TierType tierType = tierHighscoreData != null ? tierHighscoreData.tier : TierType.NONE;
-            if (tierType != TierType.NONE) 
+            TierType tierType = tierHighscoreData != null ? tierHighscoreData.tier : TierType.None;
+            if (tierType != TierType.None) 
             {
                 Tier tier = Configurations._configs.tiers.GetTierByType(tierType);
                 if(tier != null)
@@ -173,7 +172,7 @@ namespace SelviNia.UI //MENU NS
             }
             highscoreContainer.SetActive(highscore > 0);
             rankingAndTierContainer.SetActive(highscore > 0);
-            tierContainer.gameObject.SetActive(tierType != TierType.NONE);
+            tierContainer.gameObject.SetActive(tierType != TierType.None);
             for (int i = 0; i < mapRankingTransforms.Length; i++)
             {
                 mapRankingTransforms[i].gameObject.SetActive(false);
@@ -184,7 +183,7 @@ namespace SelviNia.UI //MENU NS
             if (!string.IsNullOrEmpty(leaderboardName))
             {
                 leaderboardRank.gameObject.SetActive(true);
-                leaderboardRank.Initialize();
+                leaderboardRank.Initialize(0);
                 // The rank comes back later, so the entry is re-checked in case this panel was
                 // destroyed meanwhile; Unity's null check covers destroyed objects.
                 SteamLeaderboard.AddRequest(()=> SteamLeaderboard.GetPlayerRank(leaderboardName, rank => 
@@ -202,7 +201,7 @@ namespace SelviNia.UI //MENU NS
 
         }
 
-        private void SetPresetData(Map mapConfig)
+        private void SetPresetData(Configs.Map mapConfig)
         {
             int dekeelvel = mapConfig.GetHighestKeepUpgradeStep().keepLevel;
             int targetScore = mapConfig.GoldMedalPoints;
@@ -221,7 +220,7 @@ namespace SelviNia.UI //MENU NS
             foreach (Deck deck in Configurations._configs.decks.GetAllDecks())
             {
                 // Standard and scenario decks get no icon; only unlockable decks take a slot.
-                if (deck.DeckType == DeckType.STANDARD || deck.DeckType == DeckType.SCENARIO)
+                if (deck.DeckType == DeckType.Basic || deck.DeckType == DeckType.SCENARIO)
                 {
                     continue;
                 }
@@ -285,6 +284,8 @@ namespace SelviNia.UI //MENU NS
         {     
             string text = Helper.GenerateRandomSeed();        
             customSeedInput.text = text;
+            // Setting the text does not raise onEndEdit, so the seed is saved the same way here.
+            customSeedInput.onEndEdit.Invoke(text);
         }
 
         public void SelectStart()

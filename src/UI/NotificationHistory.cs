@@ -68,9 +68,9 @@ namespace SelviNia.UI
                 notificationQueue.Add(unlockDeckNotificationData);
             }
 
-            // If the data was a duplicate and the queue already held one item, this still triggers
-            // again while that item may be showing.
-            if (notificationQueue.Count == 1)
+            // Only the request that was just queued into an empty queue starts playback; a
+            // dropped duplicate must not show the pop-up on screen a second time.
+            if (notificationQueue.Count == 1 && notificationQueue[0] == unlockDeckNotificationData)
             {
                 TriggerNextNotification();
             }
@@ -85,7 +85,7 @@ namespace SelviNia.UI
                 notificationQueue.Add(unlockBuildingNotificationData);
             }
             
-            if (notificationQueue.Count == 1)
+            if (notificationQueue.Count == 1 && notificationQueue[0] == unlockBuildingNotificationData)
             {
                 TriggerNextNotification();
             }
@@ -106,7 +106,7 @@ namespace SelviNia.UI
                 notificationQueue.Add(upgradeKeepNotificationData);
             }
             
-            if (notificationQueue.Count == 1)
+            if (notificationQueue.Count == 1 && notificationQueue[0] == upgradeKeepNotificationData)
             {
                 TriggerNextNotification();
             }
@@ -121,7 +121,7 @@ namespace SelviNia.UI
                 notificationQueue.Add(questCompletedNotificationData);
             }
             
-            if (notificationQueue.Count == 1)
+            if (notificationQueue.Count == 1 && notificationQueue[0] == questCompletedNotificationData)
             {
                 TriggerNextNotification();
             } 
@@ -213,7 +213,7 @@ namespace SelviNia.UI
                     notificationHistoryPanel.OpenPanelAtLastPosition();
                 }
                 
-                const NotificationType notificationType    = NotificationType.DeckUnlock;
+                const NotificationType notificationType    = NotificationType.UnlockDeck;
                 string                 notificationLocaID  = unlockDeckAndBuildigNotification.DeckNotificationLocaId;
                 Loca.LocaTag[]         locaTags            = unlockDeckNotificationData.GetLocaTags();
                 
@@ -239,7 +239,7 @@ namespace SelviNia.UI
 
                 for (int i = 0; i < unlockBuildingNotificationData.newlyUnlockedBuildings.Count; i++)
                 {
-                    const NotificationType notificationType    = NotificationType.BuildingUnlock;
+                    const NotificationType notificationType    = NotificationType.UnlockBuilding;
                     string                 notificationLocaID  = unlockDeckAndBuildigNotification.BuildingNotificationLocaId;
                     Loca.LocaTag[]         locaTags            = unlockBuildingNotificationData.GetLocaTags(i);
                     
@@ -259,7 +259,7 @@ namespace SelviNia.UI
             UpgradeKeepNotificationData upgradeKeepNotificationData = (UpgradeKeepNotificationData) notificationData;
             Configurations._configs.decks.GetDeckByType(DeckType.Keep);
 
-            const NotificationType notificationType    = NotificationType.KeepUpgrade;
+            const NotificationType notificationType    = NotificationType.UpgradeKeep;
             string                 notificationLocaID  = upgradeKeepNotification.NotificationLocaId;
             Loca.LocaTag[]         locaTags            = upgradeKeepNotificationData.GetLocaTags();
 

@@ -450,7 +450,7 @@ namespace SelviNia.UI
                 }
                 else
                 {
-                    SetPanelAtPosition(Mathf.Clamp(Input.mousePosition.y + deviance, GetMinPanelWorldLimit(), GetMaxPanelWorldLimit()));
+                    SetPanelAtPosition(Mathf.Clamp(UnityEngine.Input.mousePosition.y + deviance, GetMinPanelWorldLimit(), GetMaxPanelWorldLimit()));
                 }
                 UpdateScrollViewSize();
 

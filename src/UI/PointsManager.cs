@@ -6,7 +6,6 @@ using UnityEngine.UI;
 using UnityEngine.Events;
 using TMPro;
 using DG.Tweening;
-using SelviNia.Input;
 using SelviNia.Configs;
 using SelviNia.Gameplay;
 
@@ -110,7 +109,7 @@ namespace SelviNia.UI
             deckButtonPanel.InitializeValues(0, 0, 0, 0, 0);
             deckButtonPanel.SetProgressBar(startPoints);
             
-            if (GameData.loadedData.GetCurrentGameMode() == GameMode.None
+            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free
                 || GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerVS
                 || GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerCoop)
             {
@@ -124,7 +123,7 @@ namespace SelviNia.UI
             keepButtonPanel.InitializeValues(0, 0, 0, 0, 0);
             keepButtonPanel.SetProgresBar(startPoints);
 
-            if (GameData.loadedData.GetCurrentGameMode() == GameMode.None
+            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free
                 || GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerVS
                 || GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerCoop)
             {
@@ -162,7 +161,7 @@ namespace SelviNia.UI
             int targetKeepPointsForThreshold = 0;
 
             // Deck calculation
-            if (GameData.loadedData.GetCurrentGameMode() == GameMode.None || 
+            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free || 
                 GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerVS || 
                 GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerCoop)
             {
@@ -189,7 +188,7 @@ namespace SelviNia.UI
             
             if (animate)
             {
-                if (GameData.loadedData.GetCurrentGameMode() == GameMode.None
+                if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free
                     || GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerVS
                     || GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerCoop)
                 {
@@ -388,7 +387,7 @@ namespace SelviNia.UI
 
         private void SetDeckScore(int points, int currentDeckPoints, int targetDeckPoints)
         {
-            if (GameData.loadedData.GetCurrentGameMode() == GameMode.None
+            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free
                 || GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerVS
                 || GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerCoop) 
             {
@@ -421,7 +420,7 @@ namespace SelviNia.UI
         /// </summary>
         public void SetDeckPreviewPoints(int currentPoints, int previewPoints)
         {
-            if (GameData.loadedData.GetCurrentGameMode() == GameMode.None
+            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free
                 || GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerVS
                 || GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerCoop)
             {
@@ -520,7 +519,7 @@ namespace SelviNia.UI
 
         private void SetKeepScore(int points, int currentKeepPoints, int targetKeepPoints)
         {
-            if (GameData.loadedData.GetCurrentGameMode() == GameMode.None
+            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free
                 || GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerVS
                 || GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerCoop)
             {
@@ -576,7 +575,7 @@ namespace SelviNia.UI
         
         public void SetKeepPreviewPoints(int currentPoints, int previewPoints)
         {
-            if (GameData.loadedData.GetCurrentGameMode() == GameMode.None
+            if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free
                 || GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerVS
                 || GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerCoop)
             {

@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using SelviNia.Map;
 using SelviNia.Configs;
-using SelviNia.Input;
 using SelviNia.Utilities;
 using SelviNia.Gameplay;
 

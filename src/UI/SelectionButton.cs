@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using SelviNia.Animations;
 using SelviNia.Configs;
 using SelviNia.Loca;
-using SelviNia.Sound;
 using SelviNia.Utilities;
 using UnityEngine;
 using UnityEngine.UI;

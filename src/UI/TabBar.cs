@@ -85,9 +85,9 @@ namespace SelviNia.UI
                         }
                     });
 
-                    if (currentTabButton != null)
+                    if (tabButton != null)
                     {
-                        currentTabButton.Select(!deactivated);
+                        tabButton.Select(true);
                     }
 
                     currentTabButton = tabButton;

@@ -93,7 +93,7 @@ namespace SelviNia.UI
                 var interactable = b.interactable;
                 switch (b.transition)
                 {
-                    case Selectable.Transition.ColorTint:
+                    case UnityEngine.UI.Selectable.Transition.ColorTint:
                         Color color = select ? selectedColor : normalColor;
                         ColorBlock colorBlock = b.colors;
                         colorBlock.normalColor = color;
@@ -104,7 +104,7 @@ namespace SelviNia.UI
                         b.enabled = true;
                         break;
 
-                    case Selectable.Transition.SpriteSwap:
+                    case UnityEngine.UI.Selectable.Transition.SpriteSwap:
                         Sprite sprite = select ? selectedSprite : normalSprite;
                         var spriteState = b.spriteState;
                         spriteState.highlightedSprite = sprite;

@@ -70,7 +70,7 @@ namespace SelviNia.UI
 			else
 			{
 				loca.SetLoca("[NONE]");
-				toggle.onValueChanged.AddListener((isSelected) => onValueChanged?.Invoke(HexCellFeature.NONE, isSelected));
+				toggle.onValueChanged.AddListener((isSelected) => onValueChanged?.Invoke(HexCellFeature.None, isSelected));
 			}
 		}
 	}

@@ -1,4 +1,3 @@
-using SelviNia.Input;
 
 namespace SelviNia.UI
 {

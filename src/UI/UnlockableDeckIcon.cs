@@ -25,7 +25,7 @@ namespace SelviNia.UI
         [SerializeField]
         public TooltipTrigger tooltipTrigger;
 
-        public void SetData(DeckType deckType, Map mapConfig)
+        public void SetData(DeckType deckType, Configs.Map mapConfig)
         {
             this.deckType = deckType;
 
@@ -33,13 +33,13 @@ namespace SelviNia.UI
             UpdateDeckData(deck, mapConfig);
         }
 
-        public void SetData(Deck deck, Map mapConfig)
+        public void SetData(Deck deck, Configs.Map mapConfig)
         {
             deckType = deck.DeckType;
             UpdateDeckData(deck, mapConfig);
         }
 
-        void UpdateDeckData(Deck deck, Map mapConfig)
+        void UpdateDeckData(Deck deck, Configs.Map mapConfig)
         {
             // Decks without unlock data for this map leave the icon and tooltip untouched.
             DeckUnlockData? deckUnlockData = mapConfig.GetDeckUnlockDataByType(deck.DeckType);

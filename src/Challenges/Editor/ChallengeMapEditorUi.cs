@@ -147,7 +147,7 @@ namespace SelviNia.Challenges.Editor
                     newDialogTextLoca, 
                     (option, s) =>
                 {
-                    if (option == DialogOption.Option1)
+                    if (option == DialogOption.Positive)
                     {
                         saveChallengePanel.ActivateContent(true);
                     }

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using SelviNia.Audio;
 using SelviNia.Configs;
 using SelviNia.Gameplay;
-using SelviNia.Input;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -892,7 +891,7 @@ namespace SelviNia.Map.Editor
         /// With onBlockerSpawned the blocker is placed at once, outside the queue, and the drag
         /// direction is dropped, so no mountain ridge is made.
         /// </summary>
-        public static void SetBlockerStatic(HexCell cell, HexCellFeature feature, HexDirection? dragDirection, Action<GameObject> onBlockerSpawned = null, Action callback = null)
+        public static void SetBlockerStatic(HexCell cell, HexCellFeature feature, HexDirection? dragDirection = null, Action<GameObject> onBlockerSpawned = null, Action callback = null)
         {
             if(onBlockerSpawned == null)
             {
@@ -1125,17 +1124,19 @@ namespace SelviNia.Map.Editor
 
                 hexGrid.RemovePropsAndFeatures(cell);
 
+                // Forest flags are read before props are removed, because RemovePropsAndFeatures
+                // clears the current forest.
                 if (outgoingNeighbor != null)
                 {
-                    hexGrid.RemovePropsAndFeatures(outgoingNeighbor);
                     respawnOutgoingForest = outgoingNeighbor.CurrentFeatureType == HexCellFeature.Forest;
+                    hexGrid.RemovePropsAndFeatures(outgoingNeighbor);
                     modifiedCellData.Add(outgoingNeighbor.CellData);
                 }
 
                 if (incomingNeighbor != null)
                 {
-                    hexGrid.RemovePropsAndFeatures(incomingNeighbor);
                     respawnIncomingForest = incomingNeighbor.CurrentFeatureType == HexCellFeature.Forest;
+                    hexGrid.RemovePropsAndFeatures(incomingNeighbor);
                     modifiedCellData.Add(incomingNeighbor.CellData);
                 }
 
@@ -1395,7 +1396,7 @@ namespace SelviNia.Map.Editor
 
             if (feature != HexCellFeature.None)
             {
-                StartCoroutine(SpawnFeatureOrBlockerDelayed(cell, cell.CurrentFeatureType, 
+                StartCoroutine(SpawnFeatureOrBlockerDelayed(cell, feature, 
                     () => 
                     {
                         StartCoroutine(SpawnDecorationsDelayed(cell, 

@@ -138,7 +138,7 @@ namespace SelviNia.Map.Editor
                 CreateBiomesUi();
 
                 //IO:
-                hexMapEditor.Initialize(this.hexGrid);
+                hexMapEditor.Initialize(this.hexGrid, GameData.loadedData?.mapData);
                 layerMask = LayerMask.GetMask(LayerSettings.terrainLayerName, LayerSettings.waterLayerName);
 
                 generateMapPanel.Initialize(dialogPanel, GenerateNewMap, OnOpenGenerateOrLoad);
@@ -181,7 +181,7 @@ namespace SelviNia.Map.Editor
                 dialogPanel.ShowDialog(DialogType.YesNo, newDialogHeadingLoca, newDialogTextLoca,
                     new Action<DialogOption, string>((option, inputValue) =>
                     {
-                        if (option == DialogOption.YES)
+                        if (option == DialogOption.Positive)
                         {
                             saveMapPanel.ActivateContent(true, null, true);
                         }
@@ -226,7 +226,7 @@ namespace SelviNia.Map.Editor
         {
             RaycastHit hit;
             if (hexGrid != null
-                && Physics.Raycast(camera.ScreenPointToRay(Input.mousePosition), out hit, Mathf.Infinity)
+                && Physics.Raycast(camera.ScreenPointToRay(UnityEngine.Input.mousePosition), out hit, Mathf.Infinity)
                 && !EventSystem.current.IsPointerOverGameObject())
             {
                 return hexGrid.GetCell(hit.point);
@@ -290,10 +290,10 @@ namespace SelviNia.Map.Editor
             {
                 MapBiome mapBiome = Configurations._configs.mapBiomes.GetBiomeByType(biome);
 
-                // BIOMELESS and WATER get no toggle; BIOMELESS is the value used for no selection.
+                // None and Water get no toggle; None is the value used for no selection.
                 if (mapBiome != null
-                    && mapBiome.BiomeType != HexCellBiome.BIOMELESS
-                    && mapBiome.BiomeType != HexCellBiome.WATER)
+                    && mapBiome.BiomeType != HexCellBiome.None
+                    && mapBiome.BiomeType != HexCellBiome.Water)
                 {
                     CreateToggleButton(toggleButtonPrefab, biomePanelContent, biomeToggleContainer)
                         .SetBiome(mapBiome, OnBiomeToggleChanged);
@@ -340,15 +340,14 @@ namespace SelviNia.Map.Editor
         }
 
         /// <summary>
-        /// Turning a toggle off resets the selection to BIOMELESS, the same value used for no
-        /// biome.
+        /// Turning a toggle off resets the selection to None, the value used for no biome.
         /// </summary>
         public void OnBiomeToggleChanged(HexCellBiome biome, bool isSelcted)
         {
             if (isSelcted)
                 currentSelectedBiome = biome;
             else
-                currentSelectedBiome = HexCellBiome.BIOMELESS;
+                currentSelectedBiome = HexCellBiome.None;
         }
 
         public void OnFeatureToggleChanged(HexCellFeature feature, bool isSelcted)
@@ -356,15 +355,17 @@ namespace SelviNia.Map.Editor
             if (isSelcted)
                 currentSelectedFeature = feature;
             else
-                currentSelectedFeature = HexCellFeature.NOTHING;
+                currentSelectedFeature = HexCellFeature.None;
         }
 
         public void OnWaterTypeChanged(bool lake)
         {
+            // Water placement takes the blocker of the water body: Wall for a lake, Cliff for the
+            // ocean (the blocker lowering a cell into water gets).
             if (lake)
-                currentSelectedFeature = HexCellFeature.WATERLAKE;
+                currentSelectedFeature = HexCellFeature.Wall;
             else
-                currentSelectedFeature = HexCellFeature.WATEROCEAN;
+                currentSelectedFeature = HexCellFeature.Cliff;
         }
 
         /// <summary>

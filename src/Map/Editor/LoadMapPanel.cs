@@ -108,7 +108,7 @@ namespace SelviNia.Map.Editor
             dialogPanel.ShowDialog(DialogType.YesNo, deleteDialogHeadingLoca, deleteDialogTextLoca,
                 new Action<DialogOption, string>((dialogOption, inputValue) =>
                 {
-                    if (dialogOption == DialogOption.YES)
+                    if (dialogOption == DialogOption.Positive)
                     {
                         // The file is deleted only after a Yes answer, and then the list is
                         // rebuilt to drop the slot.

@@ -80,7 +80,7 @@ namespace SelviNia.Map.Editor
                     dialogPanel.ShowDialog(DialogType.YesNo, saveDialogHeadingLoca, saveOverrideDialogTextLoca,
                         new Action<DialogOption, string>((option, inputValue) =>
                         {
-                            if (option == DialogOption.YES)
+                            if (option == DialogOption.Positive)
                             {
                                 onSave?.Invoke(fileName, (success) =>
                                 {
