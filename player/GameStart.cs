@@ -16,19 +16,68 @@ namespace Selvinia.Player
     /// </summary>
     public static class GameStart
     {
+        /// <summary>
+        /// The scenes and the root components each holds; the engine fills the rest of each scene
+        /// from the components' serialized fields.
+        /// </summary>
         public static void RegisterScenes()
         {
             SceneManager.ClearRegisteredScenes();
-            SceneManager.RegisterScene(SceneLoader.GetSceneName(SceneLoader.Scene.Bootstrap),
-                typeof(GameManager));
-            SceneManager.RegisterScene(SceneLoader.GetSceneName(SceneLoader.Scene.MainMenu),
-                typeof(SelviNia.UI.MainMenu));
-            SceneManager.RegisterScene(SceneLoader.GetSceneName(SceneLoader.Scene.GameplayScene),
+            Register(SceneLoader.Scene.Bootstrap,
+                typeof(GameManager),
+                typeof(SelviNia.Networking.NetworkManager));
+            Register(SceneLoader.Scene.MainMenu,
+                typeof(Camera),
+                typeof(UnityEngine.EventSystems.EventSystem),
+                typeof(InputActionReferencehelper),
+                typeof(SelviNia.Settings.GraphicSettings),
+                typeof(SelviNia.UI.DialogPanel),
+                typeof(SelviNia.UI.TooltipPanel),
+                typeof(SelviNia.Save.SaveLoadManager),
+                typeof(SelviNia.Objectives.GlobalObjectiveManager),
+                typeof(SelviNia.UI.MainMenu),
+                typeof(SelviNia.UI.VersionPanel),
+                typeof(SelviNia.PlayerProfile.PlayerProfilePanel),
+                typeof(ChallengesMap),
+                typeof(PeriodicChallengePanel));
+            Register(SceneLoader.Scene.GameplayScene,
+                typeof(Camera),
+                typeof(UnityEngine.EventSystems.EventSystem),
+                typeof(SelviNia.Settings.GraphicSettings),
+                typeof(SelviNia.Optimizations.Batcher),
+                typeof(SelviNia.Optimizations.ObjectPool),
+                typeof(InputActionReferencehelper),
+                typeof(SelviNia.Map.HexMapCamera),
+                typeof(SelviNia.Map.HexGrid),
+                typeof(SelviNia.UI.DialogPanel),
+                typeof(SelviNia.UI.TooltipPanel),
+                typeof(SelviNia.UI.EscMenuPanel),
+                typeof(SelviNia.Save.SaveLoadManager),
+                typeof(MapOverlayManager),
+                typeof(SelviNia.Objectives.GlobalObjectiveManager),
+                typeof(SelviNia.HintSystem.GlobalHintManager),
+                typeof(SelviNia.UI.GameMenu),
+                typeof(PlayerInput),
                 typeof(Game));
-            SceneManager.RegisterScene(SceneLoader.GetSceneName(SceneLoader.Scene.MapEditor),
+            Register(SceneLoader.Scene.MapEditor,
+                typeof(Camera),
+                typeof(UnityEngine.EventSystems.EventSystem),
+                typeof(SelviNia.Map.HexMapCamera),
+                typeof(SelviNia.Map.HexGrid),
+                typeof(SelviNia.UI.DialogPanel),
                 typeof(SelviNia.Map.Editor.HexMapEditorUi));
-            SceneManager.RegisterScene(SceneLoader.GetSceneName(SceneLoader.Scene.ChallengeMapEditor),
+            Register(SceneLoader.Scene.ChallengeMapEditor,
+                typeof(Camera),
+                typeof(UnityEngine.EventSystems.EventSystem),
+                typeof(SelviNia.Map.HexMapCamera),
+                typeof(SelviNia.Map.HexGrid),
+                typeof(SelviNia.UI.DialogPanel),
                 typeof(SelviNia.Challenges.Editor.ChallengeMapEditorUi));
+        }
+
+        private static void Register(SceneLoader.Scene scene, params Type[] rootComponents)
+        {
+            SceneManager.RegisterScene(SceneLoader.GetSceneName(scene), rootComponents);
         }
 
         /// <summary>

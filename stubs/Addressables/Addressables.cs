@@ -24,7 +24,12 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             result = r;
             status = s;
             done = true;
-            completed?.Invoke(this);
+            if (completed != null)
+                foreach (Action<AddressableOperation> h in completed.GetInvocationList())
+                {
+                    try { h(this); }
+                    catch (Exception e) { Debug.LogException(e); }
+                }
             completed = null;
         }
     }

@@ -356,5 +356,18 @@ namespace UnityEngine.InputSystem
             reference.Set(action);
             return reference;
         }
+
+        // A reference asset by its path "<asset>/<map>/<action>", as a field of prefab data names it.
+        internal static InputActionReference LoadFromPath(string path)
+        {
+            string[] parts = path.Split('/');
+            if (parts.Length < 3) return null;
+            InputActionAsset asset = Resources.Load<InputActionAsset>(string.Join("/", parts, 0, parts.Length - 2));
+            if (asset == null) return null;
+            InputActionReference reference = CreateInstance<InputActionReference>();
+            reference.Set(asset, parts[parts.Length - 2], parts[parts.Length - 1]);
+            reference.name = path;
+            return reference;
+        }
     }
 }

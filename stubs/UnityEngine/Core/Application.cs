@@ -80,7 +80,12 @@ namespace UnityEngine
 
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {
-            logMessageReceived?.Invoke(condition, stackTrace, type);
+            if (logMessageReceived == null) return;
+            foreach (LogCallback h in logMessageReceived.GetInvocationList())
+            {
+                try { h(condition, stackTrace, type); }
+                catch (Exception e) { Console.Error.WriteLine("Exception in a log handler: " + e); }
+            }
         }
 
         internal static void ResetState()

@@ -47,7 +47,7 @@ namespace UnityEngine
             try
             {
                 Time.Advance(FrameStep);
-                PreUpdate?.Invoke();
+                Raise(PreUpdate);
                 RunFixedSteps();
                 RunStarts();
                 foreach (MonoBehaviour mb in ObjectSystem.s_Behaviours.ToArray())
@@ -55,16 +55,26 @@ namespace UnityEngine
                 CoroutineRunner.Pass(false, false);
                 InvokeRunner.Pass();
                 SceneManagement.SceneManager.StepAsyncLoads();
-                PostUpdate?.Invoke();
+                Raise(PostUpdate);
                 foreach (MonoBehaviour mb in ObjectSystem.s_Behaviours.ToArray())
                     if (mb.m_Running && mb.m_Started && !mb.m_Destroyed) Call(mb, "LateUpdate");
-                PostLateUpdate?.Invoke();
+                Raise(PostLateUpdate);
                 CoroutineRunner.Pass(true, false);
                 ObjectSystem.ProcessDestroyQueue(false);
             }
             finally
             {
                 IsRunningFrame = false;
+            }
+        }
+
+        static void Raise(Action hook)
+        {
+            if (hook == null) return;
+            foreach (Action h in hook.GetInvocationList())
+            {
+                try { h(); }
+                catch (Exception e) { Debug.LogException(e); }
             }
         }
 
@@ -108,6 +118,7 @@ namespace UnityEngine
             Time.Reset();
             SceneManagement.SceneManager.ResetState();
             Resources.ResetCache();
+            PrefabData.Reset();
             Input.Reset();
             Application.ResetState();
             Random.InitState(0);

@@ -11,6 +11,7 @@ namespace UnityEngine
         internal bool m_ActiveSelf = true;
         internal bool m_ActivatedOnce;
         internal bool m_DontDestroyOnLoad;
+        internal bool m_FilledChild; // made by scene loading for a field: a scene file could have held it as a root
         internal bool m_IsPrefab;   // a template standing in for a prefab asset: never active, never found
         internal int m_SceneHandle;
         string m_Tag = "Untagged";

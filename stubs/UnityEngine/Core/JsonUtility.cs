@@ -85,7 +85,7 @@ namespace UnityEngine
                 List<MemberInfo> r = new List<MemberInfo>();
                 foreach (Type t in chain)
                     foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                        if (FieldCopier.IsSerializedField(f) && !IsObjectRef(f.FieldType))
+                        if (FieldCopier.IsSerializedField(f))
                         {
                             r.RemoveAll(m => m.Name == f.Name);
                             r.Add(f);
@@ -109,6 +109,12 @@ namespace UnityEngine
                 FieldInfo f = (FieldInfo)member;
                 p.ValueProvider = new EmptyForNullProvider(f);
                 p.TypeNameHandling = TypeNameHandling.None;
+                if (IsObjectRef(f.FieldType))
+                {
+                    // Engine objects are not written; in data they are named by their Resources path.
+                    p.ShouldSerialize = _ => false;
+                    p.Converter = new ObjectPathConverter();
+                }
                 return p;
             }
 
@@ -128,6 +134,33 @@ namespace UnityEngine
                     && (objectType.IsClass || objectType.IsValueType) && objectType != typeof(decimal))
                     return CreateObjectContract(objectType);
                 return base.CreateContract(objectType);
+            }
+        }
+
+        // Reads an engine-object field (or a list or array of them) from Resources paths; anything else keeps the field.
+        sealed class ObjectPathConverter : JsonConverter
+        {
+            public override bool CanConvert(Type objectType) => true;
+
+            public override bool CanWrite => false;
+
+            public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) => writer.WriteNull();
+
+            public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+            {
+                Newtonsoft.Json.Linq.JToken token = Newtonsoft.Json.Linq.JToken.Load(reader);
+                Type element = objectType.IsArray ? objectType.GetElementType()
+                    : objectType.IsGenericType ? objectType.GetGenericArguments()[0] : objectType;
+                if (token.Type == Newtonsoft.Json.Linq.JTokenType.String)
+                    return objectType == element ? PrefabData.Resolve((string)token, element) : existingValue;
+                if (token.Type != Newtonsoft.Json.Linq.JTokenType.Array || objectType == element) return existingValue;
+                IList list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(element));
+                foreach (Newtonsoft.Json.Linq.JToken item in token)
+                    list.Add(item.Type == Newtonsoft.Json.Linq.JTokenType.String ? PrefabData.Resolve((string)item, element) : null);
+                if (!objectType.IsArray) return list;
+                Array array = Array.CreateInstance(element, list.Count);
+                list.CopyTo(array, 0);
+                return array;
             }
         }
 

@@ -158,7 +158,12 @@ namespace UnityEngine
             if (m_IsDone) return;
             m_Progress = 1f;
             m_IsDone = true;
-            m_Completed?.Invoke(this);
+            if (m_Completed == null) return;
+            foreach (Action<AsyncOperation> h in m_Completed.GetInvocationList())
+            {
+                try { h(this); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
         }
     }
 }

@@ -21,6 +21,17 @@ namespace UnityEngine
             catch (ReflectionTypeLoadException e) { return Array.FindAll(e.Types, t => t != null); }
         }
 
+        // A type by its full name, in any loaded assembly.
+        internal static Type FindType(string fullName)
+        {
+            foreach (Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                Type t = asm.GetType(fullName, false);
+                if (t != null) return t;
+            }
+            return null;
+        }
+
         internal static void RegisterGameObject(GameObject go) => s_GameObjects.Add(go);
 
         // Destroyed entries are dropped lazily (every walker skips destroyed ones) so mass destruction stays linear.
@@ -325,6 +336,11 @@ namespace UnityEngine
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
             if (go == null) return;
             Transform root = go.m_Transform.root;
+            if (root != go.m_Transform && go.m_FilledChild)
+            {
+                go.m_Transform.SetParent(null, true);
+                root = go.m_Transform;
+            }
             if (root != go.m_Transform)
             {
                 Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects.");

@@ -22,6 +22,8 @@ namespace UnityEngine.SceneManagement
 
         internal void Enqueue(GameObject go, int depth) => m_Queue.Enqueue((go, depth, false));
 
+        internal void Enqueue(GameObject go, int depth, bool inPrefab) => m_Queue.Enqueue((go, depth, inPrefab));
+
         internal void Run()
         {
             while (m_Queue.Count > 0)
@@ -67,6 +69,19 @@ namespace UnityEngine.SceneManagement
             }
         }
 
+        // A scene holds one of a root component or of a component that keeps its own instance in a static;
+        // any other component (a text, a bar, an icon) is each field's own.
+        static bool IsShared(Type type)
+        {
+            if (SceneManager.IsRootType(type)) return true;
+            for (Type t = type; t != null && !FieldCopier.IsEngineType(t); t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (f.FieldType.IsAssignableFrom(type) && f.FieldType != typeof(object)) return true;
+            }
+            return false;
+        }
+
         static object EmptyValue(Type ft)
         {
             if (ft == typeof(string)) return "";
@@ -97,16 +112,27 @@ namespace UnityEngine.SceneManagement
             }
             if (typeof(Component).IsAssignableFrom(ft))
             {
-                if (!prefab && !inPrefab && (!FieldCopier.IsEngineType(ft) || s_SharedEngineTypes.Contains(ft.Name)))
+                if (!prefab && !inPrefab && (FieldCopier.IsEngineType(ft) ? s_SharedEngineTypes.Contains(ft.Name) : IsShared(ft)))
                 {
                     Object existing = ObjectSystem.FindObjectOfType(ft, true);
                     if (existing != null) return existing;
                 }
-                if (!canCreate) return null;
                 Type concrete = ft.IsAbstract ? ConcreteOf(ft) : ft;
                 if (concrete == null) return null;
+                string description = FieldCopier.IsEngineType(concrete) ? null : PrefabData.DescriptionOf(concrete);
+                // A prefab field gets the one template of its type, filled from its own root, as a prefab asset is.
+                if (prefab && !FieldCopier.IsEngineType(concrete))
+                    return PrefabData.TemplateOf(concrete, () =>
+                    {
+                        GameObject template = NewChild(owner, concrete.Name, -1, SceneManager.RequiresRectTransform(concrete), true, true);
+                        Component tc = ObjectSystem.AddComponent(template, concrete, false);
+                        if (description != null) PrefabData.Apply(template, Newtonsoft.Json.Linq.JObject.Parse(description), this, 0, true);
+                        return template;
+                    }).GetComponent(concrete);
+                if (!canCreate) return null;
                 GameObject child = NewChild(owner, childName, depth, SceneManager.RequiresRectTransform(concrete), prefab, inPrefab);
                 Component c = ObjectSystem.AddComponent(child, concrete, false);
+                if (description != null) PrefabData.Apply(child, Newtonsoft.Json.Linq.JObject.Parse(description), this, depth + 1, prefab || inPrefab);
                 if (!prefab && !inPrefab && concrete.Name == "Camera" && ObjectSystem.FindGameObjectWithTagAny("MainCamera") == null) child.tag = "MainCamera";
                 return c;
             }
@@ -130,6 +156,7 @@ namespace UnityEngine.SceneManagement
             if (prefab) child.m_IsPrefab = true;
             else
             {
+                child.m_FilledChild = true;
                 child.m_Transform.m_Parent = owner.m_Transform;
                 owner.m_Transform.m_Children.Add(child.m_Transform);
             }

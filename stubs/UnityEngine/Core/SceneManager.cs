@@ -99,6 +99,9 @@ namespace UnityEngine.SceneManagement
 
         public static void ClearRegisteredScenes() => s_Table.Clear();
 
+        // Whether some registered scene holds this type as a root component.
+        internal static bool IsRootType(Type type) => s_Table.Exists(kv => Array.IndexOf(kv.Value, type) >= 0);
+
         public static bool IsRegistered(string name) => s_Table.FindIndex(kv => kv.Key == name) >= 0;
 
         internal static void ResetState()
@@ -232,6 +235,8 @@ namespace UnityEngine.SceneManagement
                     GameObject go = new GameObject(t.Name);
                     if (RequiresRectTransform(t)) ObjectSystem.AddComponent(go, typeof(RectTransform), false);
                     ObjectSystem.AddComponent(go, t, false);
+                    string description = PrefabData.DescriptionOf(t);
+                    if (description != null) PrefabData.Apply(go, Newtonsoft.Json.Linq.JObject.Parse(description), filler, 0, false);
                     roots.Add(go);
                     filler.Enqueue(go, 0);
                 }
@@ -251,7 +256,12 @@ namespace UnityEngine.SceneManagement
             {
                 s_LoadingHandle = prevLoading;
             }
-            sceneLoaded?.Invoke(scene, mode);
+            if (sceneLoaded != null)
+                foreach (UnityAction<Scene, LoadSceneMode> h in sceneLoaded.GetInvocationList())
+                {
+                    try { h(scene, mode); }
+                    catch (Exception e) { Debug.LogException(e); }
+                }
             EngineLoop.RunInitializers(true, entry.Value);
         }
 
