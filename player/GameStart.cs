@@ -35,13 +35,17 @@ namespace Selvinia.Player
                 typeof(SelviNia.UI.TooltipPanel),
                 typeof(SelviNia.Save.SaveLoadManager),
                 typeof(SelviNia.Objectives.GlobalObjectiveManager),
+                typeof(SelviNia.HintSystem.HintTooltipPanelHelper),
+                typeof(SelviNia.HintSystem.GlobalHintManager),
                 typeof(SelviNia.UI.MainMenu),
                 typeof(SelviNia.UI.VersionPanel),
                 typeof(SelviNia.PlayerProfile.PlayerProfilePanel),
+                typeof(SelviNia.UI.CreditsPanel),
+                typeof(PlayerInput),
                 typeof(ChallengesMap),
-                typeof(PeriodicChallengePanel));
+                typeof(PeriodicChallengePanel),
+                typeof(PeriodicChallengeStartPanel));
             Register(SceneLoader.Scene.GameplayScene,
-                typeof(Camera),
                 typeof(UnityEngine.EventSystems.EventSystem),
                 typeof(SelviNia.Settings.GraphicSettings),
                 typeof(SelviNia.Optimizations.Batcher),
@@ -56,18 +60,22 @@ namespace Selvinia.Player
                 typeof(MapOverlayManager),
                 typeof(SelviNia.Objectives.GlobalObjectiveManager),
                 typeof(SelviNia.HintSystem.GlobalHintManager),
+                typeof(SelviNia.HintSystem.HintTooltipPanelHelper),
+                typeof(SelviNia.UI.CardInfoPanel),
+                typeof(SelviNia.UI.MapMarkerPanelVertical),
                 typeof(SelviNia.UI.GameMenu),
                 typeof(PlayerInput),
-                typeof(Game));
+                typeof(Game),
+                typeof(SelviNia.Objectives.GameOverExperienceScreen));
             Register(SceneLoader.Scene.MapEditor,
-                typeof(Camera),
                 typeof(UnityEngine.EventSystems.EventSystem),
                 typeof(SelviNia.Map.HexMapCamera),
                 typeof(SelviNia.Map.HexGrid),
                 typeof(SelviNia.UI.DialogPanel),
+                typeof(InputActionReferencehelper),
+                typeof(PlayerInput),
                 typeof(SelviNia.Map.Editor.HexMapEditorUi));
             Register(SceneLoader.Scene.ChallengeMapEditor,
-                typeof(Camera),
                 typeof(UnityEngine.EventSystems.EventSystem),
                 typeof(SelviNia.Map.HexMapCamera),
                 typeof(SelviNia.Map.HexGrid),
@@ -137,20 +145,31 @@ namespace Selvinia.Player
         {
             string[] words = SplitArguments(rest);
             (object target, Type type, string member) = Resolve(words[0]);
-            object[] args = words.Skip(1).ToArray();
-            MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
+            string[] args = words.Skip(1).ToArray();
+            // Static calls may name any game type of that name (several share one, e.g. ExtensionMethods).
+            Type[] types = target == null ? GameTypes(type.Name) : new[] { type };
+            // The first method of that name whose parameters take these arguments.
+            foreach (MethodInfo method in types.SelectMany(t => t.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static))
                 .Where(m => m.Name == member && m.GetParameters().Count(p => !p.IsOptional) <= args.Length && m.GetParameters().Length >= args.Length)
-                .OrderBy(m => m.GetParameters().Length)
-                .FirstOrDefault();
-            if (method == null) return $"no method {member}({args.Length}) on {type.Name}";
-            ParameterInfo[] parameters = method.GetParameters();
-            object[] values = new object[parameters.Length];
-            for (int i = 0; i < parameters.Length; i++)
+                .OrderBy(m => m.GetParameters().Length))
             {
-                values[i] = i < args.Length ? Convert((string)args[i], parameters[i].ParameterType) : parameters[i].DefaultValue;
+                ParameterInfo[] parameters = method.GetParameters();
+                object[] values = new object[parameters.Length];
+                try
+                {
+                    for (int i = 0; i < parameters.Length; i++)
+                    {
+                        values[i] = i < args.Length ? Convert(args[i], parameters[i].ParameterType) : parameters[i].DefaultValue;
+                    }
+                }
+                catch (Exception e) when (e is FormatException || e is ArgumentException || e is InvalidCastException || e is OverflowException)
+                {
+                    continue;
+                }
+                object result = method.Invoke(method.IsStatic ? null : target, values);
+                return method.ReturnType == typeof(void) ? null : Format(result);
             }
-            object result = method.Invoke(method.IsStatic ? null : target, values);
-            return method.ReturnType == typeof(void) ? null : Format(result);
+            return $"no method {member}({args.Length}) on {type.Name}";
         }
 
         private static string Action(string rest)
@@ -256,10 +275,15 @@ namespace Selvinia.Player
                 .OrderBy(c => c.gameObject.activeInHierarchy ? 0 : 1)
                 .FirstOrDefault(c => c.GetType().Name == name);
             if (component != null) return component;
-            Type type = typeof(GameManager).Assembly.GetTypes().FirstOrDefault(t => t.Name == name)
-                ?? typeof(MonoBehaviour).Assembly.GetTypes().FirstOrDefault(t => t.Name == name);
+            Type type = GameTypes(name).FirstOrDefault();
             if (type == null) throw new ArgumentException("nothing loaded of type " + name);
             return type;
+        }
+
+        private static Type[] GameTypes(string name)
+        {
+            return typeof(GameManager).Assembly.GetTypes().Concat(typeof(MonoBehaviour).Assembly.GetTypes())
+                .Where(t => t.Name == name).ToArray();
         }
 
         private static FieldInfo FindField(Type type, string name)
@@ -293,7 +317,13 @@ namespace Selvinia.Player
                 float[] xy = value.Split(',').Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
                 return new Vector2(xy[0], xy[1]);
             }
-            if (typeof(UnityEngine.Object).IsAssignableFrom(type)) return FindTarget(value);
+            if (typeof(UnityEngine.Object).IsAssignableFrom(type))
+            {
+                object target = value.Contains('.') ? Get(value) : FindTarget(value);
+                if (!type.IsInstanceOfType(target)) throw new ArgumentException("no loaded " + type.Name + " " + value);
+                return target;
+            }
+            if (value.StartsWith("{")) return JsonUtility.FromJson(value, type);
             Type underlying = Nullable.GetUnderlyingType(type) ?? type;
             return System.Convert.ChangeType(value, underlying, CultureInfo.InvariantCulture);
         }
@@ -307,8 +337,12 @@ namespace Selvinia.Player
                 case IEnumerable items when !(value is UnityEngine.Object):
                     return "[" + string.Join(", ", items.Cast<object>().Select(Format)) + "]";
                 case IFormattable formattable: return formattable.ToString(null, CultureInfo.InvariantCulture);
-                default: return value.ToString();
             }
+            string shown = value.ToString();
+            if (shown != value.GetType().FullName) return shown;
+            // A data value without a text of its own shows its public fields.
+            return "{" + string.Join(", ", value.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance)
+                .Select(f => f.Name + "=" + Format(f.GetValue(value)))) + "}";
         }
     }
 }

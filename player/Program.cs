@@ -18,7 +18,8 @@ namespace Selvinia.Player
             {
                 if (line.Trim() == "quit") break;
                 string output = GameStart.Execute(line);
-                if (!string.IsNullOrEmpty(output)) Console.WriteLine(output);
+                // What a command shows is marked, so that it stands apart from the game's log.
+                if (!string.IsNullOrEmpty(output)) Console.WriteLine("= " + output);
             }
             GameStart.Quit();
             return 0;

@@ -15,6 +15,9 @@ namespace Selvinia.Tests
     {
         public string DataFolder { get; } = Path.Combine(Path.GetTempPath(), "selvinia-test-" + Guid.NewGuid().ToString("N"));
 
+        /// <summary>Further settings for the started process (e.g. SELVINIA_TIME_HOST, SELVINIA_USER).</summary>
+        public System.Collections.Generic.Dictionary<string, string> Environment { get; } = new System.Collections.Generic.Dictionary<string, string>();
+
         public TestGame()
         {
             Directory.CreateDirectory(DataFolder);
@@ -38,11 +41,25 @@ namespace Selvinia.Tests
             start.ArgumentList.Add(player);
             start.ArgumentList.Add(script);
             start.Environment["SELVINIA_DATA"] = DataFolder;
+            foreach (var setting in Environment) start.Environment[setting.Key] = setting.Value;
             using Process process = Process.Start(start);
             System.Threading.Tasks.Task<string> error = process.StandardError.ReadToEndAsync();
             string output = process.StandardOutput.ReadToEnd();
             process.WaitForExit();
             return output + error.Result;
+        }
+
+        /// <summary>
+        /// What the commands of a run showed (print, call results and errors), in order.
+        /// </summary>
+        public static System.Collections.Generic.List<string> Shown(string output)
+        {
+            System.Collections.Generic.List<string> shown = new System.Collections.Generic.List<string>();
+            foreach (string line in output.Split('\n'))
+            {
+                if (line.StartsWith("= ")) shown.Add(line.Substring(2).TrimEnd('\r'));
+            }
+            return shown;
         }
 
         public void Dispose()

@@ -795,7 +795,8 @@ namespace SelviNia.Buildings
                             // The first cell found starts the group and is its nearest cell until
                             // a later cell is measured closer.
                             BigBuildingPreviewData bigBuildingContainer
-                            = new BigBuildingPreviewData(cell.builtObjectId, cell, cell.Position, 1, cell, float.MaxValue);
+                            = new BigBuildingPreviewData(cell.builtObjectId, cell, cell.Position, 1, cell,
+                                Vector3.Distance(hexCell.WorldPosition, cell.WorldPosition));
                             bigBuildingPreviewDatas.Add(bigBuildingContainer);
                         }
                         else

@@ -65,14 +65,19 @@ namespace SelviNia.Configs
 
     /// <summary>
     /// One component of a prefab written as data: the component's full type name and its
-    /// serialized fields as JSON (Unity field names; enums by name or number). Engine-object
-    /// references are not data and stay unset.
+    /// serialized fields as JSON (Unity field names; enums by name or number). An engine-object
+    /// field takes a Resources path: an asset, or a prefab in a field named "...Prefab", is referenced;
+    /// any other prefab is nested (an instance of it becomes a child of this prefab); other
+    /// engine-object fields stay unset.
     /// </summary>
     [Serializable]
     public class PrefabComponentData
     {
         public string type = string.Empty;
         public string data = string.Empty;
+
+        [ThreadStatic] static GameObject building;
+        [ThreadStatic] static bool nestPrefab;
 
         /// <summary>
         /// Builds an inactive template object (like a prefab asset, it neither runs nor is found
@@ -84,6 +89,7 @@ namespace SelviNia.Configs
             template.SetActive(false);
 
             MethodInfo addComponent = typeof(GameObject).GetMethod("AddComponent", Type.EmptyTypes);
+            building = template;
             for (int i = 0; i < components.Count; i++)
             {
                 Type componentType = FindType(components[i].type);
@@ -104,6 +110,7 @@ namespace SelviNia.Configs
                 }
             }
 
+            building = null;
             return template;
         }
 
@@ -212,6 +219,8 @@ namespace SelviNia.Configs
                     Debug.LogWarning("Prefab " + prefabName + ": " + target.GetType().Name + " has no serialized field " + property.Name);
                     continue;
                 }
+                // A field named like "...Prefab" refers to the prefab asset itself; any other one to a nested instance.
+                nestPrefab = field.Name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) < 0;
                 field.SetValue(target, Read(property.Value, field.FieldType, field.GetValue(target), prefabName));
             }
         }
@@ -220,7 +229,12 @@ namespace SelviNia.Configs
         {
             if (typeof(UnityEngine.Object).IsAssignableFrom(type))
             {
-                return existing;
+                UnityEngine.Object asset = value.ValueKind == JsonValueKind.String ? Resources.Load(value.GetString(), type) : null;
+                if (nestPrefab && (asset is GameObject || asset is Component))
+                {
+                    return UnityEngine.Object.Instantiate(asset, building.transform);
+                }
+                return asset ?? existing;
             }
             if (value.ValueKind == JsonValueKind.Null)
             {

@@ -461,8 +461,8 @@ namespace SelviNia.Gameplay {
 					networkPlayer.GetGameStats(),
 					networkPlayer.GetNotificationEntryData(),
 					networkPlayer.GetDeckDeterministics(),
-					networkPlayer.GetDeckBudgetDeterministics(),
 					networkPlayer.GetBuildingDeterministics(),
+					networkPlayer.GetDeckBudgetDeterministics(),
 					networkPlayer.GetExtraCategoryDeterministics(),
 					networkPlayer.GetExtraDeterministics(),
 					networkPlayer.GetObjectives()
@@ -581,8 +581,7 @@ namespace SelviNia.Gameplay {
 					placedMarkers = new List<PlacedMapMarker>( gameData.placedMarkers );
 					builtExtras = new List<BuiltExtra>( gameData.builtExtras );
 					newlyUnlockedBuildings = new List<BuildingType>( gameData.newlyUnlockedBuildings );
-					// customMPMapgGoal is not copied on this path, so a loaded multiplayer game
-					// keeps this instance's own value for it.
+					customMPMapgGoal = gameData.customMPMapgGoal;
 					challengeData = new ChallengeData( gameData.challengeData );
 
 					// The stored version is set to the current one, so an accepted file counts as
@@ -621,7 +620,7 @@ namespace SelviNia.Gameplay {
 			this.newlyUnlockedBuildings = new List<BuildingType>(gameData.newlyUnlockedBuildings);
 			this.challengeData = new ChallengeData(gameData.challengeData);
 
-			loadedData = gameData;
+			loadedData = this;
 			
 			// Rebuilds the caches of this instance from its fresh copies; the caches of the passed
 			// object are left untouched.

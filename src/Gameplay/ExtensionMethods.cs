@@ -1033,8 +1033,8 @@ namespace SelviNia.Gameplay
             List<MergedBuildingFormationOnMap> possibleFormations = new List<MergedBuildingFormationOnMap>();
 
             // Validate HexCell
-            if (hexCell != null && hexCell.BuildingType != BuildingType.None ||
-                MergedBuilding.validBlockersForMBFormations.Contains(hexCell.BlockerType))
+            if (hexCell != null && (hexCell.BuildingType != BuildingType.None ||
+                MergedBuilding.validBlockersForMBFormations.Contains(hexCell.BlockerType)))
             {
                 // Candidate centers are the clicked cell and its six neighbours, so every hex of a
                 // seven-hex formation can be the clicked one.
@@ -1100,9 +1100,13 @@ namespace SelviNia.Gameplay
                                             // is also checked when both slots are used, so a river
                                             // or map cliff running between two outer hexes rejects
                                             // the formation too.
-                                            if (rotFormation.outerElements[previousNeighbourIndex].IsValidElement())
+                                            // At the map border the previous cell is missing: its
+                                            // slot cannot be filled there.
+                                            HexCell previousNeighbour = possibleCenter.GetNeighbor((HexDirection)previousNeighbourIndex);
+                                            fitsTileBoarders &= previousNeighbour != null || !rotFormation.outerElements[previousNeighbourIndex].IsValidElement();
+                                            if (previousNeighbour != null && rotFormation.outerElements[previousNeighbourIndex].IsValidElement())
                                             {
-                                                var edgeTypePrev = possibleCenter.GetNeighbor((HexDirection)previousNeighbourIndex).GetEdgeType(possibleNeighbour);
+                                                var edgeTypePrev = previousNeighbour.GetEdgeType(possibleNeighbour);
                                                 fitsTileBoarders &= (edgeTypePrev != HexEdgeType.CliffMap && edgeTypePrev != HexEdgeType.River);
                                             }
                                         }

@@ -443,9 +443,8 @@ namespace SelviNia.Gameplay
                 gameMenu.AddNotificationsEntries(localPlayer.GetNotificationEntryData());
                 gameMenu.InitializeMapRatingPanel(true);
                 
-                // Sandbox uses the challenge undo setting for the undo button.
-                // UndoLastPlayerAction allows sandbox undo whatever that setting is.
-                gameMenu.InitializeUndoButton(GameSettings.gameSettings.enableUndoInChallenges, UndoLastPlayerAction);
+                // Undo is always allowed in sandbox (UndoLastPlayerAction and UpdateUndoButtonState).
+                gameMenu.InitializeUndoButton(true, UndoLastPlayerAction);
             }                         
             // Only free play lets the player finish the game by hand.
             gameMenu.SetFinishGameInteractable(GameData.loadedData.GetCurrentGameMode() == GameMode.Free);
@@ -757,6 +756,8 @@ namespace SelviNia.Gameplay
 
         public void SetLocalPlayerGameOverState(GameOverState gameOver)
         {
+            // The rating panel shows the text and buttons of the new state.
+            gameMenu.SetGameOverCondition(gameOver);
         }
         #endregion
         
@@ -798,9 +799,9 @@ namespace SelviNia.Gameplay
                         buildable &= CheckBuildableGround(building.GroundType, neighbor);
 
                         var edgeType = hexCell.GetEdgeType(neighbor);
-                        // GetNeighbor can return null at the map border, and the
-                        // neighbour-to-neighbour edge is then read on that result.
-                        var neighborEdgeType = hexCell.GetNeighbor((HexDirection)e).GetEdgeType(neighbor);
+                        // GetNeighbor can return null at the map border; buildable is then
+                        // already false.
+                        var neighborEdgeType = hexCell.GetNeighbor((HexDirection)e)?.GetEdgeType(neighbor);
                         
                         nextToRiver &= edgeType != HexEdgeType.River && edgeType != HexEdgeType.Water &&
                             neighborEdgeType != HexEdgeType.River && neighborEdgeType != HexEdgeType.Water ;
@@ -1164,6 +1165,7 @@ namespace SelviNia.Gameplay
         {
             if (currentPreview.placeable != null)
             {
+                currentPreview.placeable.hexCell = hexCell;
             }
         }
         
@@ -1233,7 +1235,7 @@ namespace SelviNia.Gameplay
         
         public void DeselectCurrentPreviewIfThis(ExtraCardType extra)
         {
-            if (currentPreview != null && currentExtraCard.CardType == extra)
+            if (currentPreview != null && currentExtraCard != null && currentExtraCard.CardType == extra)
             {
                 DeselectPreview(currentPreview.hexCell);
             }
@@ -1469,7 +1471,7 @@ namespace SelviNia.Gameplay
                                     // the current keep step.
                                     numberOfExtraSelectableCard += baseUnlockedExtraCardSlots;
                                 }
-                                else
+                                else if (!GameSettings.gameSettings.addUnlockedExtraSlotsOnlyIfMinOneAvailable)
                                 {
                                     numberOfExtraSelectableCard += baseUnlockedExtraCardSlots;
                                 }
@@ -2185,7 +2187,17 @@ namespace SelviNia.Gameplay
             }
             else
             {
-                SelectMapMarker(type);
+                // A building, extra or ping preview is removed first; picking Ping again
+                // deselects it.
+                bool samePing = type == MapMarkerType.Ping && currentPing != null;
+                if (currentPreview != null)
+                {
+                    DeselectPreview(currentPreview.hexCell);
+                }
+                if (!samePing)
+                {
+                    SelectMapMarker(type);
+                }
             }
         }
         
@@ -2589,9 +2601,7 @@ namespace SelviNia.Gameplay
 
                     if (building.ChangedMapBiome != HexCellBiome.None)
                     {
-                        // The biome change is applied to the centre cell, once for each neighbour
-                        // in the loop.
-                        HexMapEditor.SetCurrentBiomeStatic(hexCell, building.ChangedMapBiome);
+                        HexMapEditor.SetCurrentBiomeStatic(neighbor, building.ChangedMapBiome);
                     }
                     HexMapEditor.SetElevationStatic(neighbor, finalKeepCellElevation);
                     // The feature was set to Empty just above, so this stat check finds nothing at
@@ -2733,9 +2743,7 @@ namespace SelviNia.Gameplay
 
                 if (hasPointCondition)
                 {
-                    // The third argument lands in the byDemolition parameter, so it carries the
-                    // byOtherPlayer value.
-                    RemoveBuiltBuilding(oldBuilding, byOtherPlayer);
+                    RemoveBuiltBuilding(oldBuilding, false, byOtherPlayer);
                     PlaceBuilding(newBuilding, out hexCellCountData, byOtherPlayer, true);
                 }
                 else if (GameData.loadedData.GetCurrentGameMode() == GameMode.MultiplayerCoop)

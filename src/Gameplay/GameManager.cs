@@ -30,6 +30,7 @@ namespace SelviNia.Gameplay
 
         [SerializeField] private Challenges challenges;
         [SerializeField] private OverlayPanel overlay;
+        [SerializeField] private GameSettings gameSettings;
 
         private bool initialized;
 
@@ -37,6 +38,7 @@ namespace SelviNia.Gameplay
         {
             DontDestroyOnLoad(gameObject);
             overlayPanel = overlay;
+            gameSettings.InitStaticGameSettings();
             SceneManager.sceneLoaded += OnSceneLoaded;
         }
 
@@ -77,7 +79,8 @@ namespace SelviNia.Gameplay
                     {
                         initialized = true;
                         _gameManager = this;
-                        onInitializationComplete?.Invoke(this);
+                        // Raised a frame later: the menu's panels subscribe in Start (PlayerProfilePanel).
+                        StartCoroutine(RaiseInitializationComplete());
                     }
                     FindObjectOfType<MainMenu>().Initialize();
                     break;
@@ -94,6 +97,12 @@ namespace SelviNia.Gameplay
             onPersistentInitializationComplete?.Invoke();
         }
 
+        private System.Collections.IEnumerator RaiseInitializationComplete()
+        {
+            yield return null;
+            onInitializationComplete?.Invoke(this);
+        }
+
         #region scenes
 
         public static void TryShowLoadingScreen()
@@ -106,6 +115,8 @@ namespace SelviNia.Gameplay
 
         public static void OpenMainMenu()
         {
+            // Leaving the game ends its network session (the main menu hosts a new one).
+            SelviNia.Networking.NetworkManager._networkManager.Stop();
             SetPaused(false);
             TryShowLoadingScreen();
             SceneLoader.LoadAddressableSceneStatic(SceneLoader.Scene.MainMenu);
@@ -263,6 +274,13 @@ namespace SelviNia.Gameplay
         /// </summary>
         public static bool IsNewChallengeHighscore(MapRanking mapRanking, out MapRanking lastReachedMapRanking)
         {
+            // A periodic challenge keeps its best score in the meta progression, not in the highscores.
+            if (GameData.loadedData.IsPeriodicChallenge)
+            {
+                PeriodicChallenge periodicChallenge = GameData.loadedData.PeriodicChallenge;
+                lastReachedMapRanking = periodicChallenge.GetMapRanking(MetaProgression.GetData.PeriodicChallengeData.GetScore(periodicChallenge.ID));
+                return mapRanking > lastReachedMapRanking;
+            }
             ChallengeEntryData entry = highscores.GetHighscoreDataChallenge(GameData.loadedData.challengeData.challengeId);
             lastReachedMapRanking = entry != null ? entry.ranking : MapRanking.None;
             return mapRanking > lastReachedMapRanking;

@@ -530,13 +530,11 @@ namespace SelviNia.Gameplay
                             }
                             if (hasLand)
                             {
-                                Game.currentGame.hexGrid.HasDemolishableLandBuildings();
-                                hasBuildingsToSelect = true;
+                                hasBuildingsToSelect = Game.currentGame.hexGrid.HasDemolishableLandBuildings();
                             }
                             if (!hasBuildingsToSelect && hasWater)
                             {
-                                Game.currentGame.hexGrid.HasDemolishableWaterBuildings();
-                                hasBuildingsToSelect = true;
+                                hasBuildingsToSelect = Game.currentGame.hexGrid.HasDemolishableWaterBuildings();
                             }
                         }
 
@@ -643,10 +641,7 @@ namespace SelviNia.Gameplay
                     if (currentGameOverState == GameOverState.running || currentGameOverState == GameOverState.SPWon)
                     {
                         int currentPoints = localPlayer.GetCurrentPoints();
-                        // Strict > is used here, so a score exactly on a threshold does not reach
-                        // that ranking. For example, a score of 100 with rankings at 100 and 200
-                        // gets none of them.
-                        MapRankingPoints mapRankingPoints = Game.currentGame.currentMapInfo.MapRankings.LastOrDefault(x => currentPoints > x.points);
+                        MapRankingPoints mapRankingPoints = Game.currentGame.currentMapInfo.MapRankings.LastOrDefault(x => currentPoints >= x.points);
                         if (mapRankingPoints.points == 0)
                         {
                             Debug.LogFormat("!!!!!!!! YOU CANNOT BUILD ANYTHING NEW (hasSelectableDecks: {0}, possibleToSelectBuildingsWithGroundType: {1})", localPlayer.HasSelectableDecks(), possibleToSelectBuildingsWithGroundType);

@@ -213,7 +213,7 @@ namespace SelviNia.Gameplay
             }
 
             Instance.content.gameObject.SetActive(!state);
-            Instance.HideOverlays(!hideOverlays);
+            Instance.HideOverlays(hideOverlays);
         }
 
         public static void ToggleOverlay(OverlayType type)

@@ -79,6 +79,7 @@ namespace SelviNia.Gameplay
 
         protected override void SetCountdown()
         {
+            periodicChallenge.SetCurrentDateTime((System.DateTime)GlobalTime.GetTime());
             int remainingDays = periodicChallenge.RemainingDays;
 
             // With two or more days left, days show in their own field and the clock shows only

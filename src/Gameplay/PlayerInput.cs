@@ -152,6 +152,7 @@ namespace SelviNia.Gameplay
 
         private void OnDestroy()
         {
+            GameManager.onPersistentInitializationComplete -= OnSceneStart;
             RemoveInputActions();
         }
 
@@ -267,7 +268,6 @@ namespace SelviNia.Gameplay
 
         private void Initialize()
         {
-            // This subscribes to a static event that is never unsubscribed in OnDestroy.
             GameManager.onPersistentInitializationComplete += OnSceneStart;
             playerInput = GetComponent<UnityEngine.InputSystem.PlayerInput>();
             // The UI module and camera are given to the PlayerInput component so pointer and UI

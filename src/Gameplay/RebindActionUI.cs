@@ -583,6 +583,8 @@ namespace SelviNia.Gameplay
 
         protected void OnDisable()
         {
+            // A rebind still running is cancelled: OnCancel re-enables the action and clears IsRebinding.
+            rebindOperation?.Cancel();
             rebindOperation?.Dispose();
             rebindOperation = null;
             rebindActionUIs.Remove(this);

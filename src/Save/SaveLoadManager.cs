@@ -58,6 +58,7 @@ namespace SelviNia.Save
         public void Awake()
         {
             instance = this;
+            TryMoveOldSavegames();
         }
 
         protected override void OnDestroy()
@@ -331,7 +332,7 @@ namespace SelviNia.Save
                 }
             }
 
-            // Throws if the save directory does not exist; TryMoveOldSavegames creates it.
+            // Throws if the save directory does not exist; TryMoveOldSavegames (run in Awake) creates it.
             string[] savegames = Directory.GetFiles(GameData.saveDirectoryPath);
             if (orderedByDate)
             {

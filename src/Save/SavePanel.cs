@@ -237,6 +237,10 @@ namespace SelviNia.Save
                     }
                 } : null;
 
+                // Shown before the caller is told, so a dialog the caller shows (with its own
+                // answer) replaces this one instead of being replaced by it.
+                DialogPanel.Instance.ShowDialog(DialogType.Ok, saveHeadingLoca, success ? saveSuccessLoca : saveFailLoca, buttonCallback, true, "");
+
                 if (success)
                 {
                     additionalCallback?.Invoke(true);
@@ -247,8 +251,6 @@ namespace SelviNia.Save
                     additionalCallback?.Invoke(false);
                     onSaveFail?.Invoke();
                 }
-
-                DialogPanel.Instance.ShowDialog(DialogType.Ok, saveHeadingLoca, success ? saveSuccessLoca : saveFailLoca, buttonCallback, true, "");
             });
         }
 

@@ -262,6 +262,8 @@ namespace SelviNia.UI
 
     public void ToggleNextConsoleView()
     {
+      consolePanel.ToggleNextView();
+      SetComponentsInteractable(!consolePanel.isActive);
     }
 
     public void ToggleConsoleView(ConsoleView view)
@@ -841,6 +843,8 @@ namespace SelviNia.UI
     public bool ShownGameOverPanel() => mapRatingPanel.ShownGameOverPanel;
 
     public void SetShownGameOverPanel(bool state) => mapRatingPanel.ShownGameOverPanel = state;
+
+    public void SetGameOverCondition(SelviNia.Gameplay.GameOverState gameOverState) => mapRatingPanel.SetContentOnConditionChange(gameOverState);
 
     public ProgressBarMarker GetMedalMarker(MapRanking ranking) => mapRatingPanel.GetMedalMarker(ranking);
 

@@ -207,9 +207,7 @@ namespace SelviNia.Challenges.Editor
             
             foreach (var extra in extras)
             {
-                // extra.CardType is read before the null check, so a null entry throws rather than
-                // being skipped.
-                if (extra.CardType != ExtraCardType.None && extra != null)
+                if (extra != null && extra.CardType != ExtraCardType.None)
                 {
                     var count = 0;
                     
@@ -231,10 +229,10 @@ namespace SelviNia.Challenges.Editor
         
         public void CreateChallengesUi(ChallengeData challengeData = null)
         {
-            // One button per MapRanking except None.
+            // One button per ranking goal (the rankings above None; Locked has no goal).
             foreach (var rank in Enum.GetValues(typeof(MapRanking)))
             {
-                if ((MapRanking) rank != MapRanking.None)
+                if ((MapRanking) rank > MapRanking.None)
                 {
                     var count = 0;
                     

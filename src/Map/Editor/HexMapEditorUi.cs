@@ -183,7 +183,7 @@ namespace SelviNia.Map.Editor
                     {
                         if (option == DialogOption.Positive)
                         {
-                            saveMapPanel.ActivateContent(true, null, true);
+                            saveMapPanel.ActivateContent(true);
                         }
                     }), true);
             }

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine (engine core): the frame driver that the start and the tests call. Not the real engine.
 using System;
+using System.Threading;
 using System.Collections.Generic;
 using System.Reflection;
 
@@ -44,6 +45,8 @@ namespace UnityEngine
         {
             if (IsRunningFrame) throw new InvalidOperationException("EngineLoop.RunFrame called from inside a frame.");
             IsRunningFrame = true;
+            // As in the engine, awaited tasks continue on the thread that runs the frames, within a frame.
+            if (SynchronizationContext.Current != s_Context) SynchronizationContext.SetSynchronizationContext(s_Context);
             try
             {
                 Time.Advance(FrameStep);
@@ -53,6 +56,7 @@ namespace UnityEngine
                 foreach (MonoBehaviour mb in ObjectSystem.s_Behaviours.ToArray())
                     if (mb.m_Running && mb.m_Started && !mb.m_Destroyed) Call(mb, "Update");
                 CoroutineRunner.Pass(false, false);
+                s_Context.RunPosted();
                 InvokeRunner.Pass();
                 SceneManagement.SceneManager.StepAsyncLoads();
                 Raise(PostUpdate);
@@ -65,6 +69,27 @@ namespace UnityEngine
             finally
             {
                 IsRunningFrame = false;
+            }
+        }
+
+        static readonly MainThreadContext s_Context = new MainThreadContext();
+
+        sealed class MainThreadContext : SynchronizationContext
+        {
+            readonly System.Collections.Concurrent.ConcurrentQueue<(SendOrPostCallback, object)> m_Posted = new System.Collections.Concurrent.ConcurrentQueue<(SendOrPostCallback, object)>();
+
+            public override void Post(SendOrPostCallback d, object state) => m_Posted.Enqueue((d, state));
+
+            public override SynchronizationContext CreateCopy() => this;
+
+            internal void RunPosted()
+            {
+                int count = m_Posted.Count;
+                for (int i = 0; i < count && m_Posted.TryDequeue(out var work); i++)
+                {
+                    try { work.Item1(work.Item2); }
+                    catch (Exception e) { Debug.LogException(e); }
+                }
             }
         }
 
@@ -119,6 +144,7 @@ namespace UnityEngine
             SceneManagement.SceneManager.ResetState();
             Resources.ResetCache();
             PrefabData.Reset();
+            AssetFiller.Reset();
             Input.Reset();
             Application.ResetState();
             Random.InitState(0);

@@ -413,11 +413,20 @@ namespace UnityEngine
             }
             if (typeof(Component).IsAssignableFrom(type) || type == typeof(Object) || type.IsInterface)
             {
-                foreach (GameObject go in s_GameObjects.ToArray())
+                // Type test first (cheap), the hierarchy walk only for a match; no copies of the lists.
+                int count = s_GameObjects.Count;
+                for (int i = 0; i < count && i < s_GameObjects.Count; i++)
                 {
-                    if (go.m_Destroyed || !(go.activeInHierarchy || includeInactive && !go.IsPrefabPart)) continue;
-                    foreach (Component c in go.m_Components.ToArray())
-                        if (!c.m_Destroyed && type.IsInstanceOfType(c)) yield return c;
+                    GameObject go = s_GameObjects[i];
+                    if (go.m_Destroyed) continue;
+                    List<Component> comps = go.m_Components;
+                    for (int j = 0; j < comps.Count; j++)
+                    {
+                        Component c = comps[j];
+                        if (c.m_Destroyed || !type.IsInstanceOfType(c)) continue;
+                        if (!(go.activeInHierarchy || includeInactive && !go.IsPrefabPart)) break;
+                        yield return c;
+                    }
                 }
             }
             if (typeof(ScriptableObject).IsAssignableFrom(type) || type == typeof(Object) || type.IsInterface)

@@ -7,7 +7,7 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
-    // { "name": "...", "components": [ { "type": "Full.Type.Name", "data": { field: value, ... } } ], "children": [ { ...same... } ] }
+    // { "name": "...", "active": false (optional), "layer": 6 (optional), "components": [ { "type": "Full.Type.Name", "data": { field: value, ... } } ], "children": [ { ...same... } ] }
     // A field that holds an engine object takes a Resources path ("Prefabs/Keep") in the data.
     internal static class PrefabData
     {
@@ -22,9 +22,10 @@ namespace UnityEngine
 
         internal static Object Resolve(string path, Type type)
         {
-            if (!path.StartsWith("./")) return Resources.Load(path, type);
+            if (!path.StartsWith("./") && !path.StartsWith("../")) return Resources.Load(path, type);
             if (s_Owner == null) return null;
-            Transform child = s_Owner.m_Transform.Find(path.Substring(2));
+            // "../Name" is an object beside the owner: a prefab may reference any object inside it.
+            Transform child = path.StartsWith("../") ? s_Owner.m_Transform.m_Parent?.Find(path.Substring(3)) : s_Owner.m_Transform.Find(path.Substring(2));
             if (child == null) return null;
             if (type == typeof(GameObject)) return child.m_GameObject;
             return typeof(Transform).IsAssignableFrom(type) ? child : child.m_GameObject.GetComponent(type);
@@ -62,6 +63,8 @@ namespace UnityEngine
         internal static void Apply(GameObject go, JObject node, SceneFiller filler, int depth, bool inPrefab)
         {
             if (node["name"] != null) go.name = (string)node["name"];
+            if (node["active"] != null) go.m_ActiveSelf = (bool)node["active"];
+            if (node["layer"] != null) go.layer = (int)node["layer"];
             if (node["children"] is JArray children)
             {
                 foreach (JObject childNode in children)

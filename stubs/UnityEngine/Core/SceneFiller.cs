@@ -112,6 +112,9 @@ namespace UnityEngine.SceneManagement
             }
             if (typeof(Component).IsAssignableFrom(ft))
             {
+                // A scene's root object is referenced only from within a loaded scene that holds it; a prefab asset or
+                // another scene cannot point at it, so such a field stays empty.
+                if (!prefab && !FieldCopier.IsEngineType(ft) && SceneManager.IsRootType(ft) && (inPrefab || ObjectSystem.FindObjectOfType(ft, true) == null)) return null;
                 if (!prefab && !inPrefab && (FieldCopier.IsEngineType(ft) ? s_SharedEngineTypes.Contains(ft.Name) : IsShared(ft)))
                 {
                     Object existing = ObjectSystem.FindObjectOfType(ft, true);
