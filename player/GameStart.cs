@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using SelviNia.Gameplay;
@@ -94,6 +95,9 @@ namespace Selvinia.Player
         public static void Start(int maxFrames = 600)
         {
             EngineLoop.Reset();
+            // The editors keep their maps and challenges in the project's asset folders.
+            Directory.CreateDirectory(MapData.projectDirectoryPath);
+            Directory.CreateDirectory(ChallengeData.projectDirectoryPath);
             RegisterScenes();
             SceneManager.LoadScene(SceneLoader.GetSceneName(SceneLoader.Scene.Bootstrap));
             EngineLoop.RunUntil(() => GameManager._gameManager != null, maxFrames);

@@ -89,6 +89,43 @@ namespace Selvinia.Tests
         }
 
         [Fact]
+        public void ChallengePlayedCardByCardEndsByItselfWhenTheHandIsEmptyWithTheRankingOfItsPoints()
+        {
+            List<string> commands = new List<string> { "frames 120", "call ChallengePathPanel.SetContentActive true", "frames 5", "call ChallengePathPanel.SelectStart", "frames 300" };
+            // Keep, then the houses, farms and lumberjacks (cards in the order of their types) around it.
+            string[][] cellsByCard = { new[] { "6 9" }, new[] { "4 9", "5 7", "8 9", "8 7" }, new[] { "5 8", "9 9" }, new[] { "3 8", "6 6" } };
+            foreach (string[] cells in cellsByCard)
+            {
+                commands.Add("action UseOption1");
+                commands.Add("frames 5");
+                foreach (string cell in cells)
+                {
+                    commands.AddRange(new[] { "hover " + cell, "frames 30", "action Build", "frames 200" });
+                }
+            }
+            commands.AddRange(new[]
+            {
+                "frames 300",
+                "print Game.localPlayer.GetBuiltBuildings.Count",
+                "print Game.localPlayer.GetCurrentSelectableBuildings.Count",
+                "print Game.localPlayer.GetCurrentPoints",
+                "print Game.localPlayer.GetGameOverState",
+                "print GameManager.highscores.challengeDatas.Count",
+            });
+
+            using TestGame game = new TestGame();
+            List<string> shown = Shown(game.Run(commands.ToArray()));
+
+            Assert.Equal(new[] { "9", "0" }, shown.GetRange(0, 2));
+            int points = int.Parse(shown[2]);
+            Assert.True(points > 0, "points " + points);
+            // challenge_01: Bronze 40, Silver 80, Gold 120.
+            string ranking = points >= 120 ? "Gold" : points >= 80 ? "Silver" : points >= 40 ? "Bronze" : null;
+            Assert.Equal(ranking != null ? "ChallengeCannotBuildWon" : "ChallengeLost", shown[3]);
+            Assert.Equal(ranking != null ? "1" : "0", shown[4]);
+        }
+
+        [Fact]
         public void ChallengeEndedBelowBronzeIsLostPaysNoMedalAndKeepsTheNextLocked()
         {
             using TestGame game = new TestGame();

@@ -52,6 +52,31 @@ namespace Selvinia.Tests
         }
 
         [Fact]
+        public void OnceTheKeepStandsTheDrawAlsoOffersExtraCardsAndPickingOneAddsIt()
+        {
+            using TestGame game = new TestGame();
+            string output = game.Run(With(
+                "call Game.AddBuilding Keep 1",
+                "call Game.OnBuildingSelected Keep",
+                "hover 6 6", "action Build", "frames 100",
+                "call Game.AddPoints 100",
+                "frames 100",
+                "call DeckButtonPanel.SelectButton",
+                "frames 30",
+                "print Game.localPlayer.GetCurrentSelectableDeckTypes.Count",
+                "print Game.localPlayer.GetCurrentSelectableExtraCardStacks.Count",
+                "print DeckSelectionPanel.selectionButtons.Count",
+                "print Game.localPlayer.GetCurrentSelectableExtraCards.Count",
+                // Decks come first, then the extra card stacks.
+                "call DeckSelectionPanel.SelectDeck 1",
+                "frames 60",
+                "print Game.localPlayer.GetCurrentSelectableExtraCards.Count",
+                "print Game.localPlayer.GetCurrentLevel"));
+
+            Assert.Equal(new[] { "1", "2", "3", "0", "1", "2" }, TestGame.Shown(output));
+        }
+
+        [Fact]
         public void J10_APlacedKeepIsUpgradedThroughTheDeckChoiceWhichUnlocksTheChosenDeck()
         {
             using TestGame game = new TestGame();
@@ -194,7 +219,7 @@ namespace Selvinia.Tests
         }
 
         [Fact]
-        public void OnAScenarioMapAScoreExactlyOnTheBronzeThresholdWinsWhenNothingCanBeBuilt()
+        public void OnAScenarioMapAScoreExactlyOnTheBronzeThresholdWinsTheMedalWhenNothingCanBeBuilt()
         {
             // Medium circle (scenario): bronze at 166. Recycling the starting hand gives 46 points.
             string[] Finish(int points) => new[]
@@ -209,14 +234,33 @@ namespace Selvinia.Tests
                 "frames 300",
                 "print Game.localPlayer.GetCurrentPoints",
                 "print Game.localPlayer.GetGameOverState",
+                "print GameMenu.HighestMapRanking",
+                "print GameOver.receivedXp",
             };
             using TestGame game = new TestGame();
             string onThreshold = game.Run(Finish(120));
             string below = game.Run(Finish(119));
 
             Assert.Contains("!!!!!!!! YOU WON WITH: Bronze", onThreshold);
-            Assert.Equal(new[] { "166", "SPCannotBuildWon" }, TestGame.Shown(onThreshold));
-            Assert.Equal(new[] { "165", "SPCannotBuildLost" }, TestGame.Shown(below));
+            Assert.Equal(new[] { "166", "SPCannotBuildWon", "Bronze", "50" }, TestGame.Shown(onThreshold));
+            Assert.Equal(new[] { "165", "SPCannotBuildLost", "None", "0" }, TestGame.Shown(below));
+        }
+
+        [Fact]
+        public void J14_SaveAndQuitStoresTheGameAndQuitsWhenTheDialogIsConfirmed()
+        {
+            using TestGame game = new TestGame();
+            string output = game.Run(With(
+                "call GameMenu.OnEsc",
+                "call EscMenuPanel.SelectSaveQuit",
+                "frames 10",
+                "print DialogPanel.text.locaText",
+                "print Application.HasQuit",
+                "call DialogPanel.okButton.onClick.Invoke",
+                "print Application.HasQuit"));
+
+            Assert.Equal(new[] { "The game was saved.", "False", "True" }, TestGame.Shown(output));
+            Assert.Single(System.IO.Directory.GetFiles(System.IO.Path.Combine(game.DataFolder, "saves"), "*.save"));
         }
 
         [Fact]

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace Selvinia.Tests
@@ -176,7 +178,10 @@ namespace Selvinia.Tests
             string text = output.Replace("\r", "");
             Assert.Contains("= Each level lets you draw cards from one of your unlocked decks.\n= 0\n", text);
             Assert.Contains("= [DeckButton_Basic (SelviNia.UI.GlossaryScrollEntry), DeckButton_Farming (SelviNia.UI.GlossaryScrollEntry), DeckButton_Crafts (SelviNia.UI.GlossaryScrollEntry)]\n= Locked deck\n", text);
-            Assert.Contains("= mergedbuilding_village\n= Locked merged building\n", text);
+            // The village (unlocked) shows its name, whatever its text; the estate stays locked.
+            List<string> shown = text.Split('\n').Where(l => l.StartsWith("= ")).Select(l => l.Substring(2)).ToList();
+            Assert.NotEqual("Locked merged building", shown[shown.Count - 2]);
+            Assert.Equal("Locked merged building", shown[shown.Count - 1]);
         }
 
         // J27: two deck unlocks raised in play are shown one after the other (a repeated one is dropped); each
@@ -208,17 +213,42 @@ namespace Selvinia.Tests
             Assert.Contains("= 2\n= 0\n= 2\n= 3\n= 1\n= True\n= True\n", output.Replace("\r", ""));
         }
 
-        // J25 in play: the map goal of the data is created in the game and shown on the objective panel.
+        // J25 in play: the map goal of the data is shown on the objective panel, counts placed buildings (cards given
+        // through the console) and on the tenth completes, adds its score reward of 100 points and is kept with the map.
         [Fact]
-        public void Objectives_MapGoalShownOnObjectivePanel()
+        public void Objectives_MapGoalCountsPlacedBuildingsAndGivesItsReward()
         {
-            using var game = new TestGame();
-            string output = game.Run("frames 120", StartGame, "frames 400",
+            List<string> commands = new List<string> { "frames 120",
+                "set MainMenu.freeGamePanel.customSeedInput 4711",
+                "call MainMenu.freeGamePanel.customSeedInput.ActivateInputField",
+                "call MainMenu.freeGamePanel.customSeedInput.DeactivateInputField",
+                "call MainMenu.freeGamePanel.SelectStart", "frames 300",
                 "print GlobalObjectiveManager.objectives",
                 "print GlobalObjectiveManager.objectives.0.GetUiObjective.descriptionField.text",
                 "print GlobalObjectiveManager.objectives.0.GetUiObjective.progressField.text",
-                "quit");
-            Assert.Contains("= [MapGoal_Place10Buildings (SelviNia.Objectives.MapGoalObjective)]\n= Place 10 buildings.\n= 0/10\n", output.Replace("\r", ""));
+                "action Console", "frames 2", "set Console.input addbuilding Lumberjack 10", "action Submit", "frames 2",
+                "action Console", "frames 2", "action Console", "frames 2",
+                "action UseOption2", "frames 5" };
+            int[][] cells = { new[] { 6, 6 }, new[] { 7, 6 }, new[] { 6, 5 }, new[] { 5, 5 }, new[] { 6, 8 }, new[] { 8, 8 }, new[] { 9, 6 }, new[] { 7, 5 }, new[] { 8, 5 }, new[] { 5, 8 } };
+            for (int i = 0; i < cells.Length; i++)
+            {
+                commands.AddRange(new[] { $"hover {cells[i][0]} {cells[i][1]}", "frames 20", "action Build", "frames 60" });
+                if (i == cells.Length - 2)
+                {
+                    commands.Add("print GlobalObjectiveManager.objectives.0.GetUiObjective.progressField.text");
+                    commands.Add("print Game.localPlayer.GetCurrentPoints");
+                }
+            }
+            commands.AddRange(new[] { "print GlobalObjectiveManager.objectives.0.GetUiObjective.progressField.text",
+                "print Game.localPlayer.GetCurrentPoints", "print Game.localPlayer.GetObjectives", "quit" });
+
+            using var game = new TestGame();
+            string text = game.Run(commands.ToArray()).Replace("\r", "");
+            Assert.Contains("= [MapGoal_Place10Buildings (SelviNia.Objectives.MapGoalObjective)]\n= Place 10 buildings.\n= 0/10\n", text);
+            List<string> shown = text.Split('\n').Where(l => l.StartsWith("= ")).Select(l => l.Substring(2)).ToList();
+            int n = shown.Count;
+            Assert.Equal(new[] { "9/10", "10/10", "[Objective: mapgoal_place_10_buildings None Completed 10]" }, new[] { shown[n - 5], shown[n - 3], shown[n - 1] });
+            Assert.InRange(int.Parse(shown[n - 2]) - int.Parse(shown[n - 4]), 100, 130);
         }
     }
 }

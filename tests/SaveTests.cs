@@ -76,8 +76,8 @@ namespace Selvinia.Tests
             Assert.Equal("1", loaded[0]);
             Assert.Equal(map, loaded[1]);
             Assert.Matches(@"^\d\d/\d\d/\d{4} \d\d:\d\d$", loaded[2]);
-            // The slot's description is the map's loca id (Map.Loca) and the points.
-            Assert.Equal("map_medium_hexagon - " + board[0], loaded[3]);
+            // The slot's description is the map's name and the points.
+            Assert.Equal("Medium hexagon - " + board[0], loaded[3]);
             Assert.Equal("Free", loaded[4]);
             Assert.Equal(board, loaded.GetRange(5, 8));
         }
@@ -162,7 +162,7 @@ namespace Selvinia.Tests
                 "print LoadPanel.saveSlots.0.descriptionTextLoca.component.text",
                 "print LoadPanel.saveSlots.0.selectButton.interactable",
                 "print LoadPanel.saveSlots.0.InfoIfInvalid.activeSelf", "quit"));
-            Assert.Equal(new[] { "Old game", "01/02/2025 03:04", "map_medium_hexagon - 12", "False", "True" }, shown.ToArray());
+            Assert.Equal(new[] { "Old game", "01/02/2025 03:04", "Medium hexagon - 12", "False", "True" }, shown.ToArray());
         }
 
         // J17: a sandbox game has every sandbox card as an endless stack; save and quit stores it under the
@@ -201,7 +201,7 @@ namespace Selvinia.Tests
                 "print GameData.loadedData.GetCurrentGameMode",
                 "print Game.localPlayer.GetCurrentSelectableBuildings.Count",
                 "print HexGrid.cells.52.BuildingType", "quit"));
-            Assert.Equal(new[] { name, prefix + " - map_medium_hexagon", "True", "Sandbox", first[1], "House" },
+            Assert.Equal(new[] { name, prefix + " - Medium hexagon", "True", "Sandbox", first[1], "House" },
                 second.ToArray());
         }
 

@@ -2385,7 +2385,7 @@ namespace SelviNia.Gameplay
 
                     localPlayer.SetCurrentKeepLevel(upgrade.keepLevel);
                     gameMenu.SetKeepFocusButton();
-                    CheckNewDeckChoice(buildingPoints);
+                    CheckNewDeckChoice(localPlayer.GetCurrentPoints());
                 }
                 else
                 {
