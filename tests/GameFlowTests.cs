@@ -25,7 +25,7 @@ namespace Selvinia.Tests
             using TestGame game = new TestGame();
             string output = game.Run(With(
                 "print Game.localPlayer.GetCurrentLevel",
-                "print Game.localPlayer.GetCurrentSelectableBuildings.0.count",
+                "print Game.localPlayer.GetCurrentSelectableBuildings.2.count",
                 "call Game.OnBuildingSelected House",
                 "hover 6 6",
                 "action Build",
@@ -41,13 +41,15 @@ namespace Selvinia.Tests
                 "frames 100",
                 "print DeckSelectionPanel.isActive",
                 "print Game.localPlayer.GetCurrentLevel",
-                "print Game.localPlayer.GetCurrentSelectableBuildings.0.count"));
+                "print Game.localPlayer.GetCurrentSelectableBuildings.2.count",
+                // The start deal's keep card is not dealt again by the later Basic draw.
+                "print Game.localPlayer.GetCurrentSelectableBuildings.0"));
 
             Assert.Contains("GAME - Auto start with Deck Basic", output);
             Assert.Contains("%% DECK UPDATED PROGRESS: 0 -> 1 / 6", output);
             List<string> shown = TestGame.Shown(output);
-            Assert.Equal(new[] { "1", "True", "1", "Basic", "False", "2" },
-                new[] { shown[0], shown[2], shown[3], shown[4], shown[5], shown[6] });
+            Assert.Equal(new[] { "1", "True", "1", "Basic", "False", "2", "{buildingType=Keep, count=1, infinite=False}" },
+                new[] { shown[0], shown[2], shown[3], shown[4], shown[5], shown[6], shown[8] });
             Assert.True(int.Parse(shown[7]) > int.Parse(shown[1]), output);
         }
 
@@ -56,8 +58,7 @@ namespace Selvinia.Tests
         {
             using TestGame game = new TestGame();
             string output = game.Run(With(
-                "call Game.AddBuilding Keep 1",
-                "call Game.OnBuildingSelected Keep",
+                "action UseOption1",
                 "hover 6 6", "action Build", "frames 100",
                 "call Game.AddPoints 100",
                 "frames 100",
@@ -81,8 +82,9 @@ namespace Selvinia.Tests
         {
             using TestGame game = new TestGame();
             string output = game.Run(With(
-                "call Game.AddBuilding Keep 1",
-                "call Game.OnBuildingSelected Keep",
+                // The start deck deals the keep as the first card.
+                "print Game.localPlayer.GetCurrentSelectableBuildings.0",
+                "action UseOption1",
                 "hover 6 6",
                 "action Build",
                 "frames 100",
@@ -106,7 +108,7 @@ namespace Selvinia.Tests
             Assert.Contains("KEEP CAN BE UPGRADED TO LEVEL: 1", output);
             Assert.Contains("GAME: UpgradeKeep 0 -> 1", output);
             Assert.Contains("NEW DECK UNLOCKED: Farming", output);
-            Assert.Equal(new[] { "0", "False", "True", "Farming", "1", "160", "[Basic, Farming]", "False" }, TestGame.Shown(output));
+            Assert.Equal(new[] { "{buildingType=Keep, count=1, infinite=False}", "0", "False", "True", "Farming", "1", "160", "[Basic, Farming]", "False" }, TestGame.Shown(output));
         }
 
         [Fact]
@@ -206,7 +208,7 @@ namespace Selvinia.Tests
                 "print GameOverExperienceScreen.overallExpField.text",
                 "print Game.localPlayer.GetCurrentPoints"));
 
-            Assert.Contains("GAME: recycled all -> points: 11", output);
+            Assert.Contains("GAME: recycled all -> points: 8", output);
             Assert.Contains("!!!!!!!! YOU CANNOT BUILD ANYTHING NEW", output);
             List<string> shown = TestGame.Shown(output);
             Assert.Equal(new[] { "True", "SPCannotBuildWon", "True", "True", "You cannot build anything more. Your tier is final.", "False" },
@@ -221,7 +223,7 @@ namespace Selvinia.Tests
         [Fact]
         public void OnAScenarioMapAScoreExactlyOnTheBronzeThresholdWinsTheMedalWhenNothingCanBeBuilt()
         {
-            // Medium circle (scenario): bronze at 166. Recycling the starting hand gives 46 points.
+            // Medium circle (scenario): bronze at 166. Recycling the starting hand gives 43 points.
             string[] Finish(int points) => new[]
             {
                 "frames 120",
@@ -238,8 +240,8 @@ namespace Selvinia.Tests
                 "print GameOver.receivedXp",
             };
             using TestGame game = new TestGame();
-            string onThreshold = game.Run(Finish(120));
-            string below = game.Run(Finish(119));
+            string onThreshold = game.Run(Finish(123));
+            string below = game.Run(Finish(122));
 
             Assert.Contains("!!!!!!!! YOU WON WITH: Bronze", onThreshold);
             Assert.Equal(new[] { "166", "SPCannotBuildWon", "Bronze", "50" }, TestGame.Shown(onThreshold));

@@ -228,7 +228,7 @@ namespace Selvinia.Tests
                 "print GlobalObjectiveManager.objectives.0.GetUiObjective.progressField.text",
                 "action Console", "frames 2", "set Console.input addbuilding Lumberjack 10", "action Submit", "frames 2",
                 "action Console", "frames 2", "action Console", "frames 2",
-                "action UseOption2", "frames 5" };
+                "action UseOption3", "frames 5" };
             int[][] cells = { new[] { 6, 6 }, new[] { 7, 6 }, new[] { 6, 5 }, new[] { 5, 5 }, new[] { 6, 8 }, new[] { 8, 8 }, new[] { 9, 6 }, new[] { 7, 5 }, new[] { 8, 5 }, new[] { 5, 8 } };
             for (int i = 0; i < cells.Length; i++)
             {

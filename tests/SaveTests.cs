@@ -98,7 +98,7 @@ namespace Selvinia.Tests
             var saved = TestGame.Shown(game.Run(Commands("frames 120", StartGame, "frames 300",
                 "set GameData.loadedData.customMPMapgGoal 500",
                 "call SaveLoadManager.SaveCurrentGame", "frames 5", print, "quit")));
-            Assert.Equal(new[] { "2", "1", "500" }, new[] { saved[0], saved[2], saved[3] });
+            Assert.Equal(new[] { "3", "1", "500" }, new[] { saved[0], saved[2], saved[3] });
 
             var loaded = TestGame.Shown(game.Run(Commands("frames 120", "call MainMenu.SelectContinue", "frames 10",
                 "call LoadPanel.saveSlots.0.OnSelect", "frames 400", print, "quit")));
