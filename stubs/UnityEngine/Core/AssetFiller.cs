@@ -83,8 +83,8 @@ namespace UnityEngine
                     if (concrete != typeof(GameObject))
                     {
                         ObjectSystem.AddComponent(template, concrete, false);
-                        string description = FieldCopier.IsEngineType(concrete) ? null : PrefabData.DescriptionOf(concrete);
-                        if (description != null) PrefabData.Apply(template, Newtonsoft.Json.Linq.JObject.Parse(description), filler, 0, true);
+                        Newtonsoft.Json.Linq.JObject description = FieldCopier.IsEngineType(concrete) ? null : PrefabData.DescriptionOf(concrete);
+                        if (description != null) PrefabData.Apply(template, description, filler, 0, true);
                     }
                     filler.Enqueue(template, 0, true);
                     s_Templates[concrete] = template;

@@ -14,11 +14,16 @@ namespace UnityEngine
         internal const string Folder = "Prefabs/";
 
         static readonly Dictionary<Type, GameObject> s_Templates = new Dictionary<Type, GameObject>();
+        static readonly Dictionary<Type, JObject> s_Descriptions = new Dictionary<Type, JObject>();
 
         // The object whose component data is being read: "./Child/Name" in the data names a component on its child.
         [ThreadStatic] static GameObject s_Owner;
 
-        internal static void Reset() => s_Templates.Clear();
+        internal static void Reset()
+        {
+            s_Templates.Clear();
+            s_Descriptions.Clear();
+        }
 
         internal static Object Resolve(string path, Type type)
         {
@@ -31,11 +36,16 @@ namespace UnityEngine
             return typeof(Transform).IsAssignableFrom(type) ? child : child.m_GameObject.GetComponent(type);
         }
 
-        // The description of the prefab carrying this component type, if one exists.
-        internal static string DescriptionOf(Type componentType)
+        // The description of the prefab carrying this component type, if one exists; read once per type.
+        internal static JObject DescriptionOf(Type componentType)
         {
-            string file = Resources.FindFile(Folder + componentType.Name, true);
-            return file == null ? null : File.ReadAllText(file);
+            if (!s_Descriptions.TryGetValue(componentType, out JObject description))
+            {
+                string file = Resources.FindFile(Folder + componentType.Name, true);
+                description = file == null ? null : JObject.Parse(File.ReadAllText(file));
+                s_Descriptions[componentType] = description;
+            }
+            return description;
         }
 
         // One template per component type stands in for that type's prefab asset.

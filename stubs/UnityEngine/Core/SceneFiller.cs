@@ -122,20 +122,20 @@ namespace UnityEngine.SceneManagement
                 }
                 Type concrete = ft.IsAbstract ? ConcreteOf(ft) : ft;
                 if (concrete == null) return null;
-                string description = FieldCopier.IsEngineType(concrete) ? null : PrefabData.DescriptionOf(concrete);
+                Newtonsoft.Json.Linq.JObject description = FieldCopier.IsEngineType(concrete) ? null : PrefabData.DescriptionOf(concrete);
                 // A prefab field gets the one template of its type, filled from its own root, as a prefab asset is.
                 if (prefab && !FieldCopier.IsEngineType(concrete))
                     return PrefabData.TemplateOf(concrete, () =>
                     {
                         GameObject template = NewChild(owner, concrete.Name, -1, SceneManager.RequiresRectTransform(concrete), true, true);
                         Component tc = ObjectSystem.AddComponent(template, concrete, false);
-                        if (description != null) PrefabData.Apply(template, Newtonsoft.Json.Linq.JObject.Parse(description), this, 0, true);
+                        if (description != null) PrefabData.Apply(template, description, this, 0, true);
                         return template;
                     }).GetComponent(concrete);
                 if (!canCreate) return null;
                 GameObject child = NewChild(owner, childName, depth, SceneManager.RequiresRectTransform(concrete), prefab, inPrefab);
                 Component c = ObjectSystem.AddComponent(child, concrete, false);
-                if (description != null) PrefabData.Apply(child, Newtonsoft.Json.Linq.JObject.Parse(description), this, depth + 1, prefab || inPrefab);
+                if (description != null) PrefabData.Apply(child, description, this, depth + 1, prefab || inPrefab);
                 if (!prefab && !inPrefab && concrete.Name == "Camera" && ObjectSystem.FindGameObjectWithTagAny("MainCamera") == null) child.tag = "MainCamera";
                 return c;
             }

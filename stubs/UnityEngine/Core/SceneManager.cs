@@ -235,8 +235,8 @@ namespace UnityEngine.SceneManagement
                     GameObject go = new GameObject(t.Name);
                     if (RequiresRectTransform(t)) ObjectSystem.AddComponent(go, typeof(RectTransform), false);
                     ObjectSystem.AddComponent(go, t, false);
-                    string description = PrefabData.DescriptionOf(t);
-                    if (description != null) PrefabData.Apply(go, Newtonsoft.Json.Linq.JObject.Parse(description), filler, 0, false);
+                    Newtonsoft.Json.Linq.JObject description = PrefabData.DescriptionOf(t);
+                    if (description != null) PrefabData.Apply(go, description, filler, 0, false);
                     roots.Add(go);
                     filler.Enqueue(go, 0);
                 }
