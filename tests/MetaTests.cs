@@ -57,8 +57,9 @@ namespace Selvinia.Tests
             Assert.Contains("= 1\n= Running\n", output.Replace("\r", ""));
         }
 
-        // J26: the first hint shows in the tooltip, the second waits; continue completes the first (saved) and shows
-        // the second; on the next start the completed hint is not created again.
+        // J26: the first hint shows in the tooltip with its continue button (no condition of its own completes it),
+        // the second waits; continue completes the first (saved) and shows the second; on the next start the
+        // completed hint is not created again.
         [Fact]
         public void Hints_ShowCompleteAndStayCompleted()
         {
@@ -67,12 +68,13 @@ namespace Selvinia.Tests
                 "print GlobalHintManager.hintsQueue",
                 "print GlobalHintManager.hintsQueue.0.GameEventState",
                 "print HintTooltipPanelHelper.tooltipPanel.titleLoca.component.text",
+                "print HintTooltipPanelHelper.tooltipPanel.continueButton.activeSelf",
                 "call HintTooltipPanelHelper.OnContinue", "frames 5",
                 "print GlobalHintManager.hints.0.GameEventState",
                 "print HintTooltipPanelHelper.tooltipPanel.titleLoca.component.text",
                 "quit");
             string text = output.Replace("\r", "");
-            Assert.Contains("= [Hint_Welcome (SelviNia.HintSystem.TooltipHint), Hint_Cards (SelviNia.HintSystem.TooltipHint)]\n= Active\n= Welcome\n", text);
+            Assert.Contains("= [Hint_Welcome (SelviNia.HintSystem.TooltipHint), Hint_Cards (SelviNia.HintSystem.TooltipHint)]\n= Active\n= Welcome\n= True\n", text);
             Assert.Contains("= Completed\n= Cards\n", text);
 
             string second = game.Run("frames 120", "print GlobalHintManager.hints", "quit");
@@ -152,8 +154,8 @@ namespace Selvinia.Tests
             Assert.Contains("= > addpoints 5\nAdded 5 points.", second.Replace("\r", ""));
         }
             // J28: the glossary lists the decks (without the keep deck), the merged buildings and the hints; a merged
-        // building whose unlock objective was completed (opening the multiplayer panel) shows its name, the other
-        // one stays locked; an unknown hint title clears the text.
+        // building whose unlock objective was completed (opening the multiplayer panel) shows its name and reward;
+        // an unknown hint title clears the text.
         [Fact]
         public void Glossary_ListsPagesAndShowsUnlockedOnes()
         {
@@ -172,16 +174,15 @@ namespace Selvinia.Tests
                 "print GameMenu.glossaryPanel.decksPanel.deckNameLoca.component.text",
                 "call GameMenu.glossaryPanel.mergedBuildingsPanel.ActivateContent true",
                 "print GameMenu.glossaryPanel.mergedBuildingsPanel.buildingNameLoca.component.text",
+                "print GameMenu.glossaryPanel.mergedBuildingsPanel.rewardPointsLoca.component.text",
                 "call GameMenu.glossaryPanel.mergedBuildingsPanel.locaTextButtons.1.onClick.Invoke",
                 "print GameMenu.glossaryPanel.mergedBuildingsPanel.buildingNameLoca.component.text",
                 "quit");
             string text = output.Replace("\r", "");
             Assert.Contains("= Each level lets you draw cards from one of your unlocked decks.\n= 0\n", text);
             Assert.Contains("= [DeckButton_Basic (SelviNia.UI.GlossaryScrollEntry), DeckButton_Farming (SelviNia.UI.GlossaryScrollEntry), DeckButton_Crafts (SelviNia.UI.GlossaryScrollEntry)]\n= Locked deck\n", text);
-            // The village (unlocked) shows its name, whatever its text; the estate stays locked.
-            List<string> shown = text.Split('\n').Where(l => l.StartsWith("= ")).Select(l => l.Substring(2)).ToList();
-            Assert.NotEqual("Locked merged building", shown[shown.Count - 2]);
-            Assert.Equal("Locked merged building", shown[shown.Count - 1]);
+            // Both merged buildings share the completed unlock objective: the village shows its name and reward.
+            Assert.Contains("= Village\n= +20 points\n= Estate\n", text);
         }
 
         // J27: two deck unlocks raised in play are shown one after the other (a repeated one is dropped); each

@@ -19,6 +19,9 @@ namespace SelviNia.HintSystem
         public override void Initialize()
         {
             base.Initialize();
+            // With no condition of its own to complete it, the hint is completed by its continue
+            // button.
+            ButtonState = gameEventTriggers.Length == 0;
             
             this.onTrigger += TriggerAction;
 
