@@ -124,6 +124,19 @@ namespace Selvinia.Tests
             Assert.Equal("False", shown[4]);
         }
 
+        // Rule: quitting a free game saves it before the host stops, so the next start lists it with its points.
+        [Fact]
+        public void Quit_SavesTheRunningFreeGame()
+        {
+            using var game = new TestGame();
+            var points = TestGame.Shown(game.Run(Commands("frames 120", StartGame, "frames 300", BuildThreeHouses,
+                "print Game.localPlayer.GetCurrentPoints", "quit")));
+            var listed = TestGame.Shown(game.Run("frames 120", "call MainMenu.SelectContinue", "frames 10",
+                "print LoadPanel.saveSlots.Count",
+                "print LoadPanel.saveSlots.0.descriptionTextLoca.component.text", "quit"));
+            Assert.Equal(new[] { "1", "Medium hexagon - " + points[0] }, listed);
+        }
+
         // Rule: delete asks first; No keeps the save, Yes deletes it and the list is refreshed.
         [Fact]
         public void Delete_AsksFirst_NoKeepsYesDeletes()

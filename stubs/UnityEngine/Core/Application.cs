@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine (engine core): Application, the data path, quitting, URLs, language and platform values. Not the real engine.
 using System;
 using System.IO;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -68,7 +69,8 @@ namespace UnityEngine
         {
             if (HasQuit) return;
             HasQuit = true;
-            foreach (MonoBehaviour mb in ObjectSystem.s_Behaviours.ToArray())
+            // The loaded scene's objects quit before the objects kept across scenes.
+            foreach (MonoBehaviour mb in ObjectSystem.s_Behaviours.ToArray().OrderBy(b => b.m_GameObject.m_DontDestroyOnLoad))
             {
                 if (mb.m_Destroyed || !mb.m_GameObject.activeInHierarchy) continue;
                 var m = PlayerLoopMethods.Get(mb.GetType(), "OnApplicationQuit");
