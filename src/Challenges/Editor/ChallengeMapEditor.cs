@@ -48,16 +48,19 @@ namespace SelviNia.Challenges.Editor
         public void SetBuilding(BuildingType building, int count)
         {
             challengeData.SetDeckBuilding(new BuildingStack(building, count));
+            hasChanges = true;
         }
         
         public void SetExtra(ExtraCardType extra, int count)
         {
             challengeData.SetExtraStack(new CardStack(extra, count));
+            hasChanges = true;
         }
         
         public void SetMapPoints(MapRanking ranking, int points)
         {
             challengeData.SetMapPointsObjectiveValue(ranking, points);
+            hasChanges = true;
         }
         
         public void SetObjective()
