@@ -270,6 +270,7 @@ namespace Selvinia.Tests
         {
             using TestGame game = new TestGame();
             string output = game.Run(With(
+                "print EscMenuPanel.isAnyContentActive",
                 "call GameMenu.OnEsc",
                 "print CurrentSettings.isPaused",
                 "print EscMenuPanel.escMenuContent.gameObject.activeSelf",
@@ -305,7 +306,7 @@ namespace Selvinia.Tests
 
             Assert.True(output.Split("GAME - Initialize\n").Length >= 4, output);
             Assert.Contains("NETWORK MANAGER: StopHost", output);
-            Assert.Equal(new[] { "True", "True", "Retry", "False", "True", "False", "False", "True", "False",
+            Assert.Equal(new[] { "False", "True", "True", "Retry", "False", "True", "False", "False", "True", "False",
                 "Your game is saved automatically.", "True", "True" }, TestGame.Shown(output));
         }
     }

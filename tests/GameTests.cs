@@ -216,6 +216,8 @@ namespace Selvinia.Tests
                 "print HexMapCamera.ZoomLevel",
                 "action CameraZoom 0,1", "frames 10", "action CameraZoom 0,0",
                 "print HexMapCamera.ZoomLevel",
+                "action ResetCamera", "frames 120",
+                "print HexMapCamera.ZoomLevel",
                 "call Game.FocusKeep", "frames 120",
                 "print HexMapCamera.transform.position.x",
                 "print HexGrid.cells.78.Position.x",
@@ -234,11 +236,12 @@ namespace Selvinia.Tests
                 "print MapOverlayManager.mapOverlays.1.IsHidden"));
 
             List<string> shown = TestGame.Shown(output);
-            Assert.Equal(13, shown.Count);
+            Assert.Equal(14, shown.Count);
             Assert.True(Number(shown[1]) > Number(shown[0]));
             Assert.NotEqual(shown[2], shown[3]);
-            Assert.InRange(Number(shown[4]) - Number(shown[5]), -0.5f, 0.5f);
-            Assert.Equal(new[] { "False", "True", "False", "True", "False", "True", "False" }, shown.Skip(6));
+            Assert.Equal(shown[2], shown[4]);
+            Assert.InRange(Number(shown[5]) - Number(shown[6]), -0.5f, 0.5f);
+            Assert.Equal(new[] { "False", "True", "False", "True", "False", "True", "False" }, shown.Skip(7));
         }
     }
 }
