@@ -25,6 +25,7 @@ namespace Selvinia.Player
         {
             SceneManager.ClearRegisteredScenes();
             Register(SceneLoader.Scene.Bootstrap,
+                typeof(global::Steamworks.Functions.SteamLanguage),
                 typeof(GameManager),
                 typeof(SelviNia.Networking.NetworkManager));
             Register(SceneLoader.Scene.MainMenu,

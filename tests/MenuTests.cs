@@ -52,6 +52,22 @@ namespace Selvinia.Tests
             Assert.Equal(new[] { "False", "0.3", "1", "True", "0", "0.8" }, Shown(second));
         }
 
+        // The platform's language (SELVINIA_LANGUAGE) is the default on a first start; the player's choice wins later.
+        [Fact]
+        public void J02_ThePlatformLanguageIsTheDefaultUntilThePlayerChoosesOne()
+        {
+            using TestGame game = new TestGame();
+            game.Environment["SELVINIA_LANGUAGE"] = "german";
+            string first = game.Run("frames 120",
+                "print PlayerProfilePanel.titleLocaField.component.text",
+                "call SettingsPanel.ActivateContent true",
+                "set SettingsPanel.languagesDropdown 0",
+                "call SettingsPanel.ApplyAndClose");
+            string second = game.Run("frames 120", "print PlayerProfilePanel.titleLocaField.component.text");
+
+            Assert.Equal(new[] { "Neuling", "Newcomer" }, Shown(first + second));
+        }
+
         [Fact]
         public void J02_CancelPutsTheOpenedValuesBack()
         {
@@ -91,6 +107,10 @@ namespace Selvinia.Tests
             }, Shown(output));
         }
 
+        // The banner element of the background category that the panel created second (its deselect handlers
+        // are the elements, in the order of the configuration).
+        private const string SecondBackground = "PlayerProfilePanel.bannerSettings.0.OnDeselect.GetInvocationList.1.Target";
+
         [Fact]
         public void J04_ProfileShowsMetaProgressionAndKeepsAChange()
         {
@@ -100,8 +120,12 @@ namespace Selvinia.Tests
                 "print PlayerProfilePanel.levelField.text",
                 "print PlayerProfilePanel.titleLocaField.component.text",
                 "call PlayerProfilePanel.SetTitle title_none title_none",
-                "call PlayerProfilePanel.SetBannerElement banner_emblem_2 Emblem");
-            Assert.Equal(new[] { "Player", "1", "Newcomer" }, Shown(first));
+                "call PlayerProfilePanel.SetBannerElement banner_emblem_2 Emblem",
+                // The second background (banner_background_1) is locked until the multiplayer panel was opened.
+                "print " + SecondBackground + ".button.interactable",
+                "call " + SecondBackground + ".Select",
+                "call PlayerProfilePanel.PlayerData.GetCurrentBannerElementID Background");
+            Assert.Equal(new[] { "Player", "1", "Newcomer", "False", "banner_background_0" }, Shown(first));
 
             string second = game.Run("frames 120",
                 "print PlayerProfilePanel.titleLocaField.component.text",
@@ -164,6 +188,13 @@ namespace Selvinia.Tests
             string output = game.Run("frames 120",
                 "call CreditsPanel.ActivateContent true",
                 "frames 2",
+                // The credits text lies in one line across its 100 wide rectangle around 0,0: the point 0,0 is over
+                // its first link, 40,0 over its second, 70,0 beside the text.
+                "call EventSystem.ClickGameObject HyperlinkOpener.gameObject",
+                "print Application.LastOpenedURL",
+                "call Input.SetMousePosition {\"x\":40,\"y\":0,\"z\":0}",
+                "call EventSystem.ClickGameObject HyperlinkOpener.gameObject",
+                "call Input.SetMousePosition {\"x\":70,\"y\":0,\"z\":0}",
                 "call EventSystem.ClickGameObject HyperlinkOpener.gameObject",
                 "print Application.LastOpenedURL",
                 "call EventSystem.ClickGameObject OpenUrlButton.gameObject",
@@ -172,8 +203,9 @@ namespace Selvinia.Tests
                 "print TooltipPanel.tooltipLoca.component.text",
                 "print TooltipPanel.isActive");
 
-            Assert.Contains("Application.OpenURL: https://example.org/thanks", output);
-            Assert.Equal(new[] { "https://example.org/thanks", "https://example.org/en/", "Farming deck", "True" }, Shown(output));
+            // Two links and the website button are opened; the click beside the text opens none.
+            Assert.Equal(3, output.Split("Application.OpenURL:").Length - 1);
+            Assert.Equal(new[] { "https://example.org/thanks", "https://example.org/tools", "https://example.org/en/", "Farming deck", "True" }, Shown(output));
         }
 
         [Fact]

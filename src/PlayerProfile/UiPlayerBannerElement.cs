@@ -1,4 +1,5 @@
 using SelviNia.Configs.PlayerConfig;
+using SelviNia.Gameplay;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -6,7 +7,8 @@ namespace SelviNia.PlayerProfile
 {
     /// <summary>
     /// One banner element of a category: shows its image and chooses it, in the selected colour,
-    /// on click. Choosing another element of the category deselects this one.
+    /// on click. Choosing another element of the category deselects this one. An element whose
+    /// unlock objective is not completed is shown locked (not interactable) and can't be chosen.
     /// </summary>
     public class UiPlayerBannerElement : MonoBehaviour
     {
@@ -31,14 +33,22 @@ namespace SelviNia.PlayerProfile
             if (button != null)
             {
                 button.onClick.AddListener(Select);
+                button.interactable = IsUnlocked;
             }
 
             panel.AddOnDeselect(type, Deselect);
             SetSelected(selected);
         }
 
+        private bool IsUnlocked => string.IsNullOrEmpty(config.UnlockID) || MetaProgression.IsObjectiveCompleted(config.UnlockID);
+
         public void Select()
         {
+            if (!IsUnlocked)
+            {
+                return;
+            }
+
             panel.SetBannerElement(config.ID, panel.SelectedBannerColor, type);
             SetSelected(true);
         }

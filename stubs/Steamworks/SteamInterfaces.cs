@@ -16,10 +16,12 @@ namespace Steamworks
 
     public static class SteamApps
     {
+        // The platform user's language: the setting SELVINIA_LANGUAGE (an API name such as "german"), else english.
         public static string GetCurrentGameLanguage()
         {
             SteamService.EnsureSignedIn();
-            return "english";
+            string language = Environment.GetEnvironmentVariable("SELVINIA_LANGUAGE");
+            return string.IsNullOrWhiteSpace(language) ? "english" : language.Trim();
         }
     }
 

@@ -152,13 +152,26 @@ namespace TMPro
 
     public static class TMP_TextUtilities
     {
-        // Nothing is laid out, so no point can be tested against the characters: any point counts
-        // as over the text's first link. -1 when the text has no link.
+        // The text stands in one line across its rectangle, each visible character an equal share
+        // of its width; the point (on the text's plane, camera or not) picks the character under it
+        // and the link that holds it. -1 outside the rectangle or where no link is.
         public static int FindIntersectingLink(TMP_Text text, Vector3 position, Camera camera)
         {
             if (text == null)
                 return -1;
-            return text.textInfo.linkCount > 0 ? 0 : -1;
+            var rect = text.rectTransform.rect;
+            var local = text.rectTransform.InverseTransformPoint(position);
+            var info = text.textInfo;
+            if (!rect.Contains(local) || info.characterCount == 0)
+                return -1;
+            var character = (int)((local.x - rect.x) / rect.width * info.characterCount);
+            for (var i = 0; i < info.linkCount; i++)
+            {
+                var link = info.linkInfo[i];
+                if (character >= link.linkTextfirstCharacterIndex && character < link.linkTextfirstCharacterIndex + link.linkTextLength)
+                    return i;
+            }
+            return -1;
         }
     }
 
