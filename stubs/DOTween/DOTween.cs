@@ -99,11 +99,6 @@ namespace DG.Tweening
             return Add(new TweenerCore<Vector3>(() => getter(), v => setter(v), endValue, duration, LerpVector3));
         }
 
-        public static Sequence Sequence()
-        {
-            return Add(new DG.Tweening.Sequence());
-        }
-
         internal static Vector3 LerpVector3(Vector3 a, Vector3 b, float t)
         {
             return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
@@ -155,37 +150,6 @@ namespace DG.Tweening
         {
             t.onComplete = action;
             return t;
-        }
-
-        public static Sequence Append(this Sequence s, Tween t)
-        {
-            s.AddTween(s.NextAppendTime(), t);
-            return s;
-        }
-
-        // Starts the tween together with the last appended one.
-        public static Sequence Join(this Sequence s, Tween t)
-        {
-            s.AddTween(s.LastAppendTime, t);
-            return s;
-        }
-
-        public static Sequence Insert(this Sequence s, float atPosition, Tween t)
-        {
-            s.AddTween(atPosition, t);
-            return s;
-        }
-
-        public static Sequence AppendCallback(this Sequence s, TweenCallback callback)
-        {
-            s.AddCallback(s.NextAppendTime(), callback);
-            return s;
-        }
-
-        public static Sequence AppendInterval(this Sequence s, float interval)
-        {
-            s.AppendInterval(interval);
-            return s;
         }
     }
 

@@ -1,4 +1,4 @@
-// Stand-in for DOTween (DG.Tweening): tweens, tweeners and sequences that run over frames of the player loop. Not the real package.
+// Stand-in for DOTween (DG.Tweening): tweens and tweeners that run over frames of the player loop. Not the real package.
 using System;
 using DG.Tweening.Core.Easing;
 using DG.Tweening.Core.Enums;
@@ -33,7 +33,6 @@ namespace DG.Tweening
         internal bool isPlaying = true;
         internal bool isComplete;
         internal bool isActive = true;
-        internal bool isSequenced;
         internal bool startupDone;
         internal float elapsedDelay;
         // Time since the start of the first loop, 0 .. duration * loops.
@@ -120,12 +119,9 @@ namespace DG.Tweening
             else if (!isComplete && !isBackwards)
             {
                 isComplete = true;
-                if (!isSequenced)
-                {
-                    isPlaying = false;
-                }
+                isPlaying = false;
                 onComplete?.Invoke();
-                if (autoKill && !isSequenced)
+                if (autoKill)
                 {
                     DOTween.KillTween(this, false);
                 }

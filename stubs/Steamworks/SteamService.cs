@@ -224,11 +224,10 @@ namespace Steamworks
         }
     }
 
-    // Calls that the start and tests use to play the other side of the platform (documented in /work/coord/API.md, "net").
+    // What a typed command (`call SteamStandIn.…`) uses to play the platform's other side, the users that the
+    // stand-in has no process for: another user enters a lobby.
     public static class SteamStandIn
     {
-        public static string DataFilePath => SteamService.DataFilePath;
-
         // Another user (by name) enters the lobby; returns that user's id.
         public static CSteamID AddLobbyMember(CSteamID lobbyId, string name)
         {
@@ -245,14 +244,6 @@ namespace Steamworks
                 lobby.members.Add(member);
             }
             return member;
-        }
-
-        // The local user accepts an invite (or picks "join" in the friends list): raises GameLobbyJoinRequested_t.
-        public static void AcceptLobbyInvite(CSteamID lobbyId)
-        {
-            SteamService.EnsureSignedIn();
-            var lobby = SteamService.GetLobby(lobbyId);
-            SteamDispatch.Post(new GameLobbyJoinRequested_t { m_steamIDLobby = lobbyId, m_steamIDFriend = lobby != null ? lobby.owner : CSteamID.Nil }, true);
         }
     }
 }

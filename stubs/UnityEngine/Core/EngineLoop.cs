@@ -35,12 +35,6 @@ namespace UnityEngine
             return condition();
         }
 
-        public static void RunSeconds(float seconds)
-        {
-            int n = (int)Math.Ceiling(seconds / FrameStep);
-            RunFrames(Math.Max(1, n));
-        }
-
         public static void RunFrame()
         {
             if (IsRunningFrame) throw new InvalidOperationException("EngineLoop.RunFrame called from inside a frame.");

@@ -79,13 +79,6 @@ namespace UnityEngine
                 m.m30 * v.x + m.m31 * v.y + m.m32 * v.z + m.m33 * v.w);
         }
 
-        public Vector3 MultiplyPoint(Vector3 p)
-        {
-            Vector4 r = this * new Vector4(p.x, p.y, p.z, 1f);
-            float w = r.w != 0f ? 1f / r.w : 1f;
-            return new Vector3(r.x * w, r.y * w, r.z * w);
-        }
-
         public Vector3 MultiplyPoint3x4(Vector3 p) => new Vector3(
             m00 * p.x + m01 * p.y + m02 * p.z + m03,
             m10 * p.x + m11 * p.y + m12 * p.z + m13,
@@ -117,40 +110,6 @@ namespace UnityEngine
         }
 
         public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s) => Translate(pos) * Rotate(q) * Scale(s);
-
-        public Matrix4x4 inverse => Inverse(this);
-
-        public static Matrix4x4 Inverse(Matrix4x4 m)
-        {
-            float[] a = new float[16];
-            for (int i = 0; i < 16; i++) a[i] = m[i % 4, i / 4];
-            // Gauss-Jordan on a row-major copy
-            float[,] g = new float[4, 8];
-            for (int r = 0; r < 4; r++)
-            {
-                for (int c = 0; c < 4; c++) g[r, c] = m[r, c];
-                g[r, 4 + r] = 1f;
-            }
-            for (int c = 0; c < 4; c++)
-            {
-                int piv = c;
-                for (int r = c + 1; r < 4; r++) if (Math.Abs(g[r, c]) > Math.Abs(g[piv, c])) piv = r;
-                if (Math.Abs(g[piv, c]) < 1e-12f) return zero;
-                if (piv != c) for (int k = 0; k < 8; k++) { float t = g[c, k]; g[c, k] = g[piv, k]; g[piv, k] = t; }
-                float d = g[c, c];
-                for (int k = 0; k < 8; k++) g[c, k] /= d;
-                for (int r = 0; r < 4; r++)
-                {
-                    if (r == c) continue;
-                    float f = g[r, c];
-                    if (f == 0f) continue;
-                    for (int k = 0; k < 8; k++) g[r, k] -= f * g[c, k];
-                }
-            }
-            Matrix4x4 inv = new Matrix4x4();
-            for (int r = 0; r < 4; r++) for (int c = 0; c < 4; c++) inv[r, c] = g[r, 4 + c];
-            return inv;
-        }
 
         public Vector3 GetPosition() => new Vector3(m03, m13, m23);
         public Vector3 lossyScale => new Vector3(GetColumn(0).magnitude, GetColumn(1).magnitude, GetColumn(2).magnitude);

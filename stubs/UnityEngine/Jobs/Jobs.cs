@@ -4,16 +4,6 @@ using UnityEngine;
 
 namespace Unity.Jobs
 {
-    public interface IJob
-    {
-        void Execute();
-    }
-
-    public interface IJobParallelFor
-    {
-        void Execute(int index);
-    }
-
     // A job is run when it is scheduled, so a handle is always complete.
     public struct JobHandle
     {
@@ -24,27 +14,6 @@ namespace Unity.Jobs
 
         public void Complete()
         {
-        }
-    }
-
-    public static class IJobExtensions
-    {
-        public static JobHandle Schedule<T>(this T jobData, JobHandle dependsOn = default(JobHandle)) where T : struct, IJob
-        {
-            jobData.Execute();
-            return default(JobHandle);
-        }
-    }
-
-    public static class IJobParallelForExtensions
-    {
-        public static JobHandle Schedule<T>(this T jobData, int arrayLength, int innerloopBatchCount, JobHandle dependsOn = default(JobHandle)) where T : struct, IJobParallelFor
-        {
-            for (int i = 0; i < arrayLength; i++)
-            {
-                jobData.Execute(i);
-            }
-            return default(JobHandle);
         }
     }
 }

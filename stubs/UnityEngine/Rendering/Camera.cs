@@ -98,15 +98,6 @@ namespace UnityEngine
             return new Vector3((ndcX + 1f) * 0.5f * pixelWidth, (ndcY + 1f) * 0.5f * pixelHeight, local.z);
         }
 
-        public Vector3 ScreenToWorldPoint(Vector3 position)
-        {
-            Vector2 ndc = ScreenToNdc(position);
-            Vector3 local = orthographic
-                ? new Vector3(ndc.x * orthographicSize * aspect, ndc.y * orthographicSize, position.z)
-                : new Vector3(ndc.x * TanHalfFov * aspect * position.z, ndc.y * TanHalfFov * position.z, position.z);
-            return transform.position + transform.rotation * local;
-        }
-
         // The ray from the near plane through the screen point.
         public Ray ScreenPointToRay(Vector3 position)
         {

@@ -85,14 +85,6 @@ namespace UnityEngine
             return m_Pixels[WrapCoordinate(y, m_Height) * m_Width + WrapCoordinate(x, m_Width)];
         }
 
-        public void SetPixel(int x, int y, Color color)
-        {
-            if (x >= 0 && y >= 0 && x < m_Width && y < m_Height)
-            {
-                m_Pixels[y * m_Width + x] = color;
-            }
-        }
-
         public void SetPixels(Color[] colors)
         {
             if (colors == null || colors.Length != m_Pixels.Length)
