@@ -64,7 +64,7 @@ namespace SelviNia.Buildings
                 return;
             }
 
-            // A marker of type MapPing is left to fall through to the ping path below.
+            // A marker of type Ping is left to fall through to the ping path below.
             if (cell.MapMarkerType != MapMarkerType.None && cell.MapMarkerType != MapMarkerType.Ping)
             {
                 OnPlacedMarker(byOtherPlayer);

@@ -601,8 +601,8 @@ namespace SelviNia.Gameplay {
 		}
 
 		/// <summary>
-		/// Unlike ApplyLoadedData, this does no version check and makes the passed object, not this
-		/// instance, the active loadedData.
+		/// Unlike ApplyLoadedData, this does no version check; this instance, holding copies of the
+		/// passed object's lists, becomes the active loadedData.
 		/// </summary>
 		public void Set(GameData gameData) {
 			this.version = String.IsNullOrEmpty(gameData.version) ? gameData.version : currentSaveGameVersion;

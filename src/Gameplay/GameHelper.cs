@@ -221,7 +221,7 @@ namespace SelviNia.Gameplay
 
         public static Rotation GetRandomRotation(RotationStep? buildingRotationStep)
         {
-            // With no step, or a step value not handled below, the rotation stays R0.
+            // With no step, or a step value not handled below, the rotation stays Unrotated.
             Rotation rotation = Rotation.Unrotated;
 
             if (buildingRotationStep.HasValue)
@@ -268,7 +268,7 @@ namespace SelviNia.Gameplay
             }
 
             // Adding 12 before the modulo keeps the sum non-negative for a single backward step,
-            // since C# % keeps the sign of the left operand: from R0 turning back one 60 degree
+            // since C# % keeps the sign of the left operand: from Unrotated turning back one 60 degree
             // step gives (0 + 12 - 2) % 12 = 10. A direction below -12 / multiplicant can still
             // produce a negative value.
             Rotation rotation = (Rotation)(((int)currentRotation + 12 + (direction * multiplicant)) % 12);

@@ -632,7 +632,7 @@ namespace SelviNia.Objectives
             }
             
             // Medal counting runs only for a positive reward. Free mode with no medal reached
-            // therefore leaves the FirstMedal label and 0 set by OnGameOver, while challenge mode
+            // therefore leaves the Bronze label and 0 set by OnGameOver, while challenge mode
             // shows the ranking that matches the final score.
             if (targetExperienceMedal > 0)
             {

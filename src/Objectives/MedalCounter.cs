@@ -59,7 +59,7 @@ namespace SelviNia.Objectives
             }
             else if (mapRanking == MapRanking.None)
             {
-                // Shame is the lowest rank, so the raw highest medal value is returned instead of
+                // None is the lowest rank, so the raw highest medal value is returned instead of
                 // a one-step increment.
                 return Game.currentGame.localPlayer.GetGameStats().highestMedalValue;
             }

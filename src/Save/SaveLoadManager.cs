@@ -71,8 +71,8 @@ namespace SelviNia.Save
 
         private void OnApplicationQuit()
         {
-            // Adventure games are saved on quit. The save may be asynchronous, so it could still
-            // be running when the application closes.
+            // Free and sandbox games are saved on quit. The save may be asynchronous, so it could
+            // still be running when the application closes.
             AutoSaveGame();
         }
 
@@ -130,7 +130,7 @@ namespace SelviNia.Save
 
         public void SaveCurrentGameWithDialog(System.Action<bool> callback = null)
         {
-            // Any game mode other than Adventure or Sandbox returns without invoking the callback.
+            // Any game mode other than Free or Sandbox returns without invoking the callback.
             string prefill = "";
             if (GameData.loadedData.GetCurrentGameMode() == GameMode.Free)
             {

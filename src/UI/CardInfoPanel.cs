@@ -110,7 +110,7 @@ namespace SelviNia.UI
 
         /// <summary>
         /// Showing the same building again returns early, so position and content stay as they are
-        /// until something resets currentBuildingType to _none_.
+        /// until something resets currentBuildingType to None.
         /// </summary>
         public void ShowBuildingInfo(BuildingType type, Vector3 position)
         {
@@ -505,8 +505,8 @@ namespace SelviNia.UI
 
         public void TryHideInfo()
         {
-            // Passes whenever any one of the three types is _none_, and RemoveInfluences sets the
-            // other two to _none_ on every show.
+            // Passes whenever any one of the three types is None, and RemoveInfluences sets the
+            // other two to None on every show.
             if (currentBuildingType == BuildingType.None || currentDeckType == DeckType.None || currentExtraCardType == ExtraCardType.None)
             {
                 HideInfo();
