@@ -111,18 +111,14 @@ namespace Selvinia.Tests
                 "print Game.localPlayer.GetCurrentPoints",
                 "print Game.localPlayer.GetGameOverState",
                 "print GameManager.highscores.challengeDatas.Count",
+                "print GameManager.highscores.challengeDatas.0.ranking",
             });
 
             using TestGame game = new TestGame();
             List<string> shown = Shown(game.Run(commands.ToArray()));
 
-            Assert.Equal(new[] { "9", "0" }, shown.GetRange(0, 2));
-            int points = int.Parse(shown[2]);
-            Assert.True(points > 0, "points " + points);
-            // challenge_01: Bronze 40, Silver 80, Gold 120.
-            string ranking = points >= 120 ? "Gold" : points >= 80 ? "Silver" : points >= 40 ? "Bronze" : null;
-            Assert.Equal(ranking != null ? "ChallengeCannotBuildWon" : "ChallengeLost", shown[3]);
-            Assert.Equal(ranking != null ? "1" : "0", shown[4]);
+            // challenge_01: Bronze 40, Silver 80, Gold 120; these cells give 41 points.
+            Assert.Equal(new[] { "9", "0", "41", "ChallengeCannotBuildWon", "1", "Bronze" }, shown);
         }
 
         [Fact]

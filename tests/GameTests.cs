@@ -44,19 +44,22 @@ namespace Selvinia.Tests
         public void J05_ANewGameFromPresetAndSeedBuildsTheSameMapForTheSameSeed()
         {
             using TestGame game = new TestGame();
-            string[] header = { "print GameData.loadedData.mapData.seed", "print GameData.loadedData.mapData.mapSize", "print HexGrid.cells.Length" };
+            string[] header = { "print GameData.loadedData.mapData.seed", "print GameData.loadedData.mapData.mapSize", "print HexGrid.cells.Length",
+                "print NetworkManager.connectedPlayers.Count", "print Game.localPlayer.isLocalPlayer", "print Game.localPlayer.playerData.playerId" };
             string first = game.Run(Then(Then(NewGame("4711", preset: 1), header), PrintCells()));
             string second = game.Run(Then(Then(NewGame("4711", preset: 1), header), PrintCells()));
             string other = game.Run(Then(Then(NewGame("4712", preset: 1), header), PrintCells()));
 
             Assert.Contains("MAP SEED STRING: 4711", first);
+            // The local host: the game's network manager adds the local player.
+            Assert.Contains("NETWORK MANAGER: OnServerAddPlayer [connId=0]", first);
             Assert.Contains("NETWORK PLAYER: InitializePlayer", first);
             List<string> a = TestGame.Shown(first), b = TestGame.Shown(second), c = TestGame.Shown(other);
-            Assert.Equal(new[] { "4711", "Normal", "256" }, a.Take(3));
-            Assert.Equal(33, a.Count);
+            Assert.Equal(new[] { "4711", "Normal", "256", "1", "True", "0" }, a.Take(6));
+            Assert.Equal(36, a.Count);
             Assert.Equal(a, b);
             Assert.Equal("4712", c[0]);
-            Assert.NotEqual(a.Skip(3), c.Skip(3));
+            Assert.NotEqual(a.Skip(6), c.Skip(6));
         }
 
         [Fact]

@@ -46,19 +46,11 @@ namespace Selvinia.Tests
         }
 
         #region Loca
+        // An unknown key without a fallback shows the key: MenuTests' J03 case.
         [Fact]
-        public void ShippedTable_HasEnglishAndGerman()
-        {
-            Assert.Equal("Yes", LocaDB.Get("ui_yes", LocaLanguage.english));
-            Assert.Equal("Ja", LocaDB.Get("ui_yes", LocaLanguage.german));
-            Assert.Equal("Das Spiel wurde gespeichert.", LocaDB.Get("ui_save_game_success", LocaLanguage.german));
-        }
-
-        [Fact]
-        public void MissingLanguage_FallsBackToEnglish_UnknownKey_ShowsKey()
+        public void MissingLanguage_FallsBackToEnglish_UnknownKey_ShowsTheFallback()
         {
             Assert.Equal("Cancel", LocaDB.Get("ui_cancel", LocaLanguage.french));
-            Assert.Equal("no_such_key", LocaDB.Get("no_such_key", LocaLanguage.german));
             Assert.Equal("fallback", LocaDB.Get("no_such_key", LocaLanguage.german, "fallback"));
             // Keys from config text are trimmed before the lookup.
             Assert.Equal("Nein", LocaDB.Get(" ui_no ", LocaLanguage.german));

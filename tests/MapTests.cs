@@ -10,8 +10,8 @@ namespace Selvinia.Tests
     /// Hex coordinate rules as the map uses them: HeightmapMapGeneration places cell (x, z) of the
     /// grid array and links its neighbours by array index, HexGrid.GetCell finds cells by
     /// coordinates and by position, HexGridChunk joins neighbours with the solid corners and the
-    /// bridge. (Generating a whole map from a seed twice needs the game's start and its
-    /// configuration; it is not tested here.)
+    /// bridge. The map built from a seed (the same seed, the same map) is J05's test, in
+    /// GameTests.
     /// </summary>
     public class MapTests
     {

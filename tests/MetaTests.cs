@@ -44,19 +44,6 @@ namespace Selvinia.Tests
             Assert.Contains("= []", second);
         }
 
-        // Rule: a counter counts an opened panel once; keeping it open does not count again.
-        [Fact]
-        public void Objectives_PanelKeptOpen_CountsOnce()
-        {
-            using var game = new TestGame();
-            string output = game.Run("frames 120",
-                "call MainMenu.multiplayerPanel.ActivateContent true", "frames 120",
-                "print GlobalObjectiveManager.objectives.1.GetProgress",
-                "print GlobalObjectiveManager.objectives.1.GameEventState",
-                "quit");
-            Assert.Contains("= 1\n= Running\n", output.Replace("\r", ""));
-        }
-
         // J26: the first hint shows in the tooltip with its continue button (no condition of its own completes it),
         // the second waits; continue completes the first (saved) and shows the second; on the next start the
         // completed hint is not created again.

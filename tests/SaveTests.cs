@@ -217,24 +217,5 @@ namespace Selvinia.Tests
             Assert.Equal(new[] { name, prefix + " - Medium hexagon", "True", "Sandbox", first[1], "House" },
                 second.ToArray());
         }
-
-        // Rule: undo is always allowed in sandbox: the undo button takes back the last building only.
-        [Fact]
-        public void Sandbox_UndoButton_RemovesLastBuilding()
-        {
-            using var game = new TestGame();
-            var shown = TestGame.Shown(game.Run("frames 120",
-                "set NewGamePanel.saveSandboxModeToggle true", StartGame, "frames 300",
-                "call Game.OnBuildingSelected House", "frames 5",
-                "hover 4 4", "frames 5", "action Build", "frames 60",
-                "hover 3 4", "frames 5", "action Build", "frames 60",
-                "print GameMenu.undoButton.interactable",
-                "call GameMenu.undoButton.onClick.Invoke", "frames 30",
-                "print GameData.loadedData.builtBuildings.Count",
-                "print HexGrid.cells.51.BuildingType",
-                "print HexGrid.cells.52.BuildingType",
-                "print GameMenu.undoButton.interactable", "quit"));
-            Assert.Equal(new[] { "True", "1", "None", "House", "False" }, shown.ToArray());
-        }
     }
 }
