@@ -64,11 +64,6 @@ namespace DG.Tweening
             return tween;
         }
 
-        internal static void Remove(Tween tween)
-        {
-            activeTweens.Remove(tween);
-        }
-
         internal static void KillTween(Tween tween, bool complete)
         {
             if (!tween.isActive)

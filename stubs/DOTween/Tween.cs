@@ -49,7 +49,7 @@ namespace DG.Tweening
         }
 
         // Sets the animated value for a time inside one loop (0..duration), with the number of loops already done.
-        internal abstract void Apply(float loopTime, int completedLoops, bool forward, bool raiseCallbacks);
+        internal abstract void Apply(float loopTime, int completedLoops);
 
         internal bool TargetIsGone()
         {
@@ -103,7 +103,7 @@ namespace DG.Tweening
                 completedLoops = duration > 0f ? (int)Math.Floor(position / duration) : 0;
                 loopTime = position - completedLoops * duration;
             }
-            Apply(loopTime, completedLoops, !isBackwards, raiseCallbacks);
+            Apply(loopTime, completedLoops);
             if (!raiseCallbacks)
             {
                 return;
@@ -168,7 +168,7 @@ namespace DG.Tweening
             startValue = getter();
         }
 
-        internal override void Apply(float loopTime, int completedLoops, bool forward, bool raiseCallbacks)
+        internal override void Apply(float loopTime, int completedLoops)
         {
             float t = EasedProgress(loopTime, completedLoops);
             if (loopType == LoopType.Incremental && completedLoops > 0)
