@@ -125,6 +125,9 @@ namespace Selvinia.Player
                     case "frames":
                         EngineLoop.RunFrames(int.Parse(rest));
                         return null;
+                    case "wait":
+                        Wait(double.Parse(rest, CultureInfo.InvariantCulture));
+                        return null;
                     case "call":
                         return Call(rest);
                     case "action":
@@ -143,6 +146,22 @@ namespace Selvinia.Player
             {
                 Exception inner = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
                 return "error: " + inner;
+            }
+        }
+
+        /// <summary>
+        /// Lets these seconds of real time pass while frames run at 60 a second, as in the engine:
+        /// frame i runs no sooner than i/60 seconds after the start, so answers from the network come within them.
+        /// </summary>
+        private static void Wait(double seconds)
+        {
+            System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+            int frames = (int)Math.Round(seconds / EngineLoop.FrameStep);
+            for (int i = 1; i <= frames; i++)
+            {
+                TimeSpan due = TimeSpan.FromSeconds(i * EngineLoop.FrameStep);
+                if (clock.Elapsed < due) System.Threading.Thread.Sleep(due - clock.Elapsed);
+                EngineLoop.RunFrame();
             }
         }
 

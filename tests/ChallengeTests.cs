@@ -198,8 +198,9 @@ namespace Selvinia.Tests
             using TimeHost host = new TimeHost(new DateTime(2027, 12, 30, 12, 0, 0, DateTimeKind.Utc));
             using TestGame game = new TestGame();
             game.Environment["SELVINIA_TIME_HOST"] = host.Address;
+            // Each wait lets real time pass for the answers of the time host.
             string output = game.Run(
-                "frames 1500",
+                "wait 5",
                 // Only the start panel counts down from here on: it must keep its own time.
                 "call PeriodicChallengePanel.gameObject.SetActive false",
                 "print PeriodicChallengeStartPanel.gameObject.activeSelf",
@@ -220,10 +221,10 @@ namespace Selvinia.Tests
                 "call Game.AddBuilding Farm -3",
                 "call Game.AddBuilding Market -1",
                 "call Game.CheckGameOverAndCoopState",
-                "frames 600",
+                "wait 5",
                 "print Game.localPlayer.GetGameOverState",
                 "call GameManager.OpenMainMenu",
-                "frames 1500",
+                "wait 5",
                 "print PeriodicChallengeStartPanel.personalBestScoreField.text",
                 "print PeriodicChallengeStartPanel.steamLeaderboardReader.rankField.text",
                 "print PeriodicChallengeStartPanel.steamLeaderboardReader.scoreField.text");
@@ -253,7 +254,7 @@ namespace Selvinia.Tests
             using TestGame game = new TestGame();
             game.Environment["SELVINIA_TIME_HOST"] = host.Address;
             string output = game.Run(
-                "frames 1500",
+                "wait 5",
                 "print GlobalTime.GetTime.Year",
                 "print PeriodicChallengeStartPanel.gameObject.activeSelf",
                 "print PeriodicChallengeStartPanel.periodicChallenge");
