@@ -159,8 +159,8 @@ namespace Selvinia.Player
             int frames = (int)Math.Round(seconds / EngineLoop.FrameStep);
             for (int i = 1; i <= frames; i++)
             {
-                TimeSpan due = TimeSpan.FromSeconds(i * EngineLoop.FrameStep);
-                if (clock.Elapsed < due) System.Threading.Thread.Sleep(due - clock.Elapsed);
+                TimeSpan early = TimeSpan.FromSeconds(i * EngineLoop.FrameStep) - clock.Elapsed;
+                if (early > TimeSpan.Zero) System.Threading.Thread.Sleep(early);
                 EngineLoop.RunFrame();
             }
         }
