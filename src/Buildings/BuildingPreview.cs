@@ -259,6 +259,8 @@ namespace SelviNia.Buildings
 
                     for (int i = 0; i < coloredMeshes.Count; i++)
                     {
+                        if(coloredMeshes[i] == null) continue;
+
                         for (int j = 0; j < coloredMeshes[i].sharedMaterials.Length; j++)
                         {
                             ChangeMaterialColor(coloredMeshes[i], j, originalColors[matIndex], reset);
