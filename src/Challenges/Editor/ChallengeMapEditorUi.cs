@@ -98,8 +98,7 @@ namespace SelviNia.Challenges.Editor
         #region Challenge
 
         /// <summary>
-        /// CreateUi is called without data, so every count shows 0 even when the generated data
-        /// holds values.
+        /// CreateUi is called with the generated data, so the counts show its values.
         /// </summary>
         private void GenerateNexChallenge(ChallengeData data, Action OnGenerated)
         {
@@ -108,7 +107,7 @@ namespace SelviNia.Challenges.Editor
                 () =>
                 {
                     OnGenerated?.Invoke();
-                    CreateUi();
+                    CreateUi(data);
                 }
             );
         }
