@@ -33,15 +33,15 @@ public class CombineMesh_Corrected : MonoBehaviour
         //for each mesh do this
         for (var i = 0; i < meshFilters.Length; i++)
         {
-            //calculate the rotation of the parent by comparing it to the mesh filters rotation
-            var rotationOfParent = Quaternion.FromToRotation(transform.eulerAngles, meshFilters[i].transform.eulerAngles);
+            //get the world rotation of the parent
+            var rotationOfParent = transform.rotation;
 
-            //subtract house's position from mesh filter
-            meshFilters[i].transform.position -= worldPos;
+            //subtract house's position from mesh filter and express it in the parent's orientation
+            meshFilters[i].transform.position = Quaternion.Inverse(rotationOfParent) * (meshFilters[i].transform.position - worldPos);
 
-            //add parent's rotation to mesh rotation
-            meshFilters[i].transform.rotation = Quaternion.Euler(meshFilters[i].transform.eulerAngles) *
-                                               Quaternion.Inverse(rotationOfParent);
+            //remove parent's rotation from mesh rotation
+            meshFilters[i].transform.rotation = Quaternion.Inverse(rotationOfParent) *
+                                               meshFilters[i].transform.rotation;
 
             //set mesh
             combine[i].mesh = meshFilters[i].sharedMesh;
@@ -51,9 +51,9 @@ public class CombineMesh_Corrected : MonoBehaviour
             meshFilters[i].gameObject.SetActive(false);
 
             //set position back
-            meshFilters[i].transform.position += worldPos;
+            meshFilters[i].transform.position = rotationOfParent * meshFilters[i].transform.position + worldPos;
             //set rotation back
-            meshFilters[i].transform.rotation *= rotationOfParent;
+            meshFilters[i].transform.rotation = rotationOfParent * meshFilters[i].transform.rotation;
         }
 
         //find parent mesh filter component
@@ -64,7 +64,7 @@ public class CombineMesh_Corrected : MonoBehaviour
         parentMeshFilter.mesh.CombineMeshes(combine);
         // The collider shares the merged mesh, so collision follows the same geometry that is
         // drawn.
-        GetComponentInChildren<MeshCollider>().sharedMesh = parentMeshFilter.mesh;
+        GetComponentInChildren<MeshCollider>(true).sharedMesh = parentMeshFilter.mesh;
         //set house gameobject active
         transform.gameObject.SetActive(true);
     }
