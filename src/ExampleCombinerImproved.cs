@@ -43,7 +43,7 @@ public class ExampleCombinerImproved : MonoBehaviour
                     _combine.subMeshIndex = materialIndex;
 
                     // Store its mesh at the local transform
-                    _combine.transform = meshFilters[index].transform.localToWorldMatrix;
+                    _combine.transform = transform.worldToLocalMatrix * meshFilters[index].transform.localToWorldMatrix;
 
                     // Deactivate the mesh
                     meshFilters[index].gameObject.SetActive(false);

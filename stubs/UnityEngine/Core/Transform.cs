@@ -82,6 +82,17 @@ namespace UnityEngine
             }
         }
 
+        public Matrix4x4 worldToLocalMatrix
+        {
+            get
+            {
+                Vector3 s = m_LocalScale;
+                Matrix4x4 local = Matrix4x4.Scale(new Vector3(1f / s.x, 1f / s.y, 1f / s.z)) *
+                                  Matrix4x4.Rotate(Quaternion.Inverse(m_LocalRotation)) * Matrix4x4.Translate(-localPosition);
+                return m_Parent == null ? local : local * m_Parent.worldToLocalMatrix;
+            }
+        }
+
         public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
         public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
 
