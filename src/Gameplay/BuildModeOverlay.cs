@@ -88,7 +88,21 @@ namespace SelviNia.Gameplay
             {
                 var data = GetBuildingData(building);
 
+                // Occupied cells keep the colour given to their building.
+                if (hexCell.BuildingType != BuildingType.None || hexCell.MergedBuildingType != MergedBuildingType.None)
+                    return;
+
+                HideCell(hexCell);
                 HighlightBiomeAndFeature(data, hexCell);
+            }
+        }
+
+        private void HideCell(HexCell hexCell)
+        {
+            if (TryGetElements(hexCell, out var overlayCells))
+            {
+                for (int i = 0; i < overlayCells.Length; i++)
+                    overlayCells[i].Show(false);
             }
         }
 
@@ -124,6 +138,7 @@ namespace SelviNia.Gameplay
             if (IsActive && building != null)
             {
                 var data = GetBuildingData(building);
+                ResetActiveElements();
 
                 // Biomes and features go first. Occupied cells are skipped there, so the building
                 // and merged-building passes can colour those cells without being overwritten.
