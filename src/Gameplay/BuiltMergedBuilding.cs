@@ -100,7 +100,11 @@ namespace SelviNia.Gameplay
             MergedBuilding mergedBuilding = Configurations._configs.mergedBuildings.GetMergedBuildingByType(buildingType);
 
             // get cell
-            HexCell centerCell = Game.currentGame.hexGrid.GetCell(centerCoordinates);
+            HexCell centerCell = Game.currentGame != null && Game.currentGame.hexGrid != null ? Game.currentGame.hexGrid.GetCell(centerCoordinates) : null;
+            if (centerCell == null)
+            {
+                return;
+            }
 
             // get formation 
             HexDirection rotation = directionRotation;
