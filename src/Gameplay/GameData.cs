@@ -382,9 +382,13 @@ namespace SelviNia.Gameplay
                             // Creating the missing entry saves again, which re-enters this method;
                             // it adds nothing further because the entry now exists.
                             AddCurrentHighscoreData(true);
-                            // Assumes the entry was appended last; if no entry was added, for
-                            // instance without a local player, this is -1 and the update throws.
-                            entryIndex = highscoreDatas.Count - 1;
+                            // Looks the entry up again; if none was added, for instance without a
+                            // local player, the pending values are kept for a later save.
+                            entryIndex = highscoreDatas.FindIndex(e => e.mapSize == mapSize && e.mapShape == mapShape);
+                            if (entryIndex == -1)
+                            {
+                                return;
+                            }
                         }
 
                         // Only scenario maps gather overall points and medals; on free maps the
