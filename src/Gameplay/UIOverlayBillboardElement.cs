@@ -11,6 +11,8 @@ namespace SelviNia.Gameplay
     public class UIOverlayBillboardElement : UIOverlayCellElement
     {
         private static bool activeTickSystem = false;
+        private static int instanceCount = 0;
+        private static UIOverlayBillboardElement tickOwner;
         private static List<Transform> billboards = new List<Transform>();
 
         private Transform cameraTransform;
@@ -20,15 +22,20 @@ namespace SelviNia.Gameplay
             // Camera.main is read once, at Awake.
             cameraTransform = Camera.main.transform;
 
+            instanceCount++;
             AddToTickSystem();
         }
 
         private void OnDestroy()
         {
-            RemoveFromTickSystem();
-            // Any single instance being destroyed empties the whole shared list and removes the
-            // tick for all instances.
-            billboards.Clear();
+            // A destroyed instance takes only its own transform out of the shared list; the tick
+            // is removed once the last instance is gone.
+            billboards.RemoveAll(t => t == transform);
+            instanceCount--;
+            if (instanceCount <= 0)
+            {
+                RemoveFromTickSystem();
+            }
         }
         private void OnUpdate()
         {
@@ -73,7 +80,8 @@ namespace SelviNia.Gameplay
             if (activeTickSystem)
             {
                 activeTickSystem = false;
-                TimeTickSystem.Instance.Remove(TickType.Highest, OnUpdate);
+                TimeTickSystem.Instance.Remove(TickType.Highest, tickOwner.OnUpdate);
+                tickOwner = null;
             }
         }
 
@@ -84,6 +92,7 @@ namespace SelviNia.Gameplay
             if (!activeTickSystem)
             {
                 activeTickSystem = true;
+                tickOwner = this;
                 TimeTickSystem.Instance.Add(TickType.Highest, OnUpdate);
             }
         }
