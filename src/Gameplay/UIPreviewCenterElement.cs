@@ -58,6 +58,7 @@ namespace SelviNia.Gameplay
             else
             {
                 // Hiding keeps the current childIndex and ignores the index passed in.
+                PreviewSystem.onCompleteUpdateData -= OnCompleteUpdateData;
                 base.Show(state, childIndex);
             }
         }
