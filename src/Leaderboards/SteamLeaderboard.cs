@@ -39,10 +39,11 @@ namespace SelviNia.Leaderboards
         {
             if (!IsRequesting && requests.Count > 0)
             {
-                // The request is invoked before it is removed, so a request that sets IsRequesting
+                // The request is removed before it is invoked, so a request that sets IsRequesting
                 // keeps the rest of the queue waiting.
-                requests[0]?.Invoke();
+                var request = requests[0];
                 requests.RemoveAt(0);
+                request?.Invoke();
             }
         }
 
@@ -140,7 +141,6 @@ namespace SelviNia.Leaderboards
             // passes.
             if (!await Connectivity.IsWithinTimeRange(start, end) || !IsScoreWithinLimit(score, scoreLimit))
             {
-                IsRequesting = false;
                 TriggerNextRequest();
             }
             else
@@ -187,11 +187,12 @@ namespace SelviNia.Leaderboards
         }
 
         /// <summary>
-        /// This method has no IsRequesting guard or set. It relies on the caller's checks, and its
-        /// upload callback still clears the flag.
+        /// This method has no IsRequesting guard. It relies on the caller's checks, marks the
+        /// request busy, and its upload callback clears the flag.
         /// </summary>
         private static void SetScoreAndDetailsInternal(Steamworks.SteamLeaderboard_t leaderboard, int score, int[] scoreDetails)
         {
+            IsRequesting = true;
             var apiCall = Steamworks.SteamUserStats.UploadLeaderboardScore(
                 leaderboard,
                 Steamworks.ELeaderboardUploadScoreMethod.k_ELeaderboardUploadScoreMethodKeepBest,
@@ -573,10 +574,11 @@ namespace SelviNia.Leaderboards
                 });
             }
             // The flag is cleared before the callback so a new request made inside it is accepted.
-            // The callback is then dropped so a later result cannot reach it.
+            // The callback is dropped before it runs so a later result cannot reach it.
             IsRequesting = false;
-            onGetEntries?.Invoke(entries);
+            var entriesCallback = onGetEntries;
             onGetEntries = null;
+            entriesCallback?.Invoke(entries);
             TriggerNextRequest();
         }
         /// <summary>
@@ -610,13 +612,16 @@ namespace SelviNia.Leaderboards
                 details = bufferDetails,
             };
 
-            onGetPlayerRank?.Invoke(entry.m_nGlobalRank);
-            onGetPlayerScore?.Invoke(entry.m_nScore);
-            onGetLeaderboardPlayerEntry?.Invoke(entries, bufferDetails);
-
+            var rankCallback = onGetPlayerRank;
+            var scoreCallback = onGetPlayerScore;
+            var entryCallback = onGetLeaderboardPlayerEntry;
             onGetPlayerRank = null;
             onGetPlayerScore = null;
             onGetLeaderboardPlayerEntry = null;
+
+            rankCallback?.Invoke(entry.m_nGlobalRank);
+            scoreCallback?.Invoke(entry.m_nScore);
+            entryCallback?.Invoke(entries, bufferDetails);
             TriggerNextRequest();
         }
 
@@ -647,11 +652,21 @@ namespace SelviNia.Leaderboards
         /// </summary>
         private static void OnLeaderboardFindResultSetScore(LeaderboardFindResult_t callback, bool failure)
         {
+            if (failure || callback.m_bLeaderboardFound == 0)
+            {
+                TriggerNextRequest();
+                return;
+            }
             SetScoreInternal(callback.m_hSteamLeaderboard, score);
         }
 
         private static void OnLeaderboardFindResultSetScoreAndDetails(LeaderboardFindResult_t callback, bool failure)
         {
+            if (failure || callback.m_bLeaderboardFound == 0)
+            {
+                TriggerNextRequest();
+                return;
+            }
             SetScoreAndDetailsInternal(callback.m_hSteamLeaderboard, score, scoreDetails);
         }
 
@@ -678,11 +693,12 @@ namespace SelviNia.Leaderboards
         }
 
         /// <summary>
-        /// Only clears the flag. The queue is not advanced here, and the result is not checked.
+        /// Clears the flag and advances the queue. The result is not checked.
         /// </summary>
         private static void OnLeaderboardUploadResult(LeaderboardScoreUploaded_t callback, bool failure)
         {
             IsRequesting = false;
+            TriggerNextRequest();
         }
 
         /// <summary>
