@@ -318,7 +318,7 @@ namespace SelviNia.Leaderboards
         {
             // Unity overloads == so a destroyed object compares equal to null; this guards against
             // a callback arriving after the panel was destroyed.
-            if (this.gameObject == null)
+            if (this == null)
             {
                 return;
             }
