@@ -112,7 +112,7 @@ namespace SelviNia.Loca
                 if (locaTexts.ContainsKey(key))
                 {
                     string locaTxt = "";
-                    if (locaTexts[key].ContainsKey(lang))
+                    if (locaTexts[key].ContainsKey(lang) && !string.IsNullOrEmpty(locaTexts[key][lang]))
                     {
                         locaTxt = locaTexts[key][lang];
                     }
