@@ -722,6 +722,11 @@ namespace SelviNia.Map
                 }
             }
 
+            if (neighbor.HasIncomingRiver)
+            {
+                neighbor.RemoveIncomingRiver();
+            }
+
             cellData.outgoingRiver = direction;
             cellData.hasOutgoingRiver = true;
             
