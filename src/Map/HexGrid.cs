@@ -1477,10 +1477,10 @@ namespace SelviNia.Map
                         }
                             
                         // Ridges on neighbours that point into the removed mountain are removed
-                        // too. The loop does not skip null neighbours.
+                        // too. Null neighbours at the map edge are skipped.
                         foreach (var n in cell.neighbors)
                         {
-                            if (n.HasMountainRidge && (n.mountainRidgeDirection ==
+                            if (n != null && n.HasMountainRidge && (n.mountainRidgeDirection ==
                                                     n.GetDirection(cell)))
                             {
                                 Destroy(n.mountainRidgeObject);
@@ -1620,7 +1620,8 @@ namespace SelviNia.Map
                 cell.riverDecal = riverFeature;
             }
 
-            HexCellFeature cellFeature = cell.HasRiver ? HexCellFeature.RiverSource : HexCellFeature.None;
+            HexCellFeature cellFeature = cell.HasRiver ? HexCellFeature.RiverSource :
+                (cell.BlockerType == HexCellFeature.RiverSource ? HexCellFeature.None : cell.BlockerType);
 
             // Oasis cells always carry a blocker. An existing blocker is kept, otherwise kelp is
             // set, so river state never clears it.
