@@ -631,7 +631,7 @@ namespace SelviNia.Map
                 e4 = EdgeVertices.HorizontalLerpB(begin, end, 1f - distance);
             }
 
-            if (withRiver && !generateCliffs)
+            if (withRiver && generateCliffs)
             {
                 TriangulateEdgeStripWithRiver(begin, beginCell.VertexColor, e3, c3);
                 // The middle strip between e3 and e4 is left out whenever the pair is a cliff.
@@ -640,7 +640,7 @@ namespace SelviNia.Map
             }
             else
             {
-                if (!generateCliffs)
+                if (generateCliffs)
                 {
                     TriangulateEdgeStrip(begin, beginCell.VertexColor, e3, c3);
                     if (beginCell.GetEdgeType(endCell) != HexEdgeType.Cliff) TriangulateEdgeStrip(e3, c3, e4, c4);
