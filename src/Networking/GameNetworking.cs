@@ -294,8 +294,8 @@ namespace SelviNia.Networking
                 // Change currentTurnPlayerIndex - find next turn player if not game over
                 bool foundNextPlayer = false;
                 // Starts at offset 1, so the current player is checked last. For example with 3
-                // players and current index 2, the order checked is 0, then 1.
-                for (int i = 1; i < NetworkManager._networkManager.connectedPlayers.Count; i++)
+                // players and current index 2, the order checked is 0, then 1, then 2.
+                for (int i = 1; i <= NetworkManager._networkManager.connectedPlayers.Count; i++)
                 {
                     int nextPlayerIndex = (currentTurnPlayerIndex + i) % (NetworkManager._networkManager.connectedPlayers.Count);
                     NetworkPlayer nextPlayer = NetworkManager._networkManager.connectedPlayers[nextPlayerIndex];
