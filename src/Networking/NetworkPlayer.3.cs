@@ -63,8 +63,8 @@ namespace SelviNia.Networking
                     // Generate categories list, so in each category only one extra is present
                     for (int j = 0; j < maxExtraCount && unlockedCategories.Count > 0; j++)
                     {
-                        // First pass: categories not yet offered that hold at least one extra
-                        // within budget, lock state ignored.
+                        // First pass: categories not yet offered that hold at least one unlocked
+                        // extra within budget.
                         notPickedCategDeterministics = new List<Deterministics>();
                         for (int i = 0; i < extraCategoryDeterministics.Count; i++)
                         {
@@ -74,7 +74,7 @@ namespace SelviNia.Networking
                                 List<ExtraCard> extrasFromCategory = Configurations._configs.extraCards.GetExtrasByCategory((ExtraCardCategory)extraCategoryDeterministics[i].enumValue);
                                 for (int k = 0; k < extrasFromCategory.Count; k++)
                                 {
-                                    if(extrasFromCategory[k].ExtraValue <= extraBudget)
+                                    if(extrasFromCategory[k].ExtraValue <= extraBudget && extrasFromCategory[k].isUnlocked(true))
                                     {
                                         extraInBudgetPresent = true;
                                         break;
@@ -99,9 +99,8 @@ namespace SelviNia.Networking
                             }
                         }
                         
-                        // Second pass repeats the filter with the unlock check added; only this
-                        // list is drawn from, so a category whose in-budget extras are all locked
-                        // can still be skipped after the reset.
+                        // Second pass repeats the same filter after any reset; only this list is
+                        // drawn from.
                         notPickedCategDeterministics = new List<Deterministics>();
                         
                         for (int i = 0; i < extraCategoryDeterministics.Count; i++)
