@@ -422,9 +422,9 @@ namespace SelviNia.Networking
                 if (deckLevels[i].deckType == deckType) return deckLevels[i];
             }
 
-            // A deck with no stored entry is reported at level 0 and is not added to the list, so
-            // this lookup never changes deckLevels.
-            return new DeckLevel(deckType, 0);
+            // A deck with no stored entry is reported at its configured start level and is not
+            // added to the list, so this lookup never changes deckLevels.
+            return new DeckLevel(deckType, Configurations._configs.decks.GetDeckByType(deckType).StartDeckLevel);
         }
     
         [Client]
