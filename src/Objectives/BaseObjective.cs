@@ -84,6 +84,7 @@ namespace SelviNia.Objectives
         {
             base.OnComplete();
             onProgressChanged?.Invoke();
+            onStateChanged?.Invoke();
         }
 
         /// <summary>
