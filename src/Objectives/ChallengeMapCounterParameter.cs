@@ -74,8 +74,9 @@ namespace SelviNia.Objectives
 
         public List<ChallengeEntryData> GetFilteredChallengeDatas(List<ChallengeEntryData> highscores)
         {
-            // AnyPuzzleChallenge keeps the list as is; every other type filters by challenge ID.
-            if (mapCounterType == MapCounterType.AnyPuzzleChallenge)
+            // Any, AnyPuzzleChallenge and AnyPeriodicChallenge keep the list as is; the specific types filter by challenge ID.
+            if (mapCounterType == MapCounterType.Any || mapCounterType == MapCounterType.AnyPuzzleChallenge ||
+                mapCounterType == MapCounterType.AnyPeriodicChallenge)
             {
                 return highscores;
             }
