@@ -61,12 +61,9 @@ namespace SelviNia.Objectives
 
         private bool CanCreateHighscore()
         {
-            TierHighscoreEntryData tierHighscoreEntryData = GameManager.highscores.GetTierHighscoreDataForMap(GameData.loadedData.mapData.mapSize, GameData.loadedData.mapData.mapShape);
-            HighscoreEntryData highscoreEntryData = GameManager.highscores.GetHighscoreDataForMap(GameData.loadedData.mapData.mapSize, GameData.loadedData.mapData.mapShape);
-
-            // Any one of tier data, plain highscore data or current map info is enough to show the
-            // objective.
-            if (tierHighscoreEntryData == null && highscoreEntryData == null && Game.currentGame.currentMapInfo == null)
+            // Every text reads the current map info, so it is required; tier or plain highscore
+            // data is optional.
+            if (Game.currentGame.currentMapInfo == null)
             {
                 return false;
             }
