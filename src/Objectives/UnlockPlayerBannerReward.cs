@@ -36,7 +36,7 @@ namespace SelviNia.Objectives
 		}
 
 		/// <summary>
-		/// Unlike GetSprite, this and GetRewardDisplay do not check for an empty ID or a missing
+		/// Unlike GetSprite, this does not check for an empty ID or a missing
 		/// config.
 		/// </summary>
 		protected override string GetTooltipLocaID()
@@ -46,7 +46,12 @@ namespace SelviNia.Objectives
 
 		protected override string GetRewardDisplay()
 		{
-			return LocaDB.Get(MetaProgression.GetPlayerProfileData().GetPlayerBannerConfig(BannerID, CategoryType).LocaID, CurrentSettings.currentLanguage);
+			var bannerConfig = MetaProgression.GetPlayerProfileData().GetPlayerBannerConfig(BannerID, CategoryType);
+
+			if(bannerConfig == null)
+				return string.Empty;
+
+			return LocaDB.Get(bannerConfig.LocaID, CurrentSettings.currentLanguage);
 		}
 
 		/// <summary>
