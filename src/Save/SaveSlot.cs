@@ -82,10 +82,10 @@ namespace SelviNia.Save
         private void Initialize(string path, string buttonLoca, Action<string> onSelect, Action<string> onDelete, bool isAutosave = false)
         {
             this.path = path;
-            // Handlers are added, not replaced, so calling Initialize twice on one slot fires each
-            // handler twice.
-            this.onSelect += onSelect;
-            this.onDelete += onDelete;
+            // Handlers are replaced, not added, so calling Initialize again on one slot keeps only
+            // the latest handlers.
+            this.onSelect = onSelect;
+            this.onDelete = onDelete;
 
             // A null handler hides its button, so a slot can be shown without select or delete.
             selectButton.gameObject.SetActive(onSelect != null);
