@@ -89,6 +89,8 @@ namespace Selvinia.Steamworks
         /// </summary>
         public static List<CSteamID> steamLobbyIds = new List<CSteamID>();
 
+        private CSteamID requestedJoinLobbyId = CSteamID.Nil;
+
         void Awake()
         {
             if(_steamLobby == null)
@@ -213,8 +215,7 @@ namespace Selvinia.Steamworks
                         if (ulong.TryParse(commandLineArgs[i + 1], out var lobbyIdForSteam) && lobbyIdForSteam > 0)
                         {
                             CSteamID steamLobbyId = new CSteamID(lobbyIdForSteam);
-                            _steamLobby.JoinLobby(steamLobbyId);
-                            _steamLobby.OnJoinLobbyFromOutside(steamLobbyId);
+                            _steamLobby.RequestJoinLobby(steamLobbyId);
                         }
                         break;
                     }
@@ -418,28 +419,38 @@ namespace Selvinia.Steamworks
 
         /// <summary>
         /// Lobby metadata must be loaded before the join checks can pass, so the join is deferred
-        /// until the next data update.
+        /// until the requested lobby's data update.
         /// </summary>
         void OnLobbyJoinRequested(GameLobbyJoinRequested_t result)
         {
             var joinLobbyId = result.m_steamIDLobby;
-            onLobbyDataUpdated += JoinLobbyOnRequest;
-            SteamMatchmaking.RequestLobbyData(joinLobbyId);
+            RequestJoinLobby(joinLobbyId);
 
             Debug.LogFormat("STEAM: OnLobbyJoinRequested {0}", SteamMatchmaking.GetLobbyData(joinLobbyId, nameKey));
         }
 
         /// <summary>
-        /// Unsubscribes first so it runs once. It fires on the next update for any lobby, not only
-        /// the requested one.
+        /// Unsubscribes first so it runs once. Updates for lobbies other than the requested one
+        /// are ignored.
         /// </summary>
         void JoinLobbyOnRequest(CSteamID joinLobbyId)
         {
+            if (joinLobbyId != requestedJoinLobbyId)
+            {
+                return;
+            }
             onLobbyDataUpdated -= JoinLobbyOnRequest;
             JoinLobby(joinLobbyId);
             OnJoinLobbyFromOutside(joinLobbyId);
 
             Debug.LogFormat("STEAM: JoinLobbyOnRequest {0}", SteamMatchmaking.GetLobbyData(joinLobbyId, nameKey));
+        }
+
+        private void RequestJoinLobby(CSteamID lobbyId)
+        {
+            requestedJoinLobbyId = lobbyId;
+            onLobbyDataUpdated += JoinLobbyOnRequest;
+            SteamMatchmaking.RequestLobbyData(lobbyId);
         }
 
         void OnLobbyEntered(LobbyEnter_t result)
