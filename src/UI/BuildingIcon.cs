@@ -17,9 +17,9 @@ namespace SelviNia.UI
         [SerializeField] private TMPLocalization nameLoca;
         [SerializeField] private TooltipTrigger tooltipTrigger;
         /// <summary>
-        /// Serialized by reference, unlike the other fields.
+        /// Serialized like the other fields, as an asset reference.
         /// </summary>
-        [SerializeReference] private Sprite hiddenImage;
+        [SerializeField] private Sprite hiddenImage;
 
         public void Hide()
         {
