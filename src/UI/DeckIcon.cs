@@ -15,7 +15,7 @@ namespace SelviNia.UI
         [SerializeField] private Image image;
         [SerializeField] private TMPLocalization nameLoca;
         [SerializeField] private TooltipTrigger tooltipTrigger;
-		[SerializeReference] private Sprite hiddenImage;
+		[SerializeField] private Sprite hiddenImage;
 
 		#region UPROPS
 		public DeckType DeckType => deckType;
