@@ -140,7 +140,7 @@ namespace SelviNia.UI
         /// </summary>
         void TriggerAnimation(Graphic graphic, string triggername)
         {
-            var animator = graphic.GetComponent<Animator>();
+            var animator = graphic != null ? graphic.GetComponent<Animator>() : null;
             
             if (animator != null && animator.isActiveAndEnabled && animator.hasBoundPlayables && !string.IsNullOrEmpty(triggername))
             {
