@@ -37,7 +37,7 @@ namespace SelviNia.UI
 				// A deck with no image uses the shared default image with a black tint.
 				var sprite = deck.Image != null ? deck.Image : Configurations._configs.decks.DefaultImage;
 				var tintColor = deck.Image != null ? deck.TintColor : Color.black;
-				var hideLoca = hideLocaIfIconIsGiven && deck.Image == null;
+				var hideLoca = hideLocaIfIconIsGiven && deck.Image != null;
 
 				locaText.SetLoca(deck.DeckLoca);
 				nameContainer?.gameObject.SetActive(false);
@@ -57,7 +57,7 @@ namespace SelviNia.UI
 			{
 				var sprite = extra.Image != null ? extra.Image : Configurations._configs.decks.DefaultImage;
 				var tintColor = Color.black;
-				var hideLoca = hideLocaIfIconIsGiven && extra.Image == null;
+				var hideLoca = hideLocaIfIconIsGiven && extra.Image != null;
 
 				locaText.SetLoca(extra.CardLoca);
 				nameContainer?.gameObject.SetActive(false);

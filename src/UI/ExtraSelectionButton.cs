@@ -41,7 +41,7 @@ namespace SelviNia.UI
 				{
 					var sprite = extra.Image != null ? extra.Image : Configurations._configs.decks.DefaultImage;
 					var tintColor = Color.black;
-					var hideLoca = hideLocaIfIconIsGiven && extra.Image == null;
+					var hideLoca = hideLocaIfIconIsGiven && extra.Image != null;
 
 					locaText.SetLoca(extra.CardLoca);
 					countText.text = extraCardStack.count.ToString();
