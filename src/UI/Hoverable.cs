@@ -8,7 +8,7 @@ namespace SelviNia.UI
 {
     /// <summary>
     /// Base for UI elements that react to pointer hover with configurable delays. T is fetched from
-    /// the same GameObject in Awake and receives forwarded enter and exit events when it implements
+    /// the same GameObject in Awake and receives enter and exit events from the EventSystem when it implements
     /// the matching handler.
     /// </summary>
     public abstract class Hoverable<T> : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerClickHandler where T : Component
@@ -53,7 +53,7 @@ namespace SelviNia.UI
             // must check pointerHover themselves to drop a stale enter.
             StartCoroutine(StartCountdownCoroutine(waitForSecondsOnEnter, () => OnHover(true, eventData)));
 
-            if (component is IPointerEnterHandler)
+            if (component is IPointerEnterHandler && component.gameObject != gameObject)
             {
                 ((IPointerEnterHandler)component).OnPointerEnter(eventData);
             }
@@ -76,7 +76,7 @@ namespace SelviNia.UI
                 }))
             ));
 
-            if (component is IPointerExitHandler)
+            if (component is IPointerExitHandler && component.gameObject != gameObject)
             {
                 ((IPointerExitHandler)component).OnPointerExit(eventData);
             }
