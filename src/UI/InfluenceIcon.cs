@@ -172,13 +172,15 @@ namespace SelviNia.UI {
         }
 
         /// <summary>
-        /// All three icon containers are hidden first so an icon left over from an earlier call
-        /// never stays visible next to the new one.
+        /// All icon containers, including the locked one, are hidden first so an icon left over
+        /// from an earlier call never stays visible next to the new one.
         /// </summary>
         public void ShowInfluence(InfluenceInfo influence) {
             influenceBuildingContainer.gameObject.SetActive(false);
             influenceBiomeContainer.gameObject.SetActive(false);
             influenceFeatureContainer.gameObject.SetActive(false);
+            lockedContainer.gameObject.SetActive(false);
+            textContainer.gameObject.SetActive(true);
 
             if (influence.isUnlocked) {
                 ShowUnlockedInfluence(influence);
@@ -223,6 +225,7 @@ namespace SelviNia.UI {
             Image activeIcon = null;
             Image activeBorder = null;
             RectTransform activeContainer = null;
+            var pointsShown = showPoints;
 
             switch (influence.type) {
                 case InfluenceType.Building:
@@ -235,9 +238,8 @@ namespace SelviNia.UI {
                     activeIcon = influenceBuildingIcon;
                     activeBorder = influenceBuildingBorder;
                     activeContainer = influenceBuildingContainer;
-                    // This writes the field, so once a deck building is shown, points stay hidden
-                    // for every later call until ShowInfluence with flags sets showPoints again.
-                    showPoints = false;
+                    // Points are hidden for this deck building entry only.
+                    pointsShown = false;
                     break;
                 case InfluenceType.Feature:
                     activeIcon = influenceFeatureIcon;
@@ -268,7 +270,7 @@ namespace SelviNia.UI {
             activeContainer.gameObject.SetActive(showIcon);
 
             if (showText) {
-                if (showPoints) {
+                if (pointsShown) {
                     // Builds a pattern such as "Building tag (Points tag)" whose tags are filled
                     // by the LocaTagStyle entries below, e.g. a building with 3 points shows its
                     // name followed by "(3)".
@@ -292,11 +294,11 @@ namespace SelviNia.UI {
                 } else {
                     influenceLoca.SetLoca(influence.locaId);
                 }
-            } else if (showPoints) {
+            } else if (pointsShown) {
                 influenceLoca.SetLoca(influence.points.ToString());
             } else {
-                // The text container is only ever hidden here and never shown again, so a later
-                // call with text enabled needs it reactivated elsewhere.
+                // ShowInfluence shows the text container again on every call, so hiding it here
+                // only affects this entry.
                 textContainer.gameObject.SetActive(false);
             }
 
@@ -316,8 +318,7 @@ namespace SelviNia.UI {
 
 
         private void ShowLockedInfluence(InfluenceInfo influence) {
-            // The locked container is never hidden in ShowInfluence, so after a locked entry it
-            // stays visible for later unlocked ones.
+            // ShowInfluence hides the locked container first, so it only shows for locked entries.
             lockedContainer.gameObject.SetActive(showIcon);
 
             if (showPoints) {
