@@ -83,7 +83,7 @@ namespace SelviNia.UI
             if (isLastTurn)
             {
                 ownTurnOverlay.ActivateContent(false);
-                lastTurnOverlay.ActivateContent(!show);
+                lastTurnOverlay.ActivateContent(show);
             }
             else
             {
