@@ -16,9 +16,9 @@ namespace SelviNia.UI
         {
             if (inputField != null)
             {
-                // int.Parse throws on non-numeric text, for example "abc" or text with extra
-                // spaces.
-                if (string.IsNullOrEmpty(inputField.text) || int.Parse(inputField.text) < limit)
+                // Text that is not a valid int, for example "abc", "-" or a number too large,
+                // is replaced with limit.
+                if (string.IsNullOrEmpty(inputField.text) || !int.TryParse(inputField.text, out int value) || value < limit)
                 {
                     inputField.text = limit.ToString();
                 }
