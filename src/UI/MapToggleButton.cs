@@ -96,6 +96,7 @@ namespace SelviNia.UI
         {
             toggle.interactable = unlocked;
             isUnlocked = unlocked;
+            this.unlockId = unlockId;
             RebuildLayout();
             RebuildLayoutAtEndOfFrame();
         }
@@ -135,6 +136,7 @@ namespace SelviNia.UI
                 if (tierImage != null)
                 {
                     tierImage.sprite = tierData.Icon;
+                    tierImage.gameObject.SetActive(true);
                 }
                 if (tierBackground != null)
                 {
