@@ -145,7 +145,7 @@ namespace SelviNia.UI
         {
             get
             {
-                float value    = panelTransform.position.y - (defaultPanel_Y * GetCanvasRelativeRatio());
+                float value    = panelTransform.position.y - GetMinPanelWorldLimit();
                 float relRange = GetMaxPanelWorldLimit()   - GetMinPanelWorldLimit();
                 return value/relRange;
             }
@@ -267,7 +267,7 @@ namespace SelviNia.UI
         public void TriggerOnMouseUp()
         {
             // A quick release without much movement is treated as a click on the handle.
-            if (onPanel && canCancelDrag)
+            if (onPanel && canCancelDrag && handleClickToggle)
             {
                 OnHandleClick();
                 return;
@@ -558,6 +558,10 @@ namespace SelviNia.UI
                     onAddAndClosedNotification?.Invoke();
                 }
             }
+            else
+            {
+                newEntry.Deactivate();
+            }
         }
         
         /// <summary>
@@ -578,6 +582,10 @@ namespace SelviNia.UI
             if (notificationFilterToggle && notificationFilterToggle.State)
             {
                 newEntry.Activate();
+            }
+            else
+            {
+                newEntry.Deactivate();
             }
         }
 
