@@ -113,7 +113,7 @@ namespace SelviNia.UI
 			fadeInImage.canvasRenderer.SetAlpha(0);
 			fadeInImage.CrossFadeAlpha(1, fadeInTime, false);
 			// The extra 0.05 seconds lets the cross-fade finish before callbacks run.
-			StartCountdown(fadeInTime + 0.05f, onFadeInComplete);
+			StartCountdown(fadeInTime + 0.05f, () => onFadeInComplete?.Invoke());
 		}
 
 		private void FadeOut()
@@ -123,7 +123,7 @@ namespace SelviNia.UI
 			Show();
 			fadeOutImage.canvasRenderer.SetAlpha(1);
 			fadeOutImage.CrossFadeAlpha(0, fadeOutTime, false);
-			StartCountdown(fadeOutTime + 0.05f, onFadeOutComplete);
+			StartCountdown(fadeOutTime + 0.05f, () => onFadeOutComplete?.Invoke());
 		}
 
 		private async Task StartCountdown(float waitForSeconds, Action callback)
