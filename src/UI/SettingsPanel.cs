@@ -380,8 +380,8 @@ namespace SelviNia.UI
             prevAutosaveEnabled = enableAutosaveToggle.isOn = CurrentSettings.ReadCurrentAutosaveEnabledAsBoolean();
 
             prevTargetFpsToggled = targetFpsToggle.isOn = CurrentSettings.ReadCurrentTargetFpsToggledAsBoolean(); 
-            // Stored as text in the input field. SaveValues and Apply read it back with int.Parse,
-            // which throws if the text is not an integer.
+            // Stored as text in the input field. SaveValues reads it back with int.Parse, which
+            // throws if the text is not an integer.
             prevTargetFps = CurrentSettings.ReadCurrentTargetFpsValue();
             targetFpsInput.text = prevTargetFps.ToString();
 
@@ -623,14 +623,16 @@ namespace SelviNia.UI
             prevTargetFpsToggled = targetFpsToggle.isOn;
             CurrentSettings.SetTargetFpsToggled(prevTargetFpsToggled);
             
-            // An invalid fps entry throws here, and every setting after this line is skipped.
-            prevTargetFps = int.Parse(targetFpsInput.text);
+            // An invalid fps entry keeps the previous value.
+            if (int.TryParse(targetFpsInput.text, out int targetFps))
+                prevTargetFps = targetFps;
             CurrentSettings.SetTargetFpsValue(prevTargetFps);
 
             prevBackgroundFpsToggled = backgroundFpsToggle.isOn;
             CurrentSettings.SetBackgroundFpsToggled(prevBackgroundFpsToggled);
             
-            prevBackgroundFps = int.Parse(backgroundFpsInput.text);
+            if (int.TryParse(backgroundFpsInput.text, out int backgroundFps))
+                prevBackgroundFps = backgroundFps;
             CurrentSettings.SetBackgroundFpsValue(prevBackgroundFps);
 
 
