@@ -143,6 +143,7 @@ namespace SelviNia.UI
                 }
                 else
                 {
+                    additionalPanel.ActivateContent(select, null, true);
                     if (tabPanel != null && tabPanel.isActive != select) tabPanel.ActivateContent(select, onContentDeactivated);
                     foreach (var item in additionalTransforms) item.gameObject.SetActive(select);
                 }
