@@ -296,5 +296,21 @@ namespace Selvinia.Tests
             Assert.Equal(new[] { "3", "#1", "Bob", "220", "#2", "Alice", "150", "#3", "Carol", "2", "150" }, Shown(output));
             Assert.Contains("Platform overlay (not shown):", output);
         }
+
+        // Entries asked for while an upload runs wait in the queue and are read once it ends.
+        [Fact]
+        public void J20_EntriesAskedForDuringAnUploadAreReadAfterIt()
+        {
+            using TestGame game = new TestGame();
+            string output = game.Run("frames 120",
+                "call SteamLeaderboard.SetScore \"Weekly #1\" 150",
+                "call SteamLeaderboardReader.UpdateElements \"Weekly #1\"",
+                "frames 20",
+                "print SteamLeaderboardReader.uiEntries.Count",
+                "print SteamLeaderboardReader.rankField.text",
+                "print SteamLeaderboardReader.scoreField.text");
+
+            Assert.Equal(new[] { "1", "1", "150" }, Shown(output));
+        }
     }
 }

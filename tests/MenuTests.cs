@@ -68,6 +68,23 @@ namespace Selvinia.Tests
             Assert.Equal(new[] { "Neuling", "Newcomer" }, Shown(first + second));
         }
 
+        // An empty frame rate keeps the last one; the settings after it are still applied and the panel closes.
+        [Fact]
+        public void J02_AnEmptyFrameRateKeepsTheLastOne()
+        {
+            using TestGame game = new TestGame();
+            string output = game.Run("frames 120",
+                "call SettingsPanel.ActivateContent true",
+                "set SettingsPanel.targetFpsInput",
+                "set SettingsPanel.vSyncToggle false",
+                "call SettingsPanel.ApplyAndClose",
+                "print SettingsPanel.isActive",
+                "print CurrentSettings.ReadCurrentTargetFpsValue",
+                "print CurrentSettings.currentVSyncToggled");
+
+            Assert.Equal(new[] { "False", "60", "0" }, Shown(output));
+        }
+
         [Fact]
         public void J02_CancelPutsTheOpenedValuesBack()
         {
