@@ -24,11 +24,11 @@ namespace SelviNia.Networking
         }
 
         [Client]
-        public void RemoveNewlyUnlockedDeck(DeckType building)
+        public void RemoveNewlyUnlockedDeck(DeckType deck)
         {
-            if (newlyUnlockedDecks.Contains(building))
+            if (newlyUnlockedDecks.Contains(deck))
             {
-                newlyUnlockedDecks.Remove(building);
+                newlyUnlockedDecks.Remove(deck);
             }
         }
 

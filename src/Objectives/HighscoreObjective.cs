@@ -93,9 +93,9 @@ namespace SelviNia.Objectives
 
                 // The null branch never runs here, since this block is only entered with non-null
                 // data.
-                TierType tierTyoe = tierHighscoreEntryData != null ? tierHighscoreEntryData.tier : TierType.None;
+                TierType tierType = tierHighscoreEntryData != null ? tierHighscoreEntryData.tier : TierType.None;
 
-                Tier tier = Configurations._configs.tiers.GetTierByType(tierTyoe);
+                Tier tier = Configurations._configs.tiers.GetTierByType(tierType);
 
                 // Tier sprite and color are set only when the config knows the tier; otherwise the
                 // UI keeps its previous values.

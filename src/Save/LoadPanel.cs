@@ -110,7 +110,7 @@ namespace SelviNia.Save
             // already preserves the current game.
             if (showDialogOnLoad && !CurrentSettings.ReadCurrentAutosaveEnabledAsBoolean())
             {
-                DialogPanel.Instance.ShowDialog(DialogType.YesNo, loadTextLoca, loadDescriptionLoca, (option, ginput) =>
+                DialogPanel.Instance.ShowDialog(DialogType.YesNo, loadTextLoca, loadDescriptionLoca, (option, input) =>
                 {
                     if (option == DialogOption.Positive)
                     {

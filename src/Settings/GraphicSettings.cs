@@ -79,8 +79,8 @@ namespace SelviNia.Settings
         /// </summary>
         public void SetCurrentQuality(int qualityLevel)
         {
-            GraphicQuality gquality = qualitySettings.GetQualityLevel(qualityLevel);
-            SetCurrentQuality(gquality);
+            GraphicQuality graphicQuality = qualitySettings.GetQualityLevel(qualityLevel);
+            SetCurrentQuality(graphicQuality);
         }
 
         /// <summary>

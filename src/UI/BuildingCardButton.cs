@@ -91,7 +91,7 @@ namespace SelviNia.UI
             // Connectors never change the recycle button, and infinite stacks never show it.
             if(building.BuildingType != BuildingType.Connector)
             {
-                recycleButtonObject.SetActive(activate && !isInifnte);
+                recycleButtonObject.SetActive(activate && !isInfinite);
             }
         }
 

@@ -63,7 +63,7 @@ namespace SelviNia.UI
 		public bool isNewUnlockHighlighted { get; private set; }
 		public bool isNewDrawHighlighted { get; private set; }
 
-		protected bool isInifnte = false;
+		protected bool isInfinite = false;
 		protected int count;
 		protected bool cardInfoPointerHover => cardInfoHoverable.PointerHover;
 
@@ -143,7 +143,7 @@ namespace SelviNia.UI
 		/// </summary>
 		public bool SetCount(int count)
 		{
-			if (!isInifnte)
+			if (!isInfinite)
 			{
                 this.count = Mathf.Max(count, 0);
                 cardCount.text = this.count.ToString();
@@ -166,7 +166,7 @@ namespace SelviNia.UI
 		/// </summary>
 		public bool ReduceCount(int reduceCount = 1)
 		{
-			if (!isInifnte)
+			if (!isInfinite)
 			{
 				// The decrease event fires before the count changes, so listeners still read the
 				// old value.
@@ -179,7 +179,7 @@ namespace SelviNia.UI
 
 		public bool AddCount(int addCount = 1)
 		{
-			if (!isInifnte)
+			if (!isInfinite)
 			{
 				onIncreaseCardCount?.Invoke();
 				// "+=" updates this.count before SetCount runs, so the field already holds the new
@@ -194,14 +194,14 @@ namespace SelviNia.UI
 		/// <summary>
 		/// Turning endless off keeps the current count, which is 1 if endless was on before.
 		/// </summary>
-		public void SetInfinite(bool inifinite = true)
+		public void SetInfinite(bool infinite = true)
 		{
-			isInifnte = inifinite;
-			if (inifinite)
+			isInfinite = infinite;
+			if (infinite)
 			{
 				count = 1;
 				cardCount.text = "∞";
-				cardCountRect.gameObject.SetActive(inifinite);
+				cardCountRect.gameObject.SetActive(infinite);
 				HighlightNewDraw(false);
 			}
 			else
@@ -252,7 +252,7 @@ namespace SelviNia.UI
 		public void HighlightNewUnlock(bool highlighted = true)
 		{
 			// For an endless card this clears the new-draw mark, not the new-unlock mark.
-			if (isInifnte)
+			if (isInfinite)
 			{
 				isNewDrawHighlighted = false;
 				newDrawHighlight.SetActive(false);
@@ -266,7 +266,7 @@ namespace SelviNia.UI
 
 		public void HighlightNewDraw(bool highlighted = true)
 		{
-			if (isInifnte)
+			if (isInfinite)
 			{
 				isNewDrawHighlighted = false;
 				newDrawHighlight.SetActive(false);
@@ -316,7 +316,7 @@ namespace SelviNia.UI
 		public virtual void TryActivateRecycleButton(bool activate)
 		{
 			// An endless card never shows the recycle button.
-			recycleButtonObject.SetActive(activate && !isInifnte);
+			recycleButtonObject.SetActive(activate && !isInfinite);
 		}
 
 		protected override void OnHover(bool hover, PointerEventData eventData)

@@ -46,10 +46,10 @@ namespace SelviNia.UI
         public void ToggleNextView()
         {
 
-            int lenght = System.Enum.GetValues(typeof(ConsoleView)).Length;
+            int length = System.Enum.GetValues(typeof(ConsoleView)).Length;
             // Cycles through every ConsoleView value in declaration order and wraps to the first
             // after the last; the modulo assumes the values run from 0 without gaps.
-            ConsoleView view = (ConsoleView)(((int)currentConsoleView + 1) % lenght);
+            ConsoleView view = (ConsoleView)(((int)currentConsoleView + 1) % length);
             ToggleView(view);
         }
 

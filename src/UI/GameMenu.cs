@@ -864,14 +864,14 @@ namespace SelviNia.UI
       undoButton.interactable = interactable;
     }
 
-    public void InitializeUndoButton(bool enalbe, Action undoCallback = null)
+    public void InitializeUndoButton(bool enable, Action undoCallback = null)
     {
       // The button always starts disabled, even when a callback is given. SetUndoInteractable has
       // to enable it.
       undoButton.interactable = false;
       // Each call with a callback adds one more listener and never removes the earlier ones, so
       // calling this twice runs the undo callback twice per click.
-      if (enalbe && undoCallback != null)
+      if (enable && undoCallback != null)
         undoButton.onClick.AddListener(() =>
         {
           undoCallback?.Invoke();

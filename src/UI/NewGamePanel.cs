@@ -203,10 +203,10 @@ namespace SelviNia.UI //MENU NS
 
         private void SetPresetData(Configs.Map mapConfig)
         {
-            int dekeelvel = mapConfig.GetHighestKeepUpgradeStep().keepLevel;
+            int keepLevel = mapConfig.GetHighestKeepUpgradeStep().keepLevel;
             int targetScore = mapConfig.GoldMedalPoints;
 
-            keepLevelText.text = dekeelvel.ToString();
+            keepLevelText.text = keepLevel.ToString();
             if (mapConfig.IsScenarioTerra)
             {
                 targetScoreText.text = targetScore.ToString();

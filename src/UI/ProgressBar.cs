@@ -131,14 +131,14 @@ namespace SelviNia.UI
 
                     // Fill before snapping to the target, used to tell that a bar that was full
                     // has just wrapped.
-                    float versuch = GetFillValue();
+                    float fillValue = GetFillValue();
                     SetFillValue(progressBarValue);
                     OnScoreChanged(countingPoints, onScoreChanged);
                     if (progressBarValue >= 1f)
                     {
                         onProgressbarFilledCompletely?.Invoke(countingPoints);
                     }
-                    else if (progressBarValue == 0f || (progressBarValue < 1f && versuch >= 1f))
+                    else if (progressBarValue == 0f || (progressBarValue < 1f && fillValue >= 1f))
                     {
                         onProgressbarEmptied?.Invoke(countingPoints);
                     }
@@ -165,12 +165,12 @@ namespace SelviNia.UI
                     }
 
                     progressBarValue = targetProgress;
-                    float versuch = GetFillValue();
+                    float fillValue = GetFillValue();
                     SetFillValue(progressBarValue);
                     OnScoreChanged(countingPoints, onScoreChanged);
                     // When counting down, reaching zero or leaving a full bar fires the filled
                     // callback and reaching full fires the emptied one.
-                    if (progressBarValue == 0f || (progressBarValue < 1f && versuch >= 1f))
+                    if (progressBarValue == 0f || (progressBarValue < 1f && fillValue >= 1f))
                     {
                         onProgressbarFilledCompletely?.Invoke(countingPoints);
                     }
