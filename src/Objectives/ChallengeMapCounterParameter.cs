@@ -74,7 +74,8 @@ namespace SelviNia.Objectives
 
         public List<ChallengeEntryData> GetFilteredChallengeDatas(List<ChallengeEntryData> highscores)
         {
-            // Any, AnyPuzzleChallenge and AnyPeriodicChallenge keep the list as is; the specific types filter by challenge ID.
+            // Any, AnyPuzzleChallenge and AnyPeriodicChallenge keep the list as is; the specific
+            // types filter by challenge ID.
             if (mapCounterType == MapCounterType.Any || mapCounterType == MapCounterType.AnyPuzzleChallenge ||
                 mapCounterType == MapCounterType.AnyPeriodicChallenge)
             {

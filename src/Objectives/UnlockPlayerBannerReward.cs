@@ -36,8 +36,7 @@ namespace SelviNia.Objectives
 		}
 
 		/// <summary>
-		/// Unlike GetSprite, this does not check for an empty ID or a missing
-		/// config.
+		/// Unlike GetSprite, this does not check for an empty ID or a missing config.
 		/// </summary>
 		protected override string GetTooltipLocaID()
 		{

@@ -8,8 +8,8 @@ namespace SelviNia.UI
 {
     /// <summary>
     /// Base for UI elements that react to pointer hover with configurable delays. T is fetched from
-    /// the same GameObject in Awake and receives enter and exit events from the EventSystem when it implements
-    /// the matching handler.
+    /// the same GameObject in Awake and receives enter and exit events from the EventSystem when it
+    /// implements the matching handler.
     /// </summary>
     public abstract class Hoverable<T> : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerClickHandler where T : Component
     {
