@@ -100,7 +100,7 @@ namespace SelviNia.Gameplay
             MergedBuilding mergedBuilding = Configurations._configs.mergedBuildings.GetMergedBuildingByType(buildingType);
 
             // get cell
-            HexCell centerCell = Game.currentGame != null && Game.currentGame.hexGrid != null ? Game.currentGame.hexGrid.GetCell(centerCoordinates) : null;
+            HexCell centerCell = GetHexCell(centerCoordinates);
             if (centerCell == null)
             {
                 return;
@@ -208,7 +208,7 @@ namespace SelviNia.Gameplay
 
         public HexCell GetHexCell(HexCoordinates hexCoordinates)
         {
-            return Game.currentGame != null ? Game.currentGame.hexGrid.GetCell(hexCoordinates) : null;
+            return Game.currentGame != null && Game.currentGame.hexGrid != null ? Game.currentGame.hexGrid.GetCell(hexCoordinates) : null;
         }
 
         /// <summary>
