@@ -398,9 +398,15 @@ namespace SelviNia.Gameplay
                 .OnPotentialMatch((InputActionRebindingExtensions.RebindingOperation operation) =>
                 {
                     // Escape aborts instead of being bound; this runs the OnCancel handler below.
+                    // With this callback set the operation does not complete by itself, so any
+                    // other control completes it here.
                     if (operation.selectedControl.path == "/Keyboard/escape")
                     {
                         operation.Cancel();
+                    }
+                    else
+                    {
+                        operation.Complete();
                     }
 
                 })

@@ -8,9 +8,9 @@ namespace UnityEngine.InputSystem
     public static class InputActionRebindingExtensions
     {
         // Waits, once started, for a control press (InputSystem.SimulateControlPress). The press
-        // is ignored if excluded, cancels if it is the canceling control, else is offered to
-        // OnPotentialMatch and then completes: the override is applied to the target binding and
-        // OnComplete runs.
+        // is ignored if excluded, cancels if it is the canceling control, else completes: the
+        // override is applied to the target binding and OnComplete runs. With an OnPotentialMatch
+        // callback the press is only offered to it, and the callback completes or cancels.
         public sealed class RebindingOperation : IDisposable
         {
             private static readonly List<RebindingOperation> s_Pending = new List<RebindingOperation>();
@@ -139,8 +139,9 @@ namespace UnityEngine.InputSystem
                     return true;
                 }
                 operation.selectedControl = new InputControl(controlPath);
-                operation.m_OnPotentialMatch?.Invoke(operation);
-                if (!operation.completed && !operation.canceled && s_Pending.Contains(operation))
+                if (operation.m_OnPotentialMatch != null)
+                    operation.m_OnPotentialMatch(operation);
+                else
                     operation.Complete();
                 return true;
             }
