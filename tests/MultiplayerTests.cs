@@ -170,6 +170,25 @@ namespace Selvinia.Tests
             Assert.Equal(new[] { "connection(1)", "True", "True", "None", "House", "True", "False", "True", "4" }, TestGame.Shown(output));
         }
 
+        // Rule: the turn limit is the winner's turn, not the highest turn played: Bob has won after
+        // one turn while the host has played two, so the versus game ends.
+        [Fact]
+        public void VersusEndsAtTheWinnersTurnWhenAnEarlierPlayerHasPlayedMore()
+        {
+            using TestGame game = new TestGame();
+            string output = game.Run(StartTwoPlayerGame(false,
+                "call Game.localPlayer.EndCurrentTurn",
+                "frames 5",
+                "call NetworkManager.connectedPlayers.1.EndCurrentTurn",
+                "frames 5",
+                "set NetworkManager.connectedPlayers.1.gameOverState MPWon",
+                "call Game.localPlayer.EndCurrentTurn",
+                "frames 5",
+                "print IngameMultiplayerPanel.multiplayerVSGameOverPanel.isActive"));
+
+            Assert.Equal(new[] { "connection(1)", "True" }, TestGame.Shown(output));
+        }
+
         [Fact]
         public void J22_CoopEndsWhenNoPlayerCanBuildAndShowsTheCoopPanel()
         {

@@ -201,9 +201,8 @@ namespace SelviNia.Networking
                 if (connectedPlayer.hasWonMultiplayer)
                 {
                     wonPlayers++;
-                    // This takes the running maximum before this player's own turn is counted, so
-                    // it is the highest turn seen so far.
-                    wonPlayerTurn = Mathf.Max(maxPlayerTurn, connectedPlayer.Turn);
+                    // The highest turn among the players who have won.
+                    wonPlayerTurn = Mathf.Max(wonPlayerTurn, connectedPlayer.Turn);
                 }
 
                 maxPlayerTurn = Mathf.Max(maxPlayerTurn, connectedPlayer.Turn);
