@@ -242,5 +242,18 @@ namespace Selvinia.Tests
                 "print SaveChallengePanel.isActive");
             Assert.Equal(new[] { "= False", "= ui_save_before", "= True" }, Printed(output));
         }
+
+        // The editor runs no game: the gamepad still turns the camera there.
+        [Fact]
+        public void TheGamepadTurnsTheCameraInTheMapEditor()
+        {
+            using var game = new TestGame();
+            string output = game.Run("frames 120", "call GameManager.OpenMapEditor", "frames 200",
+                "set PlayerInput.CurrentControlScheme Gamepad",
+                "action CameraRotate 1", "frames 5",
+                "print HexMapCamera.transform.localRotation");
+            Assert.DoesNotContain("NullReferenceException", output);
+            Assert.Equal(new[] { "= (0.00000, 0.10453, 0.00000, 0.99452)" }, Printed(output));
+        }
     }
 }

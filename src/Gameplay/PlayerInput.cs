@@ -767,7 +767,7 @@ namespace SelviNia.Gameplay
             {
                 HexMapcamera.AdjustRotation(rotate * cameraRotationSpeed);
             }
-            else if (CurrentControlScheme == GamepadScheme && !Game.currentGame.HasBuildingPreview)
+            else if (CurrentControlScheme == GamepadScheme && (Game.currentGame == null || !Game.currentGame.HasBuildingPreview))
             {
                 HexMapcamera.AdjustRotation(rotate * cameraRotationSpeed);
             }
