@@ -178,6 +178,21 @@ namespace Selvinia.Tests
             Assert.Equal(new[] { "Old game", "01/02/2025 03:04", "Medium hexagon - 12", "False", "True" }, shown.ToArray());
         }
 
+        // Rule: a save that cannot be read hides the loading screen and the overlay again and tells the player.
+        [Fact]
+        public void Load_UnreadableSave_IsReportedAndTheGameStaysUsable()
+        {
+            using var game = new TestGame();
+            string broken = Path.Combine(game.DataFolder, "broken.save");
+            File.WriteAllText(broken, "{\"name\":");
+            var shown = TestGame.Shown(game.Run("frames 120", StartGame, "frames 300",
+                "call SaveLoadManager.LoadFromAndStart " + broken, "frames 200",
+                "call LoadingScreen.IsActive",
+                "print OverlayPanel.isActive",
+                "print DialogPanel.text.locaId", "quit"));
+            Assert.Equal(new[] { "False", "False", "ui_load_fail" }, shown.ToArray());
+        }
+
         // J17: a sandbox game has every sandbox card as an endless stack; save and quit stores it under the
         // creative prefix, and on the next start it is listed as sandbox and loads back as sandbox with its board.
         [Fact]

@@ -35,6 +35,8 @@ namespace SelviNia.Save
         [SerializeField] private string saveHeadingLoca = "ui_save_game_heading";
         [SerializeField] private string saveSuccessLoca = "ui_save_game_success";
         [SerializeField] private string saveFailLoca = "ui_save_game_fail";
+        [SerializeField] private string loadHeadingLoca = "ui_load";
+        [SerializeField] private string loadFailLoca = "ui_load_fail";
         [SerializeField] private string deleteDialogHeadingLoca = "ui_delete";
         [SerializeField] private string deleteDialogTextLoca = "ui_delete_question";
 
@@ -254,7 +256,7 @@ namespace SelviNia.Save
                     autoSaveTimer += Time.deltaTime;
                     // Accumulates real frame time, so the interval is measured in seconds. The
                     // counter keeps its value while autosave is disabled.
-                    if (autoSaveTimer >= GameSettings.gameSettings.autoSaveTime)
+                    if (GameSettings.gameSettings != null && autoSaveTimer >= GameSettings.gameSettings.autoSaveTime)
                     {
                         autoSaveTimer = 0;
                         AutoSaveGame();
@@ -270,11 +272,10 @@ namespace SelviNia.Save
 
         public void AutoSave(System.Action<bool> onSaved = null)
         {
-            // Unlike AutoSaveCurrentGame, this also allows Sandbox. The Sandbox check dereferences
-            // loadedData without a null check.
+            // Unlike AutoSaveCurrentGame, this also allows Sandbox.
             if ((Game.currentGame != null
                 && GameData.loadedData != null
-                && GameData.loadedData.GetCurrentGameMode() == GameMode.Free) || GameData.loadedData.GetCurrentGameMode() == GameMode.Sandbox)
+                && GameData.loadedData.GetCurrentGameMode() == GameMode.Free) || GameData.loadedData?.GetCurrentGameMode() == GameMode.Sandbox)
             {
                 if (CurrentSettings.ReadCurrentAutosaveEnabledAsBoolean()
                         || (GameSettings.gameSettings != null && GameSettings.gameSettings.alwaysAutoSave))
@@ -301,7 +302,7 @@ namespace SelviNia.Save
                         {
                             onSaved?.Invoke(success);
                         }
-                    }, GameSettings.gameSettings.createSeparateAutosave);
+                    }, GameSettings.gameSettings != null && GameSettings.gameSettings.createSeparateAutosave);
                 }
                 else
                 {
@@ -418,7 +419,15 @@ namespace SelviNia.Save
                 SaveLoadManager.Instance.LoadFrom(savePath, gameData =>
                 {
                     SceneLoader.LoadAddressableSceneStatic(SceneLoader.Scene.GameplayScene);
-                }, () => { });
+                }, () =>
+                {
+                    // The save could not be read: the loading screen and the overlay are hidden
+                    // again and the player is told.
+                    LoadingScreen.DestroyScreen();
+                    if (OverlayPanel.Instance != null)
+                        OverlayPanel.Instance.Show(false);
+                    DialogPanel.Instance.ShowDialog(DialogType.Ok, loadHeadingLoca, loadFailLoca);
+                });
             };
 
             // Fades out first when an overlay is present, then loads.
