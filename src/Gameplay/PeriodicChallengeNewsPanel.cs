@@ -10,10 +10,13 @@ namespace SelviNia.Gameplay
         protected override void Awake()
         {
             // Hidden until initialization succeeds; the base class calls SetState(true) only when
-            // a challenge is active.
+            // a challenge is active. Hidden, the panel gets no OnEnable, so a panel created after
+            // the game manager's initialization starts it here.
             SetState(false);
 
             base.Awake();
+            if (GameManager._gameManager != null)
+                Initialize(GameManager._gameManager);
         }
 
         protected override void OnInitializationComplete()
