@@ -35,9 +35,8 @@ namespace SelviNia.Objectives
 
 		protected override void OnComplete()
 		{
-			// Adds the amount as given, so a penalty only lowers the score if amount is set
-			// negative.
-			Game.currentGame.AddPoints(amount);
+			// A penalty: the amount is taken off the score.
+			Game.currentGame.AddPoints(-amount);
 			// Requires a GameEvent component on this object, or this throws.
 			this.GetComponent<GameEvent>().GameEventState = GameEventState.Activate;
 		}
