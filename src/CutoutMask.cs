@@ -7,15 +7,25 @@ using UnityEngine.UI;
 /// </summary>
 public class CutoutMask : Image
 {
+    private Material baseMaterial;
+    private Material modifiedMaterial;
+
     public override Material materialForRendering
     {
         get
         {
             // Copies the material so the stencil change does not alter the shared base material;
-            // this runs on every read.
-            Material modifiedMaterial = new Material(base.materialForRendering);
-            // NotEqual inverts the usual mask test, so pixels inside the mask are dropped.
-            modifiedMaterial.SetInt("_StencilComp", (int)CompareFunction.NotEqual);
+            // the copy is made again only when the base material changes, and the old one is
+            // destroyed, so repeated reads create no new materials.
+            if (modifiedMaterial == null || baseMaterial != base.materialForRendering)
+            {
+                if (modifiedMaterial != null)
+                    Destroy(modifiedMaterial);
+                baseMaterial = base.materialForRendering;
+                modifiedMaterial = new Material(baseMaterial);
+                // NotEqual inverts the usual mask test, so pixels inside the mask are dropped.
+                modifiedMaterial.SetInt("_StencilComp", (int)CompareFunction.NotEqual);
+            }
             return modifiedMaterial;
         }
     }
