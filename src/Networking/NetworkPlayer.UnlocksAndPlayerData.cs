@@ -118,7 +118,8 @@ namespace SelviNia.Networking
 
         /// <summary>
         /// Uses the same keep window as the deck lookup: unlockKeep &lt;= keepLevel &lt;
-        /// lockedAgain. Types are collected only when checkDeckDependencies is true.
+        /// lockedAgain. The deck and building dependencies are checked only when
+        /// checkDeckDependencies is true.
         /// </summary>
         public List<ExtraCardType> GetUnlockedExtraTypesByKeepLevel(Configs.Map currentMapConfig, int keepLevel,bool checkDeckDependencies)
         {
@@ -175,12 +176,12 @@ namespace SelviNia.Networking
                                 }
                             }
                         }
+                    }
 
-                        // Several unlock entries may share a type, so the type is added only once.
-                        if (unlocked && !returnData.Contains(extraUnlockDatas[i].extraType))
-                        {
-                            returnData.Add(extraUnlockDatas[i].extraType);
-                        }
+                    // Several unlock entries may share a type, so the type is added only once.
+                    if (unlocked && !returnData.Contains(extraUnlockDatas[i].extraType))
+                    {
+                        returnData.Add(extraUnlockDatas[i].extraType);
                     }
 
                    
