@@ -59,7 +59,8 @@ namespace SelviNia.Objectives
 
 				if(specificPresetOption == SpecificPresetOption.Scenario)
 					return currentMapPreset.IsScenarioTerra;
-				// No need to consider the case where specificPresetOption == SpecificPresetOption.Creative because that is already handled in the top of the function.
+				// Creative counts only in Sandbox, which is handled at the top of the function.
+				return false;
 			}
 
 			// Check according to a specific set of values.
@@ -84,10 +85,10 @@ namespace SelviNia.Objectives
 			{
 				for(int i = 0; i < highscores.Count; i++)
 				{
-					// Uses this counter's landscape, not the entry's, so an entry is kept whenever
-					// a preset exists for its size and shape with that landscape.
+					// Entries hold no landscape, so an entry is kept when its size and shape are this
+					// counter's and a preset exists for them with this counter's landscape.
 					var mapData = Configurations._configs.mapInfos.GetMapPreset(highscores[i].mapSize, highscores[i].mapShape, landscape);
-					if(mapData != null)
+					if(mapData != null && highscores[i].mapSize == mapSize && highscores[i].mapShape == mapShape)
 					{
 						list.Add(highscores[i]);
 					}
