@@ -490,8 +490,9 @@ namespace SelviNia.Networking
             // Handle all players except the host player leaving the game
             foreach (NetworkPlayer p in connectedPlayers)
             {
-                // Every player except the host's is sent back to the main menu scene.
-                if (!p.isServer)
+                // Every player except the host's is sent back to the main menu scene. On the server
+                // every player object is a server object, so the host's own is the local player.
+                if (!p.isLocalPlayer)
                 {
                     // make the player return to title
                     p.RpcLoadScene(SceneLoader.Scene.MainMenu);
@@ -637,9 +638,11 @@ namespace SelviNia.Networking
                     // Load async scene in Addressable only
                     SceneLoader.Scene sceneToLoad = SceneLoader.GetSceneByName(newSceneName);
                     // A request for the main menu scene is skipped when that scene is already loaded,
-                    // so it is not reloaded.
+                    // so it is not reloaded; the change is finished at once, so the client is ready
+                    // again.
                     if (sceneToLoad == SceneLoader.Scene.MainMenu && SceneLoader.IsSceneLoaded(sceneToLoad))
                     {
+                        FinishLoadScene();
                         return;
                     }
 
