@@ -17,11 +17,12 @@ public class CutoutMask : Image
             // Copies the material so the stencil change does not alter the shared base material;
             // the copy is made again only when the base material changes, and the old one is
             // destroyed, so repeated reads create no new materials.
-            if (modifiedMaterial == null || baseMaterial != base.materialForRendering)
+            Material currentBaseMaterial = base.materialForRendering;
+            if (modifiedMaterial == null || baseMaterial != currentBaseMaterial)
             {
                 if (modifiedMaterial != null)
                     Destroy(modifiedMaterial);
-                baseMaterial = base.materialForRendering;
+                baseMaterial = currentBaseMaterial;
                 modifiedMaterial = new Material(baseMaterial);
                 // NotEqual inverts the usual mask test, so pixels inside the mask are dropped.
                 modifiedMaterial.SetInt("_StencilComp", (int)CompareFunction.NotEqual);
